@@ -1,0 +1,36 @@
+using Telranex;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class InvertVertRotPanel : MonoBehaviour, IInitializableUI
+{
+	[SerializeField]
+	Sprite onSprite;
+	[SerializeField]
+    Sprite offSprite;
+	[SerializeField]
+	Button myButton;
+	
+	/// <summary>
+	/// Hooked to save loads the same way as the horizontal panel. OnDestroy detaches it.
+	/// </summary>
+	public void OnInitializeUI()
+    {
+        SaveManager.LoadEndEvent += UpdateButton;
+        UpdateButton();
+    }
+	
+	public void Switch()
+    {
+        UpdateButton();
+    }
+	
+	void UpdateButton ()
+    {
+	}
+
+    void OnDestroy()
+    {
+        SaveManager.LoadEndEvent -= UpdateButton;
+    }
+}

@@ -1,0 +1,58 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+
+public class LevelBackground : MonoBehaviour, IInitializableUI
+{
+    [SerializeField]
+    private Image backImg;
+    [SerializeField]
+    private RectTransform backTransform;
+    [SerializeField]
+    private bool isSettingsWindow;
+    [SerializeField]
+    private bool dontRotate;
+
+    private Database.LevelType currentLevelType = Database.LevelType.AllMask;
+
+    public void OnInitializeUI()
+    {
+        SelectedLevelPanel.SelectLevelEvent += OnSelectLevel;
+        MatchManager.ChangeStateEvent += OnChangeState;
+        SceneManager.sceneLoaded += OnSceneLoaded;
+    }
+
+    private void OnDestroy()
+    {
+        SelectedLevelPanel.SelectLevelEvent -= OnSelectLevel;
+        MatchManager.ChangeStateEvent -= OnChangeState; 
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+    }
+
+    private void OnSelectLevel(string levelName)
+    {
+        var levelType = Database.GetLevelData(levelName).levelType;
+        if (currentLevelType != levelType && !isSettingsWindow)
+        {
+            currentLevelType = levelType;
+            backImg.color = ColorManager.Instance.GetColorByLevelType(currentLevelType);
+        }
+    }
+
+    private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+    {
+        if (!arg0.name.ToLower().Contains("menu"))
+            OnSelectLevel(arg0.name);
+    }
+
+    private void OnChangeState(MatchManager.State prevState, MatchManager.State curState)
+    {
+        if (!dontRotate)
+        {
+            if (curState == MatchManager.State.InMenu)
+                backTransform.Rotate(new Vector3(0, 0, -180));
+            else if (curState == MatchManager.State.Playing)
+                backTransform.Rotate(new Vector3(0, 0, 180));
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class NewBehaviourScript1 : MonoBehaviour
+{
+    private void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+}

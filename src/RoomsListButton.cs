@@ -1,0 +1,8 @@
+using Photon;
+using UnityEngine;
+
+public class RoomsListButton : PunBehaviour, IWindowChild
+{
+    public void WindowChangeState(bool _enabled) {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SaveToCloudButton : MonoBehaviour
+{
+    public void SaveToCloud()
+    {
+        
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Telranex
+{
+    public class D
+    {
+        public int test = 1;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Telranex
+{
+    public class TransformDataSwitcher : MonoBehaviour
+    {
+    }
+}

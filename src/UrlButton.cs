@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps a separate link per platform, one for Android and one for iOS.
+/// </summary>
+public class UrlButton : MonoBehaviour
+{
+    [SerializeField]
+    private string androidUrl;
+
+    [SerializeField]
+    private string iosUrl;
+
+    public void PressUrlButton()
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+/// <summary>
+/// This component has no members and no behaviour.
+/// </summary>
+public class VSyncSetting : MonoBehaviour
+{
+}

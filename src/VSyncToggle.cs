@@ -1,0 +1,22 @@
+using Telranex;
+using UnityEngine;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(Toggle))]
+public class VSyncToggle : MonoBehaviour, IInitializableUI
+{
+    Toggle myToggle;
+
+    public void OnInitializeUI()
+    {
+
+    }
+
+    /// <summary>
+    /// Passes the toggle's bool straight to the input event. Nothing is stored here.
+    /// </summary>
+    public void SwitchVSyncState(bool vSync)
+    {
+        Telranex.Input.FirePressVSyncEvent(vSync);
+    }
+}
