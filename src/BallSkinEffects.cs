@@ -277,7 +277,7 @@ public class BallSkinEffects : SkinBase<BallSkinEffects>, IFreezableSkinPart
 			x.enabled = false;
 		});
 		base.transform.position = ballSkinTransform.transform.position;
-		trail.SwitchTrailState(this, blowEnabled: false, force: true);
+		trail.SwitchTrailState(this, isEnabled: false, disableInstant: true);
 		// A late start fast-forwards the particles to match the time already passed.
 		float effectTime = startSecond;
 		laserBlowParticleSystem.transform.rotation = Quaternion.identity;
@@ -368,7 +368,7 @@ public class BallSkinEffects : SkinBase<BallSkinEffects>, IFreezableSkinPart
 		{
 			x.enabled = true;
 		});
-		ballSkinTrail.SwitchTrailState(this, blowEnabled: true, force: false);
+		ballSkinTrail.SwitchTrailState(this, isEnabled: true, disableInstant: false);
 		ballSkinTransform.transform.localScale = Vector3.one * ballSkinTransform.SkinScale;
 		prevMaterials.ForEach(delegate(RendererMaterial x)
 		{

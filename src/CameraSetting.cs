@@ -12,14 +12,14 @@ public class CameraSetting : MonoBehaviour
     void Start()
     {
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
-        Input.ChangeFieldOfViewEvent += UpdateCamSettings;
+        Telranex.Input.ChangeFieldOfViewEvent += UpdateCamSettings;
         SaveManager.LoadEndEvent += UpdateCamSettings;
     }
 
     void OnDestroy()
     {
         UnityEngine.SceneManagement.SceneManager.sceneLoaded -= OnSceneLoaded;
-        Input.ChangeFieldOfViewEvent -= UpdateCamSettings;
+        Telranex.Input.ChangeFieldOfViewEvent -= UpdateCamSettings;
         SaveManager.LoadEndEvent -= UpdateCamSettings;
         BallCameraSpawner.spawnCameraEvent -= OnSpawnCamera;
     }

@@ -90,7 +90,7 @@ public class CampaignWindow : Window
 
     private void UpdateUsersPanel()
     {
-        if (NetworkManager.Instance.CurMultiplayerMode == MultiplayerMode.Network &&
+        if (NetworkManager.Instance.CurMultiplayerMode == NetworkManager.MultiplayerMode.Online &&
             !string.IsNullOrEmpty(SelectedLevelPanel.SelectedLevel))
         {
             var rooms = PhotonNetwork.GetRoomList().Where(x => NetworkManager.Instance.ContainsCustomProperty(x, "C0") &&

@@ -28,7 +28,7 @@ public class GameStarterFromLevel : MonoBehaviour
         var sceneName = SceneManager.GetActiveScene().name;
         // Being already in a room means the match came from the menu flow. So this runs only in
         // campaign mode with no room and not in the Menu scene.
-        if (sceneName != "Menu" && ManagerBase<MatchSetupManager>.Instance.Mode == MatchSetupManager.GameMode.Campaign && !PhotonNetwork.inRoom)
+        if (sceneName != "Menu" && ManagerBase<MatchSetupManager>.Instance.Mode == MatchSetupManager.GameMode.OfflineCampaign && !PhotonNetwork.inRoom)
         {
             IsStartFromLevel = true;
             if(multiplayerMode == NetworkManager.MultiplayerMode.Online)

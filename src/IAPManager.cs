@@ -83,7 +83,7 @@ public class IAPManager : ManagerBase<IAPManager>
             }
             else if (upgradedPremium == PremiumType.Epic)
             {
-                if (PurchasedPremium == PremiumType.WithoutPremium)
+                if (PurchasedPremium == PremiumType.None)
                 {
                     ManagerBase<MoneyManager>.Instance.ChangeCoins(premiumEpicCoins);
                 }
@@ -94,7 +94,7 @@ public class IAPManager : ManagerBase<IAPManager>
             }
             else if (upgradedPremium == PremiumType.Legendary)
             {
-                if (PurchasedPremium == PremiumType.WithoutPremium)
+                if (PurchasedPremium == PremiumType.None)
                 {
                     ManagerBase<MoneyManager>.Instance.ChangeCoins(premiumLegendaryCoins);
                 }

@@ -111,8 +111,8 @@ public class LaserTrap : MonoBehaviour
         LaserWaypoint laserWaypoint = waypoints[trapMoveSystemWaypoints.IndexOf(routeSolverPoint.waypoint)];
 
         //Стреляет если мувит
-        if (routeSolverPoint.type == RouteSolver.WaypointType.Wait && laserWaypoint.waitState ||
-            routeSolverPoint.type != RouteSolver.WaypointType.Wait && laserWaypoint.moveState)
+        if (routeSolverPoint.type == RouteSolver.RouteSolverPoint.RoutePointType.Waiting && laserWaypoint.waitState ||
+            routeSolverPoint.type != RouteSolver.RouteSolverPoint.RoutePointType.Waiting && laserWaypoint.moveState)
         {
             myLineRenderer.enabled = true;
             castCooldown += Time.fixedDeltaTime;

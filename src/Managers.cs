@@ -36,15 +36,14 @@ public abstract class ManagerBase<ChildClass> : MonoBehaviour, IManager, ISaveab
 
     private void Init()
     {
-        OnInit();
-        // OnInit has already run when a repeat call is detected, so a second Init has subscribed
-        // again before the object is destroyed.
+        // A repeat call is caught before OnInit, so handlers are not subscribed a second time.
         if (isInited)
         {
             Destroy(gameObject);
             Debug.LogError("Multiple init of " + instance);
             return;
         }
+        OnInit();
         isInited = true;
     }
 }
@@ -54,6 +53,11 @@ public class Managers : MonoBehaviour
     private static Managers instance;
     
     public static bool IsExist => instance != null;
+
+    public static MatchManager Match => ManagerBase<MatchManager>.Instance;
+    public static MatchSetupManager MatchSetup => ManagerBase<MatchSetupManager>.Instance;
+    public static MoneyManager Money => ManagerBase<MoneyManager>.Instance;
+    public static RoleManager Role => ManagerBase<RoleManager>.Instance;
 
     void Start()
     {
@@ -70,9 +74,9 @@ public class Managers : MonoBehaviour
             return;
         }
 
-        DontDestroyOnLoad(gameObject);
-        // DontDestroyOnLoad needs a root object, so the object is detached from its parent.
+        // DontDestroyOnLoad needs a root object, so the object is detached from its parent first.
         transform.parent = null;
+        DontDestroyOnLoad(gameObject);
         instance = this;
     }
 }

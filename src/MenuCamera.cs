@@ -125,7 +125,7 @@ public class MenuCamera : MonoBehaviour
         BezierPoint pointOne = null;
         BezierPoint pointTwo = null;
 
-        var pointPercent = path.GetPointsPercent(pathPart, ref pointOne, ref pointTwo);
+        var pointPercent = path.GetPointsPercent(pathPart, out pointOne, out pointTwo);
 
         Vector3 lookDir = Vector3.zero;
 

@@ -108,7 +108,7 @@ public class MovableObserveCamController : CamControllerBase
 
             // Obstacle avoidance runs only while the ball rests in XZ or just after a target
             // switch, so the view does not jump while the ball is moving.
-            if (ballMovement.CalcMovState(diff.magnitude) == BallMovement.MovState.IdleXZ || isObserveTargetChanged)
+            if (ballMovement.CalcMovState(diff.magnitude) == BallMovement.MovementState.Stopped || isObserveTargetChanged)
             {
                 if (avoidObstacleEnabled && CheckObstacle(transform.position, Target.transform.position))
                 {

@@ -535,7 +535,7 @@ public class NewChat : MonoBehaviour, IInitializableUI
     private void OnJoinRoom(NetworkManager.JoinRoomType joinType)
     {
         // Creating or rejoining a room starts with an empty history.
-        if (joinType == NetworkManager.JoinRoomType.CreateRoom || joinType == NetworkManager.JoinRoomType.Rejoin)
+        if (joinType == NetworkManager.JoinRoomType.Create || joinType == NetworkManager.JoinRoomType.Rejoin)
         {
             RemoveMessages();
         }
@@ -805,7 +805,7 @@ public class NewChat : MonoBehaviour, IInitializableUI
     {
         // The premium property is cast without a check, so a player without "PURCHASED_PREMIUM"
         // would throw here.
-        if ((PremiumType)player.CustomProperties["PURCHASED_PREMIUM"] == PremiumType.Default)
+        if ((PremiumType)player.CustomProperties["PURCHASED_PREMIUM"] == PremiumType.None)
         {
             return "<color=#" + ColorUtility.ToHtmlStringRGB(nonPremiumPlayerColor) + ">" + player.NickName + "</color>";
         }

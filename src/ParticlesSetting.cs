@@ -23,7 +23,7 @@ public class ParticlesSetting : MonoBehaviour
             return;
 
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
-        Input.PressParticlesSliderEvent += OnParticlesPercentChange;
+        Telranex.Input.PressParticlesSliderEvent += OnParticlesPercentChange;
         SaveManager.LoadEndEvent += UpdateParticles;
         particleSystemHelpers.Clear();
         particleSystemHelpers.AddRange(FindObjectsOfType<ParticleSystemHelper>());
@@ -35,7 +35,7 @@ public class ParticlesSetting : MonoBehaviour
     void OnDestroy()
     {
         UnityEngine.SceneManagement.SceneManager.sceneLoaded -= OnSceneLoaded;
-        Input.PressParticlesSliderEvent -= OnParticlesPercentChange;
+        Telranex.Input.PressParticlesSliderEvent -= OnParticlesPercentChange;
         SaveManager.LoadEndEvent -= UpdateParticles;
     }
 

@@ -91,7 +91,7 @@ public class PlayersPanel : MonoBehaviour, IInitializableUI {
     //--------------------------------------------------------------------
     private void PanelOffset(bool matchIsOver) {
         if (matchIsOver) {
-            if (ManagerBase<SettingsManager>.Instance.handUse == SettingsManager.HandUse.RIGHT) {
+            if (ManagerBase<SettingsManager>.Instance.handUse == InterfaceMirroringController.HandUse.RightHand) {
                 rectTransformMainPanel.localPosition = 
                     new Vector3(panelOffsetDistance, rectTransformMainPanel.localPosition.y, rectTransformMainPanel.localPosition.z);
             } else {
@@ -100,7 +100,7 @@ public class PlayersPanel : MonoBehaviour, IInitializableUI {
                     new Vector2(-1f*panelOffsetDistance, rectTransformMainPanel.localPosition.y);
             }
         } else {
-            if (ManagerBase<SettingsManager>.Instance.handUse == SettingsManager.HandUse.RIGHT) {
+            if (ManagerBase<SettingsManager>.Instance.handUse == InterfaceMirroringController.HandUse.RightHand) {
                 rectTransformMainPanel.localPosition = new Vector3(0, rectTransformMainPanel.localPosition.y, rectTransformMainPanel.localPosition.z);
             } else {
                 // Resets to x = 0. The Vector3 is narrowed to Vector2, so only x and y reach

@@ -1,5 +1,4 @@
 using Telranex;
-using Photon.Pun;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
@@ -88,7 +87,7 @@ public class PrisonTrap : MonoBehaviour
 			// Colliders are switched on every step and off only while resting at the bottom
 			// waypoint. With either value of isReversed, the top waypoint keeps them on.
 			myColliderCombiner.gameObject.SetActive(true);
-			if (curRoutePoint.type == RouteSolver.RouteSolverPointType.Waypoint && myColliderCombiner.gameObject.activeSelf)
+			if (curRoutePoint.type == RouteSolver.RouteSolverPoint.RoutePointType.Waiting && myColliderCombiner.gameObject.activeSelf)
             {
 				if (curRoutePoint.waypoint.Position == waypoints[0].position)
                 {

@@ -485,7 +485,7 @@ public class RoomWindow : Window
 
     public void SwitchVIPRoomMode()
     {
-        if ((PremiumType)PhotonNetwork.player.CustomProperties["PURCHASED_PREMIUM"] == PremiumType.none)
+        if ((PremiumType)PhotonNetwork.player.CustomProperties["PURCHASED_PREMIUM"] == PremiumType.None)
         {
             NeedPremiumWindow.Instance.Open();
             return;

@@ -92,7 +92,7 @@ public class RoomsListWindow : Window
 		else
 			MatchSetupManager.Instance.JoinFriendsLobby(onJoinLobbyResult: OnJoinLobby);
 
-		if (IAPManager.Instance.PurchasedPremium != IAPManager.PurchasedPremiumState.None)
+		if (IAPManager.Instance.PurchasedPremium != PremiumType.None)
 		{
 			onlyVIPText.SetActive(true);
 			hideVIPText.SetActive(false);

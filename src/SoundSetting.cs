@@ -27,7 +27,7 @@ public class SoundSetting : MonoBehaviour
             return;
 
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
-        Input.SetMusicSliderEvent += UpdateMusicVolume;
+        Telranex.Input.SetMusicSliderEvent += UpdateMusicVolume;
         SaveManager.LoadEndEvent += UpdateMusicVolume;
         // The active scene was loaded before this subscription, so it is handled once by hand.
         OnSceneLoaded(UnityEngine.SceneManagement.SceneManager.GetActiveScene(), UnityEngine.SceneManagement.LoadSceneMode.Single);
@@ -38,7 +38,7 @@ public class SoundSetting : MonoBehaviour
     void OnDestroy()
     {
         UnityEngine.SceneManagement.SceneManager.sceneLoaded -= OnSceneLoaded;
-        Input.SetMusicSliderEvent -= UpdateMusicVolume;
+        Telranex.Input.SetMusicSliderEvent -= UpdateMusicVolume;
         SaveManager.LoadEndEvent -= UpdateMusicVolume;
     }
 

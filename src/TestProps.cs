@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 using ExitGames.Client.Photon;
 public class TestProps : MonoBehaviour

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Photon.Pun;
 using Telranex;
 
 public class TimeScaleSetting : MonoBehaviour

@@ -198,14 +198,14 @@ public class WorkshopWindow : Window, IInitializableUI
         if (browseMode == BrowseMode.Drones)
         {
             this.MenuCamera.MoveToPos(MenuCamera.CameraPosition.DronesBrowse);
-            this.MenuBallMovement.StopMove();
+            this.MenuBallMovement.StopMove(null);
             SetupBrowsedProductUI();
             WorkshopManager.Instance.lastBrowseMode = browseMode;
         }
         else
         {
             this.MenuCamera.MoveToPos(MenuCamera.CameraPosition.Main);
-            this.MenuBallMovement.StopMove();
+            this.MenuBallMovement.StopMove(null);
         }
 
         RestoreSkin();
@@ -483,7 +483,7 @@ public class WorkshopWindow : Window, IInitializableUI
 
     private void UpdateBoostTextValues()
     {
-        bool isPremium = IAPManager.Instance.PurchasedPremium;
+        bool isPremium = IAPManager.Instance.PurchasedPremium != PremiumType.None;
 
         if (BrowsedSubProduct.GetPurchaseState(WorkshopManager.WorkshopProduct.SubProduct.PurchaseStateUsing.ForUse))
         {

@@ -2,9 +2,9 @@ using UnityEngine;
 
 namespace Telranex
 {
-    public class ConvertUtils
+    public static class ConvertUtils
     {
-        public static void ToInts(long value, out int leftPart, out int rightPart)
+        public static void ToInts(this long value, out int leftPart, out int rightPart)
         {
             leftPart = (int)(value >> 32);
             rightPart = (int)(value & uint.MaxValue);

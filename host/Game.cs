@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// The host's commands over the running game: frames, handler calls, player changes, keys, contacts and show.
+    /// </summary>
+    public static class Game
+    {
+        static Action<string> print = _ => { };
+
+        /// <summary>Registers the scenes, loads the Menu scene and runs its first frame.</summary>
+        public static void Start(Action<string> output = null, string dataPath = null)
+        {
+            print = output ?? (_ => { });
+            if (dataPath != null)
+            {
+                EngineLoop.DataPath = dataPath;
+            }
+            Scenes.Register();
+            Window.WindowOpenedEvent += _ => print("window: " + Window.CurWindow.GetType().Name);
+            EngineLoop.LoadFirstScene("Menu");
+            EngineLoop.Frame();
+        }
+
+        public static void Execute(string line)
+        {
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return;
+            }
+            string[] args = words.Skip(1).ToArray();
+            switch (words[0])
+            {
+                case "frames":
+                    EngineLoop.Frames(int.Parse(args[0], CultureInfo.InvariantCulture));
+                    break;
+                case "call":
+                    Call(args[0], args.Skip(1).ToArray());
+                    break;
+                case "set":
+                    Set(args[0], string.Join(" ", args.Skip(1)));
+                    break;
+                case "key":
+                    UnityEngine.Input.Tap(Enum.Parse<KeyCode>(args[0], true));
+                    break;
+                case "show":
+                    foreach (string shown in Show())
+                    {
+                        print(shown);
+                    }
+                    break;
+                default:
+                    throw new ArgumentException("unknown command " + words[0]);
+            }
+        }
+
+        /// <summary>Calls a public handler on the active component of a type ("Type.Method", "Type:2.Method").</summary>
+        public static object Call(string target, params string[] args)
+        {
+            int dot = target.LastIndexOf('.');
+            Component component = Find(target.Substring(0, dot));
+            string name = target.Substring(dot + 1);
+            MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length)
+                ?? throw new ArgumentException($"{component.GetType().Name} has no handler {name} with {args.Length} arguments");
+            object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+            return method.Invoke(component, values);
+        }
+
+        /// <summary>Sets what the player changes: a slider's value, an input field's text, a toggle, or a plain value.</summary>
+        public static void Set(string path, string value)
+        {
+            string[] parts = path.Split('.');
+            object current = Find(parts[0]);
+            for (int i = 1; i < parts.Length - 1; i++)
+            {
+                current = Member(current, parts[i]).get();
+            }
+            var last = Member(current, parts[^1]);
+            switch (last.get())
+            {
+                case Slider slider:
+                    slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+                    break;
+                case Toggle toggle:
+                    toggle.isOn = bool.Parse(value);
+                    break;
+                case InputField field:
+                    field.ActivateInputField();
+                    field.text = value;
+                    field.DeactivateInputField();
+                    break;
+                default:
+                    last.set(Convert(value, last.type));
+                    break;
+            }
+        }
+
+        /// <summary>The open window and the text of every active Text.</summary>
+        public static IEnumerable<string> Show()
+        {
+            yield return "window: " + (Window.CurWindow == null ? "none" : Window.CurWindow.GetType().Name);
+            foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != ""))
+            {
+                yield return $"  {Path(text.transform)}: {text.text}";
+            }
+        }
+
+        /// <summary>The active component of a type: "Type" is the first, "Type:2" the second.</summary>
+        public static Component Find(string spec)
+        {
+            string[] parts = spec.Split(':');
+            Type type = TypeByName(parts[0]);
+            int index = parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0;
+            // An active one first; a handler wired in the scene may also reach an inactive one (a closed window).
+            Component[] found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().ToArray();
+            if (found.Length == 0)
+            {
+                found = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.root).Distinct()
+                    .SelectMany(r => r.GetComponentsInChildren(type, true)).ToArray();
+            }
+            return index < found.Length ? found[index] : throw new ArgumentException($"no {spec} in the scene");
+        }
+
+        static Type TypeByName(string name) =>
+            new[] { typeof(Window).Assembly, typeof(GameObject).Assembly }
+                .SelectMany(a => a.GetTypes())
+                .FirstOrDefault(t => (t.Name == name || t.FullName == name) && typeof(Component).IsAssignableFrom(t))
+            ?? throw new ArgumentException("unknown type " + name);
+
+        static (Func<object> get, Action<object> set, Type type) Member(object target, string name)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, flags | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return (() => field.GetValue(target), v => field.SetValue(target, v), field.FieldType);
+                }
+                PropertyInfo property = t.GetProperty(name, flags | BindingFlags.DeclaredOnly);
+                if (property != null)
+                {
+                    return (() => property.GetValue(target), v => property.SetValue(target, v), property.PropertyType);
+                }
+            }
+            throw new ArgumentException($"{target.GetType().Name} has no member {name}");
+        }
+
+        static object Convert(string value, Type type)
+        {
+            if (type.IsEnum)
+            {
+                return Enum.Parse(type, value, true);
+            }
+            return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+
+        static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+    }
+}

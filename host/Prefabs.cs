@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// The project's prefabs, made once per run, with blank placeholder art. The ones the game loads by name are
+    /// registered in Resources.
+    /// </summary>
+    public static class Prefabs
+    {
+        static readonly Dictionary<string, GameObject> made = new Dictionary<string, GameObject>();
+
+        /// <summary>A prefab made once by its builder; registered in Resources under its name when asked.</summary>
+        public static GameObject Get(string name, bool ui, Action<GameObject> build, bool resource = false)
+        {
+            if (!made.TryGetValue(name, out GameObject prefab))
+            {
+                prefab = Kit.Prefab(name, ui, build);
+                made[name] = prefab;
+                if (resource)
+                {
+                    Resources.Register(name, prefab);
+                }
+            }
+            return prefab;
+        }
+
+        /// <summary>A UI prefab holding one wired component.</summary>
+        public static GameObject Ui<T>(string name) where T : Component => Get(name, true, go => Kit.On<T>(go));
+
+        public static GameObject LevelButton => Get("LevelButton", true, go =>
+        {
+            go.AddComponent<Button>();
+            Kit.On<LevelButton>(go);
+        });
+
+        public static GameObject RoomRow => Ui<RoomRow>("RoomRow");
+
+        public static GameObject PlayerRow => Ui<PlayerRow>("PlayerRow");
+
+        public static GameObject StickerButton => Get("StickerButton", true, go =>
+        {
+            go.AddComponent<Image>();
+            go.AddComponent<Button>();
+            go.AddComponent<StickerButton>();
+        });
+
+        public static GameObject ChatMessage => Ui<NewChatMessageBlock>("ChatMessage");
+
+        public static GameObject SimpleNotification => Get("SimpleNotification", true, go =>
+        {
+            go.AddComponent<CanvasGroup>();
+            Kit.On<SimpleNotificationPanel>(go);
+        });
+
+        public static GameObject DoubleNotification => Get("DoubleNotification", true, go =>
+        {
+            go.AddComponent<CanvasGroup>();
+            Kit.On<DoubleNotificationPanel>(go);
+        });
+
+        public static GameObject StarsNotification => Get("StarsNotification", true, go =>
+        {
+            go.AddComponent<CanvasGroup>();
+            Kit.On<StarsNotificationPanel>(go);
+        });
+
+        public static GameObject DropdownOption => Get("DropdownOption", true, go =>
+        {
+            go.AddComponent<Image>();
+            go.AddComponent<Button>();
+            GameObject label = Kit.Ui("Label", go.transform);
+            label.AddComponent<Text>();
+            label.AddComponent<LocalizationParamsManager>();
+            label.AddComponent<Localize>();
+        });
+
+        /// <summary>The ball: physics body, the ball's behaviours, on the "Ball" layer.</summary>
+        public static GameObject Ball => Get("Ball", false, go =>
+        {
+            go.layer = LayerMask.NameToLayer("Ball");
+            go.AddComponent<SphereCollider>().radius = 0.5f;
+            Rigidbody body = go.AddComponent<Rigidbody>();
+            body.useGravity = false;
+            body.drag = 1f;
+        });
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+
+namespace Host
+{
+    /// <summary>
+    /// Plays the Unity player's part: builds the Menu scene, runs frames and takes the player's input from standard
+    /// input, one command a line (see README).
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Game.Start(Console.WriteLine);
+            string line;
+            while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null)
+            {
+                try
+                {
+                    Game.Execute(line);
+                }
+                catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is FormatException ||
+                                          e is System.Reflection.TargetInvocationException)
+                {
+                    Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+                }
+            }
+            EngineLoop.Quit();
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        /// <summary>The plain level layout used for every level of the data: start hole, a checkpoint hole, the finish hole,
+        /// the ball spawner, the camera rig and the level's restarter.</summary>
+        static void BuildLevel(Database.LevelData level)
+        {
+            var containers = Object.FindObjectOfType<SceneNamesContainer>();
+            Kit.Obj("GameStarterFromLevel").AddComponent<GameStarterFromLevel>();
+            Kit.Set(Kit.Obj("LevelRestarter").AddComponent<LevelRestarter>(), "levelInfoContainer", containers);
+            BallSpawner spawner = Kit.Obj("BallSpawner").AddComponent<BallSpawner>();
+            Kit.Set(spawner, "ballPrefab", LevelBall);
+            Kit.Set(spawner, "ballAimPrefab", Prefabs.Get("BallAim", false, go => Kit.Obj("Arrow", go.transform).AddComponent<MeshRenderer>()));
+            Kit.Set(spawner, "ballAimMaterial", Kit.Material("BallAim"));
+            Hole("StartHole", 0, new Vector3(0f, 0f, 0f), false, false);
+            Hole("CheckpointHole", 1, new Vector3(0f, 0f, 10f), true, false);
+            Hole("FinishHole", 2, new Vector3(0f, 0f, 20f), true, true);
+            GameObject spawn = Kit.Obj("BallSpawnPos");
+            spawn.tag = "BallSpawnPos";
+            CameraRig();
+            GameObject music = Kit.Obj("Music");
+            music.tag = "Music";
+            music.AddComponent<AudioSource>().clip = Kit.Clip("levelMusic", 90f);
+            Kit.Set(music.AddComponent<MusicController>(), "syncMusic", true);
+        }
+
+        /// <summary>A golf hole: its trigger, flags, ball spot, platform, animator (with the animation events the hole's
+        /// code waits for) and sound.</summary>
+        static GolfHole Hole(string name, int id, Vector3 position, bool checkpoint, bool finish)
+        {
+            GameObject go = Kit.Obj(name);
+            go.transform.position = position;
+            SphereCollider trigger = go.AddComponent<SphereCollider>();
+            trigger.isTrigger = true;
+            trigger.radius = 0.5f;
+            Animator animator = go.AddComponent<Animator>();
+            animator.AddState("Idle", 0f);
+            animator.AddState("InitCP", 0f, "InitCP", "");
+            animator.AddState("SaveCP", 1f, "SaveCP", "InitCP");
+            animator.AddEvent("SaveCP", 1f, "SaveControlPointEnd");
+            animator.AddState("UseCP", 1f, "UseCP", "InitCP");
+            animator.AddEvent("UseCP", 1f, "UseControlPointEnd");
+            animator.AddState("CloseCP", 0.5f, "CloseCP", "InitCP");
+            animator.AddState("CloseCPInstant", 0f, "CloseCPInstant", "");
+            animator.AddState("Finish", 1f, "Finish", "");
+            animator.AddEvent("Finish", 1f, "FinishEnd");
+            GameObject cpFlag = Kit.Obj("CPFlag", go.transform, checkpoint);
+            GameObject finishFlag = Kit.Obj("FinishFlag", cpFlag.transform, finish);
+            GameObject ballPos = Kit.Obj("BallPos", go.transform);
+            ballPos.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+            Kit.Obj("Platform", go.transform).AddComponent<MeshRenderer>();
+            GolfHole hole = Kit.On<GolfHole>(go);
+            Kit.Set(hole, "holeId", id);
+            Kit.Set(hole, "animator", animator);
+            Kit.Set(hole, "cpFlagGO", cpFlag);
+            Kit.Set(hole, "finishFlagGO", finishFlag);
+            Kit.Set(hole, "ballPos", ballPos);
+            Kit.Set(hole, "audioSource", go.AddComponent<AudioSource>());
+            return hole;
+        }
+
+        /// <summary>The ball of a level: the ball prefab with its behaviours.</summary>
+        public static GameObject LevelBall => Prefabs.Get("LevelBall", false, go =>
+        {
+            go.layer = LayerMask.NameToLayer("Ball");
+            go.AddComponent<SphereCollider>().radius = 0.5f;
+            Rigidbody body = go.AddComponent<Rigidbody>();
+            body.useGravity = false;
+            body.drag = 1f;
+            Kit.Set(go.AddComponent<BallMovement>(), "myRigidbody", body);
+            go.AddComponent<BallAimer>();
+            go.AddComponent<BallHoleBeh>();
+            go.AddComponent<BallCamController>();
+            BallReseter reseter = go.AddComponent<BallReseter>();
+            Kit.Set(reseter, "resetPositionPrefab", Prefabs.Get("ResetPosition", false, p =>
+            {
+                p.layer = LayerMask.NameToLayer("PrevPosition");
+                p.AddComponent<SphereCollider>().isTrigger = true;
+                p.AddComponent<BallResetPosition>();
+            }));
+            go.AddComponent<BallLaserBeh>();
+            Kit.On<BallPhysicMatChanger>(go);
+            go.AddComponent<BallPlatformBeh>();
+            go.AddComponent<BallUnsafeZoneBeh>();
+            BallSkinner skinner = go.AddComponent<BallSkinner>();
+            Kit.Set(skinner, "ballShadowPrefab", Skins.Shadow);
+            Kit.Set(skinner, "ballEffectsPrefab", Skins.Effects);
+            Skins.Sound.GetType();
+        });
+
+        /// <summary>The level's camera: the camera prefabs by level type and the camera controllers.</summary>
+        static void CameraRig()
+        {
+            GameObject camera = Prefabs.Get("BallCamera", false, go =>
+            {
+                go.tag = "MainCamera";
+                go.AddComponent<Camera>();
+                go.AddComponent<AudioListener>();
+                Kit.Obj("Countdown", go.transform).AddComponent<AudioSource>();
+                go.AddComponent<DirCamera>();
+                go.AddComponent<TrackingCamera>();
+                Kit.On<CameraSettingsHelper>(go);
+            });
+            BallCameraSpawner spawner = Kit.Obj("BallCameraSpawner").AddComponent<BallCameraSpawner>();
+            Kit.Set(spawner, "IceBallCamera", camera);
+            Kit.Set(spawner, "NatureBallCamera", camera);
+            Kit.Set(spawner, "SandBallCamera", camera);
+            GameObject controllers = Kit.Obj("CamControllers");
+            controllers.AddComponent<DirCamController>();
+            Kit.On<TrackingCamController>(controllers);
+            controllers.AddComponent<IdleObserveCamController>();
+            Kit.Set(controllers.AddComponent<MovableObserveCamController>(), "ballPrefab", LevelBall);
+        }
+    }
+}

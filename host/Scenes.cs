@@ -1,0 +1,37 @@
+using UnityEngine;
+
+namespace Host
+{
+    /// <summary>
+    /// The scenes as the Unity scene files would hold them: the Menu scene and the level scenes.
+    /// </summary>
+    public static partial class Scenes
+    {
+        public static void Register()
+        {
+            Layers();
+            EngineLoop.RegisterScene("Menu", _ => BuildMenu());
+            foreach (Database.LevelData level in Database.LevelsData)
+            {
+                EngineLoop.RegisterScene(level.sceneName, _ => BuildLevel(level));
+            }
+        }
+
+        /// <summary>The project's user layers (its tag and layer settings).</summary>
+        static void Layers()
+        {
+            string[] names = { "Ball", "BallNotTriggerable", "Trigger", "PrevPosition", "PrisonTrap", "Collider", "Aim" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                LayerMask.Define(8 + i, names[i]);
+            }
+        }
+
+        static void BuildMenu()
+        {
+            BuildManagers();
+            BuildMenuWorld();
+            BuildUi();
+        }
+    }
+}

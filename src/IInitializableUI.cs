@@ -1,0 +1,7 @@
+/// <summary>
+/// UI parts that UIInitializer sets up once at start, inactive ones included.
+/// </summary>
+public interface IInitializableUI
+{
+    void OnInitializeUI();
+}

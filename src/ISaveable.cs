@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the managers whose [Save] fields SaveManager keeps.
+/// </summary>
+public interface ISaveable
+{
+}

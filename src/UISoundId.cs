@@ -1,0 +1,7 @@
+/// <summary>
+/// The UI sounds a button can play.
+/// </summary>
+public enum UISoundId
+{
+    Click
+}

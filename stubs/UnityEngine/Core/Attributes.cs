@@ -1,0 +1,94 @@
+// Stand-in for the UnityEngine attributes the scripts use; only RequireComponent and DefaultExecutionOrder change behaviour.
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute
+    {
+    }
+
+    public sealed class HideInInspector : Attribute
+    {
+    }
+
+    public abstract class PropertyAttribute : Attribute
+    {
+    }
+
+    public sealed class HeaderAttribute : PropertyAttribute
+    {
+        public HeaderAttribute(string header)
+        {
+        }
+    }
+
+    public sealed class TooltipAttribute : PropertyAttribute
+    {
+        public TooltipAttribute(string tooltip)
+        {
+        }
+    }
+
+    public sealed class RangeAttribute : PropertyAttribute
+    {
+        public RangeAttribute(float min, float max)
+        {
+        }
+    }
+
+    public sealed class SpaceAttribute : PropertyAttribute
+    {
+        public SpaceAttribute(float height = 8f)
+        {
+        }
+    }
+
+    public sealed class TextAreaAttribute : PropertyAttribute
+    {
+        public TextAreaAttribute(int minLines = 3, int maxLines = 3)
+        {
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public readonly Type m_Type0;
+        public readonly Type m_Type1;
+        public readonly Type m_Type2;
+
+        public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) => m_Type1 = requiredComponent2;
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
+            : this(requiredComponent, requiredComponent2) => m_Type2 = requiredComponent3;
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DefaultExecutionOrder : Attribute
+    {
+        public DefaultExecutionOrder(int order) => this.order = order;
+
+        public int order { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DisallowMultipleComponent : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ExecuteInEditMode : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ContextMenu : Attribute
+    {
+        public ContextMenu(string itemName)
+        {
+        }
+    }
+}
