@@ -51,6 +51,9 @@ namespace Host
                 case "key":
                     UnityEngine.Input.Tap(Enum.Parse<KeyCode>(args[0], true));
                     break;
+                case "touch":
+                    Touch(args[0], args[1], args.Length > 2 ? Enum.Parse<ContactPhase>(args[2], true) : ContactPhase.Enter);
+                    break;
                 case "show":
                     foreach (string shown in Show())
                     {
@@ -103,6 +106,13 @@ namespace Host
                     break;
             }
         }
+
+        /// <summary>The engine reports a contact between the colliders of two objects (enter, stay or exit).</summary>
+        public static void Touch(string a, string b, ContactPhase phase = ContactPhase.Enter) =>
+            Physics.ReportContact(ColliderOf(Find(a)), ColliderOf(Find(b)), phase);
+
+        static Collider ColliderOf(Component c) =>
+            c as Collider ?? c.GetComponent<Collider>() ?? c.GetComponentInChildren<Collider>() ?? throw new ArgumentException(c.name + " has no collider");
 
         /// <summary>The open window and the text of every active Text.</summary>
         public static IEnumerable<string> Show()
