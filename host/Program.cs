@@ -23,6 +23,7 @@ namespace Host
                                           e is System.Reflection.TargetInvocationException)
                 {
                     Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+                    Console.Error.WriteLine(e.InnerException ?? e);
                 }
             }
             EngineLoop.Quit();

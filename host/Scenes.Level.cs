@@ -9,6 +9,7 @@ namespace Host
         static void BuildLevel(Database.LevelData level)
         {
             var containers = Object.FindObjectOfType<SceneNamesContainer>();
+            CameraRig();
             Kit.Obj("GameStarterFromLevel").AddComponent<GameStarterFromLevel>();
             Kit.Set(Kit.Obj("LevelRestarter").AddComponent<LevelRestarter>(), "levelInfoContainer", containers);
             BallSpawner spawner = Kit.Obj("BallSpawner").AddComponent<BallSpawner>();
@@ -20,7 +21,6 @@ namespace Host
             Hole("FinishHole", 2, new Vector3(0f, 0f, 20f), true, true);
             GameObject spawn = Kit.Obj("BallSpawnPos");
             spawn.tag = "BallSpawnPos";
-            CameraRig();
             GameObject music = Kit.Obj("Music");
             music.tag = "Music";
             music.AddComponent<AudioSource>().clip = Kit.Clip("levelMusic", 90f);
@@ -83,6 +83,9 @@ namespace Host
             }));
             go.AddComponent<BallLaserBeh>();
             Kit.On<BallPhysicMatChanger>(go);
+            GameObject platformDetector = Kit.Obj("PlatformDetector", go.transform);
+            platformDetector.AddComponent<SphereCollider>().isTrigger = true;
+            platformDetector.AddComponent<TriggerEvents>();
             go.AddComponent<BallPlatformBeh>();
             go.AddComponent<BallUnsafeZoneBeh>();
             BallSkinner skinner = go.AddComponent<BallSkinner>();
@@ -99,7 +102,7 @@ namespace Host
                 go.tag = "MainCamera";
                 go.AddComponent<Camera>();
                 go.AddComponent<AudioListener>();
-                Kit.Obj("Countdown", go.transform).AddComponent<AudioSource>();
+                go.AddComponent<AudioSource>();
                 go.AddComponent<DirCamera>();
                 go.AddComponent<TrackingCamera>();
                 Kit.On<CameraSettingsHelper>(go);

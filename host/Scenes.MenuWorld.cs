@@ -29,7 +29,7 @@ namespace Host
             camGo.tag = "MainCamera";
             camGo.AddComponent<Camera>();
             camGo.AddComponent<AudioListener>();
-            Kit.Obj("Countdown", camGo.transform).AddComponent<AudioSource>();
+            camGo.AddComponent<AudioSource>();
             GameObject camPosMenu = Kit.Obj("CamPosMenu", world.transform);
             camPosMenu.transform.position = new Vector3(0f, 2f, -6f);
             GameObject camPosSkin = Kit.Obj("CamPosSkin", world.transform);

@@ -42,6 +42,7 @@ public class BallSpawner : MonoBehaviour, IRestartable
 
 	private void Start()
 	{
+		StartCoroutine(Spawn());
 	}
 
 	private void OnDestroy()

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        /// <summary>The workshop, the premium windows and the charging banner.</summary>
+        static void BuildShop(Transform ui, GetPremiumButton getPremium)
+        {
+            Kit.Add<WorkshopWindow>(ui, active: false);
+            Kit.Add<PremiumWindow>(ui, active: false);
+            Kit.Set(Kit.Add<NeedPremiumWindow>(ui, active: false), "premiumButton", getPremium);
+            Kit.Add<BannerWindow>(ui, active: false);
+        }
+    }
+}
