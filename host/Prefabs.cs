@@ -49,7 +49,28 @@ namespace Host
             go.AddComponent<StickerButton>();
         });
 
-        public static GameObject ChatMessage => Ui<NewChatMessageBlock>("ChatMessage");
+        /// <summary>The name label over another player's ball, one prefab per premium tier: its first child holds the graphics.</summary>
+        public static GameObject PlayerNickname(PremiumType premium) => Get("PlayerNickname" + premium, true, go =>
+        {
+            GameObject graphic = Kit.Ui("Graphic", go.transform);
+            graphic.AddComponent<Image>();
+            Kit.Ui("Nick", graphic.transform).AddComponent<Text>();
+            go.AddComponent<PlayerNicknamePanel>();
+        });
+
+        /// <summary>A chat message: one text for a player's words or, localized, a system message; an image for a sticker.</summary>
+        public static GameObject ChatMessage => Get("ChatMessage", true, go =>
+        {
+            NewChatMessageBlock block = go.AddComponent<NewChatMessageBlock>();
+            block.rectTransform = (RectTransform)go.transform;
+            block.canvasGroup = go.AddComponent<CanvasGroup>();
+            block.layoutElement = go.AddComponent<LayoutElement>();
+            GameObject message = Kit.Ui("Message", go.transform);
+            block.message = message.AddComponent<Text>();
+            block.paramsManager = message.AddComponent<LocalizationParamsManager>();
+            block.chatMessageLocalize = message.AddComponent<Localize>();
+            block.sticker = Kit.Ui("Sticker", go.transform).AddComponent<Image>();
+        });
 
         public static GameObject SimpleNotification => Get("SimpleNotification", true, go =>
         {

@@ -16,9 +16,19 @@ namespace Host
             RoomWindow room = Kit.Add<RoomWindow>(ui, active: false);
             Kit.Set(room, "playerRowPrefab", Prefabs.PlayerRow);
             Kit.Set(room, "levelInfoContainer", Object.FindObjectOfType<SceneNamesContainer>());
-            Chat(Kit.Add<NewChat>(room.transform), coroutines, false);
+            Chat(ChatView(Kit.Add<NewChat>(ui, "RoomChat")), coroutines, false);
 
             return (rooms, room);
+        }
+
+        /// <summary>The chat's scroll view with its scrollbar, and its stickers. Both chats (room and in-game) are panels of
+        /// the UI root, live together while online: each shows the messages of its state.</summary>
+        static NewChat ChatView(NewChat chat)
+        {
+            ScrollRect scroll = chat.GetComponentInChildren<ScrollRect>(true);
+            scroll.verticalScrollbar = Kit.Add<Scrollbar>(scroll.transform);
+            Kit.Set(chat, "stickers", new System.Collections.Generic.List<Sprite> { Kit.Sprite("sticker0"), Kit.Sprite("sticker1"), Kit.Sprite("sticker2") });
+            return chat;
         }
     }
 }

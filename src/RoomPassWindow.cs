@@ -76,8 +76,6 @@ public class RoomPassWindow : Window
         {
             if(EndCallback != null)
                 EndCallback(true);
-
-            EndCallback = null;
         }
         //если пароль неверный - окна не закрылись, вследствии чего игрок может обратно ввести нужный пароль
         else

@@ -291,7 +291,7 @@ public class RoomWindow : Window
             return;
         }
 
-        roomOwnerText.text = PhotonPlayer.Find(PhotonNetwork.room.MasterClientId).ToString();
+        roomOwnerText.text = PhotonPlayer.Find(PhotonNetwork.room.MasterClientId)?.NickName;
 
         MatchSetupManager.GameMode roomGameMode = NetworkManager.Instance.GetCustomProperty<MatchSetupManager.GameMode>(PhotonNetwork.room, "GAME_MODE");
 

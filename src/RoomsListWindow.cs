@@ -72,6 +72,7 @@ public class RoomsListWindow : Window
 
 	void OnReceiveRoomListUpdate()
 	{
+		UpdateRoomsList();
 	}
 
 	void OnMasterSwitched(PhotonPlayer masterClient)
@@ -254,9 +255,9 @@ public class RoomsListWindow : Window
 				return true;
 
 			return 
-				(((NetworkManager.Instance.GetCustomProperty<MatchSetupManager.GameMode>(roomInfo, "GAME_MODE") & MatchSetupManager.GameMode.CampaignMask) != 0) && levelData.levelNumber >= playerLevelForCampaign)
+				(((NetworkManager.Instance.GetCustomProperty<MatchSetupManager.GameMode>(roomInfo, "GAME_MODE") & MatchSetupManager.GameMode.CampaignMask) != 0) && levelData.levelNumber > playerLevelForCampaign)
 				||
-				(levelData.levelNumber > playerLevelForAreena);
+				(((NetworkManager.Instance.GetCustomProperty<MatchSetupManager.GameMode>(roomInfo, "GAME_MODE") & MatchSetupManager.GameMode.ArenaMask) != 0) && levelData.levelNumber > playerLevelForAreena);
 		});
 
 		if (vipFilter)
@@ -313,6 +314,7 @@ public class RoomsListWindow : Window
 					{ "CUR_MATCH_NUMBER", 0 },
 					{ "GUEST_FILTER", MatchSetupManager.Instance.FriendsGuestFilterOption},
 					{ "C1", GameConfigManager.Instance.GameConnectVersion},
+					{ "NEED_LEVEL_SYNC", true },
                 } };
 				List<string> list = new List<string>(3)
 				{

@@ -66,6 +66,7 @@ public static class PhotonCloud
     public sealed class CloudRoom(CloudRegionCode region, string name, TypedLobby lobby)
     {
         internal readonly List<Member> members = new List<Member>();
+        internal readonly List<SentRpc> rpcs = new List<SentRpc>();
         internal int nextActorId = 1;
         internal float emptySince = -1f;
         internal bool cleanupCacheOnLeave;
@@ -83,6 +84,9 @@ public static class PhotonCloud
         public int MasterClientId { get; internal set; }
         public bool IsRemoved { get; internal set; }
         public IReadOnlyList<Member> Members => members;
+
+        /// <summary>Stand-in only: the RPCs the room's clients sent through the server, oldest first, as the other clients got them.</summary>
+        public IReadOnlyList<SentRpc> Rpcs => rpcs;
 
         internal RoomOptions Options() => new RoomOptions
         {
@@ -111,6 +115,9 @@ public static class PhotonCloud
             return true;
         }
     }
+
+    /// <summary>Stand-in only: an RPC as the server passed it on: the sender's actor ID, the view, the method and its parameters.</summary>
+    public sealed record SentRpc(int SenderId, int ViewId, string Method, PhotonTargets Target, object[] Parameters);
 
     /// <summary>Stand-in only: a client in a cloud room; for another client, the calls a test makes to act as that device.</summary>
     public sealed class Member(CloudRoom room, int actorId, string nickName, string userId, bool isThisClient)
@@ -166,6 +173,10 @@ public static class PhotonCloud
         {
             bool toThisClient = target != PhotonTargets.MasterClient ||
                 Room.members.Any(m => m.IsThisClient && !m.IsInactive && m.ActorId == Room.MasterClientId);
+            if (Acting())
+            {
+                Room.rpcs.Add(new SentRpc(ActorId, viewId, methodName, target, parameters ?? new object[0]));
+            }
             if (Acting() && toThisClient)
             {
                 Notify(Room, () => PhotonNetwork.OnRemoteRpc(Room, ActorId, viewId, methodName, parameters ?? new object[0]));

@@ -84,6 +84,10 @@ public class PhotonView : MonoBehaviour
         parameters ??= new object[0];
         var info = new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, this);
         bool viaServer = target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer;
+        if (!(target == PhotonTargets.MasterClient && PhotonNetwork.isMasterClient))
+        {
+            PhotonNetwork.room.cloud?.rpcs.Add(new PhotonCloud.SentRpc(PhotonNetwork.player.ID, viewID, methodName, target, parameters));
+        }
         if (target == PhotonTargets.Others || target == PhotonTargets.MasterClient && !PhotonNetwork.isMasterClient)
         {
             return;

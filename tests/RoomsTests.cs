@@ -1,0 +1,268 @@
+using System.Collections.Generic;
+using System.Linq;
+using ExitGames.Client.Photon;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Mode = MatchSetupManager.GameMode;
+
+namespace Tests
+{
+    /// <summary>The friends lobby's steps, with the other clients played through the Photon stand-in's PhotonCloud.</summary>
+    public static class Friends
+    {
+        static readonly string[] listed = { "GAME_MODE", "ROOM_NAME", "ROOM_ID", "GAME_STARTED", "ROOM_PASS", "GUEST_FILTER", "C0", "C1", "VIP_ROOM" };
+
+        public static int Version => GameConfigManager.Instance.GameConnectVersion;
+
+        /// <summary>What a client publishes in a room (coins, levels, premium, role, stars).</summary>
+        public static Hashtable Client(int coins = 500, int level = 3) => new Hashtable
+        {
+            { "COINS", coins }, { "MAX_ALLOWED_LEVEL", level }, { "MAX_ALLOWED_LEVEL_ARENA", level },
+            { "PURCHASED_PREMIUM", PremiumType.None }, { "IS_PLAYER", true }, { "STARS", 4 }
+        };
+
+        /// <summary>From the menu, with a nickname typed, to the friends rooms list in the lobby.</summary>
+        public static void OpenList(string nick = "Alice", bool start = true)
+        {
+            if (start)
+            {
+                Game.Start();
+            }
+            Game.Set("NicknamePanel.inputField", nick);
+            Game.Call("NicknamePanel.OnInputEnd");
+            Game.Call("MenuWindow.PressPlayingWithFriends");
+            Steps.FramesUntil(() => PhotonNetwork.insideLobby && RoomsListWindow.Instance.IsOpened);
+        }
+
+        /// <summary>Bob's friends room, as his RoomsListWindow.CreateRoom makes it, with other properties and options ("max",
+        /// "ttl"); the name is also its Photon name.</summary>
+        public static PhotonCloud.Member Room(string name, params (string key, object value)[] extra)
+        {
+            var props = new Hashtable
+            {
+                { "GAME_MODE", Mode.FriendsCampaign }, { "ROOM_NAME", name }, { "ROOM_ID", 1000 + name.Length }, { "LEVEL_DROPDOWN_OPTION", "Level1" },
+                { "NUMBER_OF_MATCHES", 5 }, { "CUR_MATCH_NUMBER", 0 }, { "GUEST_FILTER", 1 }, { "C1", Version }, { "NEED_LEVEL_SYNC", true }
+            };
+            foreach ((string key, object value) in extra)
+            {
+                props[key] = value;
+            }
+            var options = new RoomOptions { MaxPlayers = (byte)(int)(props["max"] ?? 8), PlayerTtl = (int)(props["ttl"] ?? 0), CustomRoomProperties = props, CustomRoomPropertiesForLobby = listed };
+            props.Remove("max");
+            props.Remove("ttl");
+            PhotonCloud.Member bob = PhotonCloud.CreateRoom(name, options, new TypedLobby("Friends", LobbyType.SqlLobby), "Bob");
+            bob.SetCustomProperties(Client());
+            return bob;
+        }
+
+        /// <summary>The player creates a room from the list, until its screen is open.</summary>
+        public static void CreateRoom(string name = "Golf", string pass = "")
+        {
+            Game.Set("RoomsListWindow.roomNameInputField", name);
+            Game.Set("RoomsListWindow.roomPassInputField", pass);
+            Game.Call("RoomsListWindow.CreateRoom");
+            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened && PhotonNetwork.inRoom);
+            EngineLoop.Frames(2);
+        }
+
+        /// <summary>The player creates a room and Bob joins it, until both rows are shown.</summary>
+        public static PhotonCloud.Member RoomWithBob(int bobCoins = 500)
+        {
+            OpenList();
+            CreateRoom();
+            PhotonCloud.Member bob = PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Bob", Client(bobCoins));
+            Steps.FramesUntil(() => Rows<PlayerRow>().Count == 2);
+            return bob;
+        }
+
+        /// <summary>The text shown at the end of that path (see Game.Show).</summary>
+        public static string Shown(string path) => Game.Show().First(l => l.EndsWith(path + ": ") || l.Contains(path + ": ")).Split(path + ": ")[1];
+
+        public static List<T> Rows<T>() where T : Component => Object.FindObjectsOfType<T>().ToList();
+
+        /// <summary>The text a row or panel shows in its child of that name.</summary>
+        public static string TextOf(Component c, string child) => c.GetComponentsInChildren<Text>().First(t => t.name == child).text;
+
+        public static List<string> RoomNames() => Rows<RoomRow>().Select(r => TextOf(r, "roomNameText")).OrderBy(n => n).ToList();
+
+        public static RoomRow Row(string name) => Rows<RoomRow>().First(r => TextOf(r, "roomNameText") == name);
+
+        /// <summary>The messages the chat shows (its room or in-game panel).</summary>
+        public static List<string> Chat(bool inGame) => Object.FindObjectsOfType<NewChat>().First(c => c.IsInGameChat == inGame)
+            .GetComponentsInChildren<NewChatMessageBlock>().Select(b => b.sticker.gameObject.activeSelf ? "sticker " + b.sticker.sprite.name : b.message.text).ToList();
+
+        /// <summary>What the other clients got: the chat system messages' terms sent through the server.</summary>
+        public static List<string> SentTerms(PhotonCloud.CloudRoom room) => room.Rpcs.Where(r => r.Method == "ReceiveChatSystemMessage")
+            .Select(r => ((Dictionary<string, string>)r.Parameters[0])["t"]).ToList();
+    }
+
+    /// <summary>Issue "Multiplayer rooms, chat and matches with friends": the rooms list, creating and entering rooms.</summary>
+    public class RoomsTests
+    {
+        [Fact]
+        public void Rooms_list_shows_the_rooms_of_other_clients_through_its_filters() => Sandbox.Run(() =>
+        {
+            Friends.OpenList();
+            Friends.Room("Open");
+            Friends.Room("Full", ("max", 1));
+            Friends.Room("Locked", ("ROOM_PASS", "pw"));
+            Friends.Room("Vip", ("VIP_ROOM", true));
+            Friends.Room("Arena", ("GAME_MODE", Mode.FriendsArena));
+            Friends.Room("Old", ("C1", Friends.Version - 1));
+            Friends.Room("Pros", ("GUEST_FILTER", 5));
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 5, 300);
+
+            Assert.Equal(new[] { "Arena", "Full", "Locked", "Open", "Vip" }, Friends.RoomNames());
+            Assert.Equal("1/1", Friends.TextOf(Friends.Row("Full"), "playersCountText"));
+            Assert.True(Friends.Row("Locked").transform.Find("keyImg").gameObject.activeSelf);
+            Game.Call("RoomsListWindow.PressHideFilledRoomsToggle");
+            Game.Call("RoomsListWindow.PressHidePassedRoomsToggle");
+            Game.Call("RoomsListWindow.SwitchVIPRoomFilter");
+            Assert.Equal(new[] { "Arena", "Open" }, Friends.RoomNames());
+            Game.Call("RoomsListWindow.ChangeGameModeFilter");
+            Game.Call("DropdownWindow.SelectOption", "2");
+            EngineLoop.Frames(130);
+            Assert.Equal(new[] { "Arena" }, Friends.RoomNames());
+            Game.Call("RoomsListWindow.ChangeGameModeFilter");
+            Game.Call("DropdownWindow.SelectOption", "0");
+            Game.Set("RoomsListWindow.roomSearchInputField", "ope");
+            Game.Call("RoomsListWindow.SwitchSearching", "true");
+            Assert.Equal(new[] { "Open" }, Friends.RoomNames());
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
+        public void A_room_of_a_newer_version_offers_the_update() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Friends.Room("New", ("C1", Friends.Version + 1));
+            Friends.OpenList(start: false);
+            Steps.FramesUntil(() => UpdateWindow.Instance.IsOpened, 300);
+
+            Game.Call("UpdateWindow.OpenPrevWindow");
+            EngineLoop.Frames(130);
+            Assert.True(RoomsListWindow.Instance.IsOpened);
+            Assert.Empty(Friends.RoomNames());
+        });
+
+        [Fact]
+        public void A_new_room_is_listed_as_the_lobby_update_arrives() => Sandbox.Run(() =>
+        {
+            Friends.OpenList();
+            Friends.Room("First");
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
+            Friends.Room("Second");
+
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 2, 10);
+        });
+
+        [Fact]
+        public void Started_rooms_are_hidden_only_above_the_level_the_player_may_play_in_their_mode() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            // Levels 1 and 2 passed: campaign rooms up to level 3, arena rooms up to level 2.
+            foreach (int level in new[] { 1, 2 })
+            {
+                var passed = new GameProgressManager.LevelPassState("Level" + level, level);
+                passed.levelPassedByStars[0] = 1;
+                ManagerBase<GameProgressManager>.Instance.levelsPassState.Add(passed);
+            }
+            Friends.Room("Campaign3", ("GAME_STARTED", true), ("C0", "Level3"));
+            Friends.Room("Campaign4", ("GAME_STARTED", true), ("C0", "Level4"));
+            Friends.Room("Arena2", ("GAME_STARTED", true), ("C0", "Level2"), ("GAME_MODE", Mode.FriendsArena));
+            Friends.Room("Arena3", ("GAME_STARTED", true), ("C0", "Level3"), ("GAME_MODE", Mode.FriendsArena));
+            Game.Call("MenuWindow.PressPlayingWithFriends");
+            EngineLoop.Frames(300);
+
+            Assert.Equal(new[] { "Arena2", "Campaign3" }, Friends.RoomNames());
+        });
+
+        [Fact]
+        public void Creating_a_room_opens_it_with_its_name_password_and_max_players() => Sandbox.Run(() =>
+        {
+            Friends.OpenList();
+
+            Friends.CreateRoom("Golf", "pw");
+
+            PhotonCloud.CloudRoom room = PhotonCloud.FindRoom(PhotonNetwork.room.Name);
+            string name = (string)room.CustomProperties["ROOM_NAME"];
+            Assert.Matches(@"^Golf \(ID \d{4}\)$", name);
+            Assert.Equal("pw", room.CustomProperties["ROOM_PASS"]);
+            Assert.Equal((byte)8, room.MaxPlayers);
+            Assert.Equal("Friends", room.Lobby.Name);
+            Assert.Equal(true, room.CustomProperties["NEED_LEVEL_SYNC"]);
+            Assert.Equal(name, Friends.Shown("RoomWindow/roomNameInputField/Text"));
+            Assert.Equal("Alice", Friends.Shown("RoomWindow/roomOwnerText"));
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
+        public void A_locked_room_asks_for_its_password_and_a_retry_after_a_failed_join_works() => Sandbox.Run(() =>
+        {
+            Friends.OpenList();
+            PhotonCloud.Member bob = Friends.Room("Locked", ("max", 2), ("ROOM_PASS", "pw"));
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
+
+            Game.Call("RoomRow.EnterRoom");
+            Assert.True(RoomPassWindow.Instance.IsOpened);
+            Game.Set("RoomPassWindow.passInputField", "nope");
+            Game.Call("RoomPassWindow.TryEnterRoom");
+            Assert.True(RoomPassWindow.Instance.IsOpened);
+            // The last seat goes to someone else before the player gets in: the join fails and the prompt is back.
+            PhotonCloud.JoinRoom("Locked", "Carol");
+            Game.Set("RoomPassWindow.passInputField", "pw");
+            Game.Call("RoomPassWindow.TryEnterRoom");
+            Steps.FramesUntil(() => RoomPassWindow.Instance.IsOpened && NetworkManager.Instance.Operation == 0);
+            Assert.False(PhotonNetwork.inRoom);
+            bob.Room.Members.Last().Leave();
+            EngineLoop.Frames(3);
+            Game.Set("RoomPassWindow.passInputField", "pw");
+            Game.Call("RoomPassWindow.TryEnterRoom");
+
+            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened);
+            Assert.Equal("Locked", PhotonNetwork.room.Name);
+        });
+
+        [Fact]
+        public void A_vip_room_needs_premium() => Sandbox.Run(() =>
+        {
+            Friends.OpenList();
+            Friends.Room("Vip", ("VIP_ROOM", true));
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
+
+            Game.Call("RoomRow.EnterRoom");
+            Assert.True(NeedPremiumWindow.Instance.IsOpened);
+            ManagerBase<IAPManager>.Instance.PurchasedPremium = PremiumType.Standart;
+            RoomsListWindow.Instance.Open();
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
+            Game.Call("RoomRow.EnterRoom");
+
+            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened && PhotonNetwork.inRoom);
+        });
+
+        [Fact]
+        public void Entering_a_room_that_keeps_the_player_rejoins_it() => Sandbox.Run(() =>
+        {
+            Friends.OpenList();
+            PhotonCloud.Member bob = Friends.Room("Kept", ("ttl", 60000));
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
+            Game.Call("RoomRow.EnterRoom");
+            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened && PhotonNetwork.inRoom);
+            int actor = PhotonNetwork.player.ID;
+            // The room keeps a dropped player for a minute; the device goes offline, the player comes back through the list.
+            NetworkManager.Instance.Disconnect(null);
+            Steps.FramesUntil(() => !PhotonNetwork.connected);
+            Assert.True(bob.Room.Members.Single(m => m.IsThisClient).IsInactive);
+
+            Game.Call("RoomWindow.BackToRoomsList");
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
+            Game.Call("RoomRow.EnterRoom");
+
+            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened && PhotonNetwork.inRoom);
+            Assert.Equal(actor, PhotonNetwork.player.ID);
+            Assert.Equal(2, bob.Room.Members.Count);
+        });
+    }
+}
