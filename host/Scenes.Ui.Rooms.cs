@@ -21,13 +21,15 @@ namespace Host
             return (rooms, room);
         }
 
+        static readonly Sprite[] stickers = { Kit.Sprite("sticker0"), Kit.Sprite("sticker1"), Kit.Sprite("sticker2") };
+
         /// <summary>The chat's scroll view with its scrollbar, and its stickers. Both chats (room and in-game) are panels of
         /// the UI root, live together while online: each shows the messages of its state.</summary>
         static NewChat ChatView(NewChat chat)
         {
             ScrollRect scroll = chat.GetComponentInChildren<ScrollRect>(true);
             scroll.verticalScrollbar = Kit.Add<Scrollbar>(scroll.transform);
-            Kit.Set(chat, "stickers", new System.Collections.Generic.List<Sprite> { Kit.Sprite("sticker0"), Kit.Sprite("sticker1"), Kit.Sprite("sticker2") });
+            Kit.Set(chat, "stickers", new System.Collections.Generic.List<Sprite>(stickers));
             return chat;
         }
     }

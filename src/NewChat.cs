@@ -189,9 +189,9 @@ public class NewChat : MonoBehaviour, IInitializableUI
 
     private void SpawnSystemMessage(Dictionary<string, string> systemMessageContent)
     {
-        // The local player's own join notice is not shown. The "t" key is read without a check, so
-        // any payload that has "playerName" must also carry a term.
-        if (systemMessageContent.ContainsKey("playerName") && systemMessageContent["t"].Contains("ConnectPlayer") && systemMessageContent["playerName"].Contains( PhotonNetwork.player.NickName))
+        // The local player's own join notice (its coloured nick as it sent it) is not shown. The "t"
+        // key is read without a check, so any payload that has "playerName" must also carry a term.
+        if (systemMessageContent.ContainsKey("playerName") && systemMessageContent["t"].Contains("ConnectPlayer") && systemMessageContent["playerName"] == GetColoredNickForChat(PhotonNetwork.player))
             return;
         NewChatMessageBlock messageBlock = GenerateMessageBlock();
 

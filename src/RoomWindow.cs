@@ -243,10 +243,10 @@ public class RoomWindow : Window
 
         if (selectedLevelNumber > maxAllowedLevelNumber)
         {
-            NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "LEVEL_DROPDOWN_OPTION", "Level" + maxAllowedLevelNumber);
             selectedLevelNumber = maxAllowedLevelNumber;
             if (PhotonNetwork.isMasterClient)
             {
+                NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "LEVEL_DROPDOWN_OPTION", "Level" + maxAllowedLevelNumber);
                 NewChat.Instances.Find(x => x.IsInGameChat == false).ReceiveLevelChangeMessage(maxAllowedLevelNumber);
             }
         }

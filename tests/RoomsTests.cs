@@ -68,11 +68,11 @@ namespace Tests
         }
 
         /// <summary>The player creates a room and Bob joins it, until both rows are shown.</summary>
-        public static PhotonCloud.Member RoomWithBob(int bobCoins = 500)
+        public static PhotonCloud.Member RoomWithBob(bool start = true)
         {
-            OpenList();
+            OpenList(start: start);
             CreateRoom();
-            PhotonCloud.Member bob = PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Bob", Client(bobCoins));
+            PhotonCloud.Member bob = PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Bob", Client());
             Steps.FramesUntil(() => Rows<PlayerRow>().Count == 2);
             return bob;
         }
@@ -88,6 +88,10 @@ namespace Tests
         public static List<string> RoomNames() => Rows<RoomRow>().Select(r => TextOf(r, "roomNameText")).OrderBy(n => n).ToList();
 
         public static RoomRow Row(string name) => Rows<RoomRow>().First(r => TextOf(r, "roomNameText") == name);
+
+        /// <summary>The host's name of the room chat or the in-game chat, for Game.Set and Game.Call.</summary>
+        public static string ChatSpec(bool inGame) =>
+            "NewChat:" + (Object.FindObjectsOfType<NewChat>().ToList().FindIndex(c => c.IsInGameChat == inGame) + 1);
 
         /// <summary>The messages the chat shows (its room or in-game panel).</summary>
         public static List<string> Chat(bool inGame) => Object.FindObjectsOfType<NewChat>().First(c => c.IsInGameChat == inGame)
@@ -264,5 +268,177 @@ namespace Tests
             Assert.Equal(actor, PhotonNetwork.player.ID);
             Assert.Equal(2, bob.Room.Members.Count);
         });
+    }
+}
+
+namespace Tests
+{
+    /// <summary>Issue "Multiplayer rooms, chat and matches with friends": the room screen and the chat.</summary>
+    public class RoomScreenTests
+    {
+        static void Passed(params int[] levels)
+        {
+            foreach (int level in levels)
+            {
+                var passed = new GameProgressManager.LevelPassState("Level" + level, level);
+                passed.levelPassedByStars[0] = 1;
+                ManagerBase<GameProgressManager>.Instance.levelsPassState.Add(passed);
+            }
+        }
+
+        static void Choose(string opener, int option)
+        {
+            Game.Call(opener);
+            Game.Call("DropdownWindow.SelectOption", option.ToString());
+        }
+
+        static void Enter(string field, string text, string handler)
+        {
+            Game.Set("RoomWindow." + field, text);
+            Game.Call("RoomWindow." + handler);
+        }
+
+        [Fact]
+        public void The_master_changes_the_room_and_the_other_client_gets_every_change() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Passed(1, 2);
+            Kit.Set(ManagerBase<MoneyManager>.Instance, "curCoins", 1000);
+            PhotonCloud.Member bob = Friends.RoomWithBob(start: false);
+            PhotonCloud.CloudRoom room = bob.Room;
+
+            Choose("RoomWindow.ChangeLevel", 3);
+            Enter("roomMaxPlayersInputField", "4", "ChangeMaxPlayers");
+            Game.Call("RoomWindow.OnSelectRoomName");
+            Enter("roomNameInputField", "Putt", "ChangeRoomName");
+            Enter("roomPassInputField", "pw", "ChangeRoomPass");
+            Enter("numberOfMatchesInputField", "3", "ChangeMatchesCount");
+            Choose("RoomWindow.ChangeGuestFilter", 1);
+            Assert.Equal("Level3", room.CustomProperties["LEVEL_DROPDOWN_OPTION"]);
+            Assert.Equal((byte)4, room.MaxPlayers);
+            Assert.Matches(@"^Putt \(ID \d{4}\)$", (string)room.CustomProperties["ROOM_NAME"]);
+            Assert.Equal("pw", room.CustomProperties["ROOM_PASS"]);
+            Assert.Equal(3, room.CustomProperties["NUMBER_OF_MATCHES"]);
+            Assert.Equal(2, room.CustomProperties["GUEST_FILTER"]);
+
+            Game.Call("RoomWindow.SwitchVIPRoomMode");
+            Assert.True(NeedPremiumWindow.Instance.IsOpened);
+            ManagerBase<IAPManager>.Instance.PurchasedPremium = PremiumType.Standart;
+            NetworkManager.Instance.SetCustomProperty(PhotonNetwork.player, "PURCHASED_PREMIUM", PremiumType.Standart);
+            RoomWindow.Instance.Open();
+            Game.Call("RoomWindow.SwitchVIPRoomMode");
+            Assert.Equal(true, room.CustomProperties["VIP_ROOM"]);
+            Assert.Null(room.CustomProperties["ROOM_PASS"]);
+
+            Choose("RoomWindow.ChangeGameMode", 1);
+            Assert.Equal(Mode.FriendsArena, room.CustomProperties["GAME_MODE"]);
+            EngineLoop.Frames(70);
+            Enter("betInputField", "200", "EnterBet");
+            EngineLoop.Frames(70);
+            Assert.Equal(200, room.CustomProperties["Bet"]);
+            Assert.Equal(Mode.FriendsArenaBet, room.CustomProperties["GAME_MODE"]);
+            Assert.Equal("RandomLevel", room.CustomProperties["LEVEL_DROPDOWN_OPTION"]);
+            Assert.Equal("200", Friends.Shown("RoomWindow/betInputField/Text"));
+            Assert.Equal(new[] { "ChatSystemMessage/ConnectPlayer", "ChatSystemMessage/LevelChange", "ChatSystemMessage/GameModeChange", "ChatSystemMessage/MakeIncreasedBet" }, Friends.SentTerms(room).Distinct());
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
+        public void A_guest_does_not_overwrite_the_masters_level_when_someone_joins() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Passed(1, 2, 3, 4, 5, 6, 7, 8, 9);
+            Friends.OpenList(start: false);
+            PhotonCloud.Member bob = Friends.Room("Golf", ("LEVEL_DROPDOWN_OPTION", "Level8"));
+            bob.SetCustomProperties(Friends.Client(level: 10));
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
+            Game.Call("RoomRow.EnterRoom");
+            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened && PhotonNetwork.inRoom);
+
+            bob.SetRoomProperties(new Hashtable { { "LEVEL_DROPDOWN_OPTION", "Level5" } });
+            PhotonCloud.JoinRoom("Golf", "Carol", Friends.Client(level: 6));
+            EngineLoop.Frames(70);
+
+            Assert.Equal("Level5", bob.Room.CustomProperties["LEVEL_DROPDOWN_OPTION"]);
+        });
+
+        [Fact]
+        public void Ready_then_back_to_the_list_leaves_the_room() => Sandbox.Run(() =>
+        {
+            PhotonCloud.Member bob = Friends.RoomWithBob();
+
+            Game.Call("RoomWindow.SwitchReady");
+            EngineLoop.Frames(70);
+            Assert.Equal(true, bob.Room.Members.Single(m => m.IsThisClient).CustomProperties["READY_TO_START"]);
+            Assert.Contains("Ready", Friends.Rows<PlayerRow>().Select(r => Friends.TextOf(r, "state")));
+
+            Game.Call("RoomWindow.BackToRoomsList");
+            Steps.FramesUntil(() => PhotonNetwork.insideLobby && Friends.RoomNames().Count == 1, 300);
+            Assert.True(RoomsListWindow.Instance.IsOpened);
+            Assert.Single(bob.Room.Members);
+            Assert.False(PhotonNetwork.player.CustomProperties.ContainsKey("READY_TO_START"));
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
+        public void The_master_kicks_a_player_and_a_kicked_player_gets_the_notice() => Sandbox.Run(() =>
+        {
+            PhotonCloud.Member bob = Friends.RoomWithBob();
+            PlayerRow bobRow = Friends.Rows<PlayerRow>().First(r => r.player.NickName == "Bob");
+
+            bobRow.Kick();
+            Steps.FramesUntil(() => Friends.Rows<PlayerRow>().Count == 1);
+            Assert.DoesNotContain(bob, bob.Room.Members.Where(m => !m.IsInactive));
+            Assert.Contains(bob.Room.Rpcs, r => r.Method == "ReceiveKick" && (int)r.Parameters[0] == bob.ActorId);
+
+            // Now Bob is master of his own room and kicks the player.
+            PhotonCloud.Member dan = Friends.Room("Dan's");
+            Game.Call("RoomWindow.BackToRoomsList");
+            Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
+            Game.Call("RoomRow.EnterRoom");
+            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened && PhotonNetwork.inRoom);
+            dan.SendRpc(1, "ReceiveKick", PhotonTargets.All, PhotonNetwork.player.ID);
+            Steps.FramesUntil(() => KickedFromRoomWindow.Instance.IsOpened);
+            Steps.FramesUntil(() => dan.Room.Members.Count == 1);
+            Game.Call("KickedFromRoomWindow.BackToRoomListWindow");
+            Assert.True(RoomsListWindow.Instance.IsOpened);
+        });
+
+        [Fact]
+        public void Chat_texts_stickers_and_notices_reach_both_clients() => Sandbox.Run(() =>
+        {
+            PhotonCloud.Member bob = Friends.RoomWithBob();
+            bob.SendRpc(1, "ReceiveChatSystemMessage", PhotonTargets.All, new Dictionary<string, string> { { "t", "ChatSystemMessage/ConnectPlayer" }, { "playerName", "<color=#FFFFFF>Bob</color>" } });
+            EngineLoop.Frames(2);
+
+            Game.Set(Friends.ChatSpec(false) + ".messageInputField", "hello");
+            Game.Call(Friends.ChatSpec(false) + ".SendInputFieldText");
+            bob.SendRpc(1, "ReceiveChatTextMessage", PhotonTargets.All, "hi");
+            EngineLoop.Frames(5);
+            Assert.Equal(new[] { "Bob joined the room", "[Alice] hello", "[Bob] hi" }, Friends.Chat(false).Select(Plain));
+            Assert.Contains(bob.Room.Rpcs, r => r.Method == "ReceiveChatTextMessage" && (string)r.Parameters[0] == "hello");
+
+            Friends.Rows<StickerButton>().First(b => b.sticker.name == "sticker1").SendSticker();
+            bob.SendRpc(1, "ReceiveChatStickerMessage", PhotonTargets.All, 2);
+            bob.Leave();
+            EngineLoop.Frames(5);
+            Assert.Equal(new[] { "sticker sticker1", "sticker sticker2", "Bob left the room" }, Friends.Chat(false).Select(Plain));
+            Assert.Contains(bob.Room.Rpcs, r => r.Method == "ReceiveChatStickerMessage" && (int)r.Parameters[0] == 1);
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
+        public void The_own_join_notice_is_hidden_but_not_one_whose_nick_contains_the_own_nick() => Sandbox.Run(() =>
+        {
+            Friends.OpenList("Anna");
+            Friends.CreateRoom();
+            PhotonCloud.Member annabel = PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Annabel", Friends.Client());
+            annabel.SendRpc(1, "ReceiveChatSystemMessage", PhotonTargets.All, new Dictionary<string, string> { { "t", "ChatSystemMessage/ConnectPlayer" }, { "playerName", "<color=#FFFFFF>Annabel</color>" } });
+            EngineLoop.Frames(5);
+
+            Assert.Equal(new[] { "Annabel joined the room" }, Friends.Chat(false).Select(Plain));
+        });
+
+        static string Plain(string text) => System.Text.RegularExpressions.Regex.Replace(text, "<.*?>", "");
     }
 }
