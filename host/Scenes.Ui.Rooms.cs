@@ -16,9 +16,20 @@ namespace Host
             RoomWindow room = Kit.Add<RoomWindow>(ui, active: false);
             Kit.Set(room, "playerRowPrefab", Prefabs.PlayerRow);
             Kit.Set(room, "levelInfoContainer", Object.FindObjectOfType<SceneNamesContainer>());
+            Titled(room, "guestFilterLocParams", "RoomWindow/guestFilterValue");
             Chat(ChatView(Kit.Add<NewChat>(ui, "RoomChat")), coroutines, false);
 
             return (rooms, room);
+        }
+
+        /// <summary>The password prompt: its title names the room.</summary>
+        static void RoomPass(RoomPassWindow pass) => Titled(pass, "titleParam", "RoomEnterPassPanel/RoomPassName");
+
+        /// <summary>The text whose parameters a window fills gets its term.</summary>
+        static void Titled(Component window, string paramsField, string term)
+        {
+            var field = window.GetType().GetField(paramsField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            ((Component)field.GetValue(window)).gameObject.AddComponent<Localize>().Term = term;
         }
 
         static readonly Sprite[] stickers = { Kit.Sprite("sticker0"), Kit.Sprite("sticker1"), Kit.Sprite("sticker2") };
@@ -30,6 +41,7 @@ namespace Host
             ScrollRect scroll = chat.GetComponentInChildren<ScrollRect>(true);
             scroll.verticalScrollbar = Kit.Add<Scrollbar>(scroll.transform);
             Kit.Set(chat, "stickers", new System.Collections.Generic.List<Sprite>(stickers));
+            Kit.Set(chat, "nonPremiumPlayerColor", Color.white);
             return chat;
         }
     }

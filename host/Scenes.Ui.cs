@@ -47,7 +47,7 @@ namespace Host
             BuildGame(ui, coroutines);
             (RoomsListWindow rooms, RoomWindow room) = BuildRooms(ui, coroutines);
             Kit.Set(joinLobby, "nextWindow", rooms);
-            Kit.Add<RoomPassWindow>(ui, active: false);
+            RoomPass(Kit.Add<RoomPassWindow>(ui, active: false));
             Kit.Add<KickedFromRoomWindow>(ui, active: false);
             Kit.Add<ConnectionLostWindow>(ui, active: false);
             Kit.Add<WaitingWindow>(ui, active: false);

@@ -44,6 +44,10 @@ public class LevelsPanel : MonoBehaviour, IInitializableUI
 
     private void OnSelectButton()
     {
+        // A level chosen while the panel is hidden (a level passed before the campaign was opened) is scrolled to when it shows.
+        if (!gameObject.activeInHierarchy)
+            return;
+
         int listCount = GetComponentsInChildren<LevelButton>().Length;
 
         int index = GetComponentsInChildren<LevelButton>().ToList().IndexOf(GetComponentsInChildren<LevelButton>().First(x => x.IsElemSelected));

@@ -61,7 +61,7 @@ public class PlayerNicknamesPanel : MonoBehaviour, IInitializableUI
         {
             var panel = playerPanelList[i];
             PremiumType curPremiumType = PremiumType.None;
-            if (panel.Player.CustomProperties.ContainsKey("PURCHASED_PREMIUM"))
+            if (panel.Player != null && panel.Player.CustomProperties.ContainsKey("PURCHASED_PREMIUM"))
             {
                 curPremiumType = (PremiumType)panel.Player.CustomProperties["PURCHASED_PREMIUM"];
             }

@@ -336,7 +336,7 @@ public class PlayerStatsManager : ManagerBase<PlayerStatsManager>, ISaveable {
                         if (!ghole.IsStartHole) {
                             var key = "HOLE_SAVE_TIME" + ghole.HoleId;
                             if (!player.CustomProperties.ContainsKey(key)) {
-                                var newSkill = maxSkill / allCPCount;
+                                var newSkill = (float) maxSkill / allCPCount;
 
                                 if (!playerStats.currentSkillList.ContainsKey(key)) {
                                     playerStats.currentSkillList.Add(key, newSkill);
@@ -457,6 +457,16 @@ public class PlayerStatsManager : ManagerBase<PlayerStatsManager>, ISaveable {
 
                     NetworkManager.Instance.SetCustomProperty(PhotonNetwork.player, "CURRENT_ROOM_SKILL",
                         (int) curRoomSkillList.Average());
+
+                    if (isArena && !isArenaSkillAdded) {
+                        isArenaSkillAdded = true;
+                        arenaSkillList.Add(playerStats.CurrentSkill);
+                        if (arenaSkillList.Count > arenaSkillQueueLength) {
+                            arenaSkillList.RemoveAt(0);
+                        }
+
+                        NetworkManager.Instance.SetCustomProperty(PhotonNetwork.player, "ARENA_SKILL", (int) ArenaSkill);
+                    }
                 }
 
                 CompleteFinishSync(true);

@@ -23,6 +23,17 @@ namespace Tests
             { "PURCHASED_PREMIUM", PremiumType.None }, { "IS_PLAYER", true }, { "STARS", 4 }
         };
 
+        /// <summary>The player's progress: those levels passed.</summary>
+        public static void Passed(params int[] levels)
+        {
+            foreach (int level in levels)
+            {
+                var passed = new GameProgressManager.LevelPassState("Level" + level, level);
+                passed.levelPassedByStars[0] = 1;
+                ManagerBase<GameProgressManager>.Instance.levelsPassState.Add(passed);
+            }
+        }
+
         /// <summary>From the menu, with a nickname typed, to the friends rooms list in the lobby.</summary>
         public static void OpenList(string nick = "Alice", bool start = true)
         {
@@ -97,9 +108,13 @@ namespace Tests
         public static List<string> Chat(bool inGame) => Object.FindObjectsOfType<NewChat>().First(c => c.IsInGameChat == inGame)
             .GetComponentsInChildren<NewChatMessageBlock>().Select(b => b.sticker.gameObject.activeSelf ? "sticker " + b.sticker.sprite.name : b.message.text).ToList();
 
-        /// <summary>What the other clients got: the chat system messages' terms sent through the server.</summary>
-        public static List<string> SentTerms(PhotonCloud.CloudRoom room) => room.Rpcs.Where(r => r.Method == "ReceiveChatSystemMessage")
-            .Select(r => ((Dictionary<string, string>)r.Parameters[0])["t"]).ToList();
+        /// <summary>What the other client got from the player: the RPCs of that method, with their arguments.</summary>
+        public static List<object[]> Got(PhotonCloud.Member other, string method) =>
+            other.Received.Where(m => m.Kind == "Rpc" && m.Name == method).Select(m => m.Data).ToList();
+
+        /// <summary>The chat notices' terms the other client got.</summary>
+        public static List<string> SentTerms(PhotonCloud.Member other) =>
+            Got(other, "ReceiveChatSystemMessage").Select(d => ((Dictionary<string, string>)d[0])["t"]).ToList();
     }
 
     /// <summary>Issue "Multiplayer rooms, chat and matches with friends": the rooms list, creating and entering rooms.</summary>
@@ -167,12 +182,7 @@ namespace Tests
         {
             Game.Start();
             // Levels 1 and 2 passed: campaign rooms up to level 3, arena rooms up to level 2.
-            foreach (int level in new[] { 1, 2 })
-            {
-                var passed = new GameProgressManager.LevelPassState("Level" + level, level);
-                passed.levelPassedByStars[0] = 1;
-                ManagerBase<GameProgressManager>.Instance.levelsPassState.Add(passed);
-            }
+            Friends.Passed(1, 2);
             Friends.Room("Campaign3", ("GAME_STARTED", true), ("C0", "Level3"));
             Friends.Room("Campaign4", ("GAME_STARTED", true), ("C0", "Level4"));
             Friends.Room("Arena2", ("GAME_STARTED", true), ("C0", "Level2"), ("GAME_MODE", Mode.FriendsArena));
@@ -276,16 +286,6 @@ namespace Tests
     /// <summary>Issue "Multiplayer rooms, chat and matches with friends": the room screen and the chat.</summary>
     public class RoomScreenTests
     {
-        static void Passed(params int[] levels)
-        {
-            foreach (int level in levels)
-            {
-                var passed = new GameProgressManager.LevelPassState("Level" + level, level);
-                passed.levelPassedByStars[0] = 1;
-                ManagerBase<GameProgressManager>.Instance.levelsPassState.Add(passed);
-            }
-        }
-
         static void Choose(string opener, int option)
         {
             Game.Call(opener);
@@ -302,7 +302,7 @@ namespace Tests
         public void The_master_changes_the_room_and_the_other_client_gets_every_change() => Sandbox.Run(() =>
         {
             Game.Start();
-            Passed(1, 2);
+            Friends.Passed(1, 2);
             Kit.Set(ManagerBase<MoneyManager>.Instance, "curCoins", 1000);
             PhotonCloud.Member bob = Friends.RoomWithBob(start: false);
             PhotonCloud.CloudRoom room = bob.Room;
@@ -339,7 +339,7 @@ namespace Tests
             Assert.Equal(Mode.FriendsArenaBet, room.CustomProperties["GAME_MODE"]);
             Assert.Equal("RandomLevel", room.CustomProperties["LEVEL_DROPDOWN_OPTION"]);
             Assert.Equal("200", Friends.Shown("RoomWindow/betInputField/Text"));
-            Assert.Equal(new[] { "ChatSystemMessage/ConnectPlayer", "ChatSystemMessage/LevelChange", "ChatSystemMessage/GameModeChange", "ChatSystemMessage/MakeIncreasedBet" }, Friends.SentTerms(room).Distinct());
+            Assert.Equal(new[] { "ChatSystemMessage/LevelChange", "ChatSystemMessage/GameModeChange", "ChatSystemMessage/MakeIncreasedBet" }, Friends.SentTerms(bob).Distinct());
             Assert.Empty(EngineLoop.Errors);
         });
 
@@ -347,7 +347,7 @@ namespace Tests
         public void A_guest_does_not_overwrite_the_masters_level_when_someone_joins() => Sandbox.Run(() =>
         {
             Game.Start();
-            Passed(1, 2, 3, 4, 5, 6, 7, 8, 9);
+            Friends.Passed(1, 2, 3, 4, 5, 6, 7, 8, 9);
             Friends.OpenList(start: false);
             PhotonCloud.Member bob = Friends.Room("Golf", ("LEVEL_DROPDOWN_OPTION", "Level8"));
             bob.SetCustomProperties(Friends.Client(level: 10));
@@ -389,7 +389,7 @@ namespace Tests
             bobRow.Kick();
             Steps.FramesUntil(() => Friends.Rows<PlayerRow>().Count == 1);
             Assert.DoesNotContain(bob, bob.Room.Members.Where(m => !m.IsInactive));
-            Assert.Contains(bob.Room.Rpcs, r => r.Method == "ReceiveKick" && (int)r.Parameters[0] == bob.ActorId);
+            Assert.Equal(bob.ActorId, Friends.Got(bob, "ReceiveKick").Single()[0]);
 
             // Now Bob is master of his own room and kicks the player.
             PhotonCloud.Member dan = Friends.Room("Dan's");
@@ -416,14 +416,14 @@ namespace Tests
             bob.SendRpc(1, "ReceiveChatTextMessage", PhotonTargets.All, "hi");
             EngineLoop.Frames(5);
             Assert.Equal(new[] { "Bob joined the room", "[Alice] hello", "[Bob] hi" }, Friends.Chat(false).Select(Plain));
-            Assert.Contains(bob.Room.Rpcs, r => r.Method == "ReceiveChatTextMessage" && (string)r.Parameters[0] == "hello");
+            Assert.Equal("hello", Friends.Got(bob, "ReceiveChatTextMessage").Single()[0]);
 
             Friends.Rows<StickerButton>().First(b => b.sticker.name == "sticker1").SendSticker();
             bob.SendRpc(1, "ReceiveChatStickerMessage", PhotonTargets.All, 2);
             bob.Leave();
             EngineLoop.Frames(5);
             Assert.Equal(new[] { "sticker sticker1", "sticker sticker2", "Bob left the room" }, Friends.Chat(false).Select(Plain));
-            Assert.Contains(bob.Room.Rpcs, r => r.Method == "ReceiveChatStickerMessage" && (int)r.Parameters[0] == 1);
+            Assert.Equal(1, Friends.Got(bob, "ReceiveChatStickerMessage").Single()[0]);
             Assert.Empty(EngineLoop.Errors);
         });
 

@@ -66,7 +66,6 @@ public static class PhotonCloud
     public sealed class CloudRoom(CloudRegionCode region, string name, TypedLobby lobby)
     {
         internal readonly List<Member> members = new List<Member>();
-        internal readonly List<SentRpc> rpcs = new List<SentRpc>();
         internal int nextActorId = 1;
         internal float emptySince = -1f;
         internal bool cleanupCacheOnLeave;
@@ -84,9 +83,6 @@ public static class PhotonCloud
         public int MasterClientId { get; internal set; }
         public bool IsRemoved { get; internal set; }
         public IReadOnlyList<Member> Members => members;
-
-        /// <summary>Stand-in only: the RPCs the room's clients sent through the server, oldest first, as the other clients got them.</summary>
-        public IReadOnlyList<SentRpc> Rpcs => rpcs;
 
         internal RoomOptions Options() => new RoomOptions
         {
@@ -116,14 +112,16 @@ public static class PhotonCloud
         }
     }
 
-    /// <summary>Stand-in only: an RPC as the server passed it on: the sender's actor ID, the view, the method and its parameters.</summary>
-    public sealed record SentRpc(int SenderId, int ViewId, string Method, PhotonTargets Target, object[] Parameters);
-
     /// <summary>Stand-in only: a client in a cloud room; for another client, the calls a test makes to act as that device.</summary>
     public sealed class Member(CloudRoom room, int actorId, string nickName, string userId, bool isThisClient)
     {
         internal readonly Hashtable props = new Hashtable();
+        internal readonly List<Message> inbox = new List<Message>();
         internal float inactiveSince;
+        internal int lastViewId;
+
+        /// <summary>Stand-in only: what this other client received from this client while in the room, oldest first.</summary>
+        public IReadOnlyList<Message> Received => inbox;
 
         public CloudRoom Room { get; } = room;
         public int ActorId { get; } = actorId;
@@ -173,13 +171,18 @@ public static class PhotonCloud
         {
             bool toThisClient = target != PhotonTargets.MasterClient ||
                 Room.members.Any(m => m.IsThisClient && !m.IsInactive && m.ActorId == Room.MasterClientId);
-            if (Acting())
-            {
-                Room.rpcs.Add(new SentRpc(ActorId, viewId, methodName, target, parameters ?? new object[0]));
-            }
             if (Acting() && toThisClient)
             {
                 Notify(Room, () => PhotonNetwork.OnRemoteRpc(Room, ActorId, viewId, methodName, parameters ?? new object[0]));
+            }
+        }
+
+        /// <summary>Stand-in only: this other client instantiates a networked prefab (PhotonNetwork.Instantiate on its device); the copy, with that client's view IDs, appears here on the next frame.</summary>
+        public void Instantiate(string prefabName, Vector3 position, Quaternion rotation)
+        {
+            if (Acting())
+            {
+                Notify(Room, () => PhotonNetwork.OnRemoteInstantiate(this, prefabName, position, rotation));
             }
         }
 
@@ -192,6 +195,10 @@ public static class PhotonCloud
             return !IsInactive && Room.members.Contains(this);
         }
     }
+
+    /// <summary>Stand-in only: a message this client sent to another: "Instantiate" (Name: the prefab), "Destroy", "Rpc" (Name: the
+    /// method, Data: its arguments) or "Serialize" (Data: what the view's observed components wrote).</summary>
+    public sealed record Message(string Kind, int ViewId, string Name, object[] Data);
 
     // ---- the server side of PhotonNetwork's operations ----
 

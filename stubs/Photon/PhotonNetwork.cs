@@ -612,6 +612,32 @@ public static class PhotonNetwork
         }
     }
 
+    // Another client's networked object: the prefab copied with that client's view IDs, as its Instantiate event arrives.
+    internal static void OnRemoteInstantiate(Member owner, string prefabName, Vector3 position, Quaternion rotation)
+    {
+        GameObject prefab = currentRoom?.cloud == owner.Room ? Resources.Load<GameObject>(prefabName) : null;
+        PhotonView[] views = prefab == null ? new PhotonView[0] : prefab.GetComponentsInChildren<PhotonView>(true);
+        int[] saved = views.Select(v => v.viewID).ToArray();
+        foreach (PhotonView view in views)
+        {
+            view.viewID = owner.ActorId * 1000 + ++owner.lastViewId;
+        }
+        try
+        {
+            if (views.Length > 0)
+            {
+                UnityEngine.Object.Instantiate(prefab, position, rotation);
+            }
+        }
+        finally
+        {
+            for (int i = 0; i < views.Length; i++)
+            {
+                views[i].viewID = saved[i];
+            }
+        }
+    }
+
     // ---- networked objects and levels ----
 
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
@@ -635,6 +661,7 @@ public static class PhotonNetwork
         {
             GameObject go = UnityEngine.Object.Instantiate(prefab, position, rotation);
             instantiated.Add(go);
+            ToOthers(null, new PhotonCloud.Message("Instantiate", views[0].viewID, prefabName, null));
             return go;
         }
         finally
@@ -657,7 +684,43 @@ public static class PhotonNetwork
             return;
         }
         instantiated.Remove(targetGo);
+        ToOthers(null, new PhotonCloud.Message("Destroy", view.viewID, targetGo.name, null));
         UnityEngine.Object.Destroy(targetGo);
+    }
+
+    // In an online room, the other active clients (or only the one with that actor ID) receive the message.
+    internal static void ToOthers(int? actorId, PhotonCloud.Message message)
+    {
+        foreach (Member m in currentRoom?.cloud?.members.Where(m => !m.IsThisClient && !m.IsInactive && (actorId == null || m.ActorId == actorId)) ?? new Member[0])
+        {
+            m.inbox.Add(message);
+        }
+    }
+
+    // PUN's send rate of OnPhotonSerializeView (10 a second): the views of this client write their observed components'
+    // state for the other clients of an online room.
+    static float nextSerialize;
+
+    internal static void SerializeViews()
+    {
+        if (Time.time < nextSerialize || currentRoom?.cloud == null || !currentRoom.cloud.members.Any(m => !m.IsThisClient && !m.IsInactive))
+        {
+            return;
+        }
+        nextSerialize = Time.time + 0.1f;
+        foreach (PhotonView view in UnityEngine.Object.FindObjectsOfType<PhotonView>().Where(v => v.viewID > 0 && v.isMine))
+        {
+            var stream = new PhotonStream(true, null);
+            var info = new PhotonMessageInfo(player, time, view);
+            foreach (IPunObservable observed in view.GetComponents<UnityEngine.MonoBehaviour>().OfType<IPunObservable>())
+            {
+                observed.OnPhotonSerializeView(stream, info);
+            }
+            if (stream.Count > 0)
+            {
+                ToOthers(null, new PhotonCloud.Message("Serialize", view.viewID, view.name, stream.ToArray()));
+            }
+        }
     }
 
     public static void DestroyAll()
