@@ -100,6 +100,7 @@ namespace Tests
             Assert.Equal(1000, rows[0].CurrentSkill);
             Assert.InRange(rows[1].CurrentSkill, 1, 999);
             Assert.Contains("ChatSystemMessage/CampaignFinish", Friends.SentTerms(bob));
+            Assert.Contains("Alice finished the level", Friends.Chat(true).Select(Friends.Plain));
             Assert.Equal(1000, PhotonNetwork.player.CustomProperties["CURRENT_ROOM_SKILL"]);
 
             Game.Call("NextMatchButton.OnPressNextMatch");

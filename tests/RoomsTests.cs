@@ -89,7 +89,7 @@ namespace Tests
         }
 
         /// <summary>The text shown at the end of that path (see Game.Show).</summary>
-        public static string Shown(string path) => Game.Show().First(l => l.EndsWith(path + ": ") || l.Contains(path + ": ")).Split(path + ": ")[1];
+        public static string Shown(string path) => Game.Show().First(l => l.Contains(path + ": ")).Split(path + ": ")[1];
 
         public static List<T> Rows<T>() where T : Component => Object.FindObjectsOfType<T>().ToList();
 
@@ -107,6 +107,9 @@ namespace Tests
         /// <summary>The messages the chat shows (its room or in-game panel).</summary>
         public static List<string> Chat(bool inGame) => Object.FindObjectsOfType<NewChat>().First(c => c.IsInGameChat == inGame)
             .GetComponentsInChildren<NewChatMessageBlock>().Select(b => b.sticker.gameObject.activeSelf ? "sticker " + b.sticker.sprite.name : b.message.text).ToList();
+
+        /// <summary>A message without its rich-text tags.</summary>
+        public static string Plain(string text) => System.Text.RegularExpressions.Regex.Replace(text, "<.*?>", "");
 
         /// <summary>What the other client got from the player: the RPCs of that method, with their arguments.</summary>
         public static List<object[]> Got(PhotonCloud.Member other, string method) =>
@@ -248,9 +251,9 @@ namespace Tests
 
             Game.Call("RoomRow.EnterRoom");
             Assert.True(NeedPremiumWindow.Instance.IsOpened);
+            Game.Call("NeedPremiumWindow.Back");
             ManagerBase<IAPManager>.Instance.PurchasedPremium = PremiumType.Standart;
-            RoomsListWindow.Instance.Open();
-            Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
+            Steps.FramesUntil(() => RoomsListWindow.Instance.IsOpened && Friends.RoomNames().Count == 1, 300);
             Game.Call("RoomRow.EnterRoom");
 
             Steps.FramesUntil(() => RoomWindow.Instance.IsOpened && PhotonNetwork.inRoom);
@@ -325,7 +328,7 @@ namespace Tests
             Assert.True(NeedPremiumWindow.Instance.IsOpened);
             ManagerBase<IAPManager>.Instance.PurchasedPremium = PremiumType.Standart;
             NetworkManager.Instance.SetCustomProperty(PhotonNetwork.player, "PURCHASED_PREMIUM", PremiumType.Standart);
-            RoomWindow.Instance.Open();
+            Game.Call("NeedPremiumWindow.Back");
             Game.Call("RoomWindow.SwitchVIPRoomMode");
             Assert.Equal(true, room.CustomProperties["VIP_ROOM"]);
             Assert.Null(room.CustomProperties["ROOM_PASS"]);
@@ -415,14 +418,14 @@ namespace Tests
             Game.Call(Friends.ChatSpec(false) + ".SendInputFieldText");
             bob.SendRpc(1, "ReceiveChatTextMessage", PhotonTargets.All, "hi");
             EngineLoop.Frames(5);
-            Assert.Equal(new[] { "Bob joined the room", "[Alice] hello", "[Bob] hi" }, Friends.Chat(false).Select(Plain));
+            Assert.Equal(new[] { "Bob joined the room", "[Alice] hello", "[Bob] hi" }, Friends.Chat(false).Select(Friends.Plain));
             Assert.Equal("hello", Friends.Got(bob, "ReceiveChatTextMessage").Single()[0]);
 
             Friends.Rows<StickerButton>().First(b => b.sticker.name == "sticker1").SendSticker();
             bob.SendRpc(1, "ReceiveChatStickerMessage", PhotonTargets.All, 2);
             bob.Leave();
             EngineLoop.Frames(5);
-            Assert.Equal(new[] { "sticker sticker1", "sticker sticker2", "Bob left the room" }, Friends.Chat(false).Select(Plain));
+            Assert.Equal(new[] { "sticker sticker1", "sticker sticker2", "Bob left the room" }, Friends.Chat(false).Select(Friends.Plain));
             Assert.Equal(1, Friends.Got(bob, "ReceiveChatStickerMessage").Single()[0]);
             Assert.Empty(EngineLoop.Errors);
         });
@@ -436,9 +439,7 @@ namespace Tests
             annabel.SendRpc(1, "ReceiveChatSystemMessage", PhotonTargets.All, new Dictionary<string, string> { { "t", "ChatSystemMessage/ConnectPlayer" }, { "playerName", "<color=#FFFFFF>Annabel</color>" } });
             EngineLoop.Frames(5);
 
-            Assert.Equal(new[] { "Annabel joined the room" }, Friends.Chat(false).Select(Plain));
+            Assert.Equal(new[] { "Annabel joined the room" }, Friends.Chat(false).Select(Friends.Plain));
         });
-
-        static string Plain(string text) => System.Text.RegularExpressions.Regex.Replace(text, "<.*?>", "");
     }
 }
