@@ -101,7 +101,7 @@ namespace UnityEngine
                 Time.BeginFixedStep();
                 foreach (Behaviour b in LiveBehaviours())
                 {
-                    Call(b, "FixedUpdate");
+                    CallIfLive(b, "FixedUpdate");
                 }
                 PhysicsStep?.Invoke();
                 Coroutines.Resume(CoroutinePhase.Fixed);
@@ -110,12 +110,12 @@ namespace UnityEngine
             }
             foreach (Behaviour b in LiveBehaviours())
             {
-                Call(b, "Update");
+                CallIfLive(b, "Update");
             }
             Coroutines.Resume(CoroutinePhase.Update);
             foreach (Behaviour b in LiveBehaviours())
             {
-                Call(b, "LateUpdate");
+                CallIfLive(b, "LateUpdate");
             }
             Coroutines.Resume(CoroutinePhase.EndOfFrame);
             foreach (var item in destroyQueue.ToArray())
@@ -230,23 +230,55 @@ namespace UnityEngine
 
         // ---- lifetime and messages ----
 
-        static int OrderOf(Type t) => t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
 
-        static IEnumerable<Behaviour> LiveBehaviours(bool includeDisabled = false) =>
-            SceneObjects()
-                .Where(g => g.activeInHierarchy)
-                .SelectMany(g => g.components)
-                .OfType<Behaviour>()
-                .Where(b => b.IsAlive && (includeDisabled || b.enabled))
-                .OrderBy(b => OrderOf(b.GetType()))
-                .ToArray()
-                .Where(b => b.IsAlive && b.gameObject.activeInHierarchy && (includeDisabled || b.enabled));
+        static int OrderOf(Type t)
+        {
+            if (!orders.TryGetValue(t, out int order))
+            {
+                orders[t] = order = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            }
+            return order;
+        }
+
+        // Every behaviour ever added, in creation order, and that list sorted by execution order (rebuilt when it grows).
+        static readonly List<Behaviour> behaviours = new List<Behaviour>();
+        static Behaviour[] ordered = new Behaviour[0];
+        static bool orderDirty;
+
+        internal static void Register(Component c)
+        {
+            if (c is Behaviour b)
+            {
+                behaviours.Add(b);
+                orderDirty = true;
+            }
+        }
+
+        static IEnumerable<Behaviour> LiveBehaviours(bool includeDisabled = false)
+        {
+            if (orderDirty)
+            {
+                behaviours.RemoveAll(b => !b.IsAlive);
+                ordered = behaviours.OrderBy(b => OrderOf(b.GetType())).ToArray();
+                orderDirty = false;
+            }
+            return ordered.Where(b => b.IsAlive && (includeDisabled || b.enabled) && b.gameObject.activeInHierarchy && !b.gameObject.IsAsset).ToArray();
+        }
+
+        static void CallIfLive(Behaviour b, string method)
+        {
+            if (b.IsAlive && b.enabled && b.gameObject.activeInHierarchy)
+            {
+                Call(b, method);
+            }
+        }
 
         static void RunStarts()
         {
             foreach (Behaviour b in LiveBehaviours())
             {
-                if (!b.started && b.awoken)
+                if (!b.started && b.awoken && b.IsAlive && b.enabled && b.gameObject.activeInHierarchy)
                 {
                     b.started = true;
                     Call(b, "Start");
@@ -256,6 +288,7 @@ namespace UnityEngine
 
         internal static void OnComponentAdded(Component c)
         {
+            Register(c);
             if (!Building && !c.gameObject.IsAsset && c.gameObject.activeInHierarchy)
             {
                 Wake(new[] { c });

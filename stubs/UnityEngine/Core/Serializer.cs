@@ -216,6 +216,7 @@ namespace UnityEngine
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.Attach(go);
                 go.components.Add(copy);
+                EngineLoop.Register(copy);
                 map[c] = copy;
             }
             foreach (Transform child in source.transform.children)
