@@ -36,7 +36,8 @@ namespace Host
             JoinLobbyButton joinLobby = Kit.Add<JoinLobbyButton>(m);
             GetPremiumButton getPremium = Kit.Add<GetPremiumButton>(m);
             Kit.Add<PremiumPanel>(m);
-            Kit.Add<NicknamePanel>(m);
+            NicknamePanel nickname = Kit.Add<NicknamePanel>(m);
+            nickname.GetComponentInChildren<InputField>(true).onEndEdit.AddListener(_ => nickname.OnInputEnd());
             Kit.Add<RegionDropdown>(m);
             Kit.Add<GameVersionPanel>(m);
             Kit.Add<RewardedAdPanel>(m);
