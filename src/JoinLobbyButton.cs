@@ -37,6 +37,9 @@ public class JoinLobbyButton : MonoBehaviour, IInitializableUI
     private void OnJoinLobby(bool success)
     {
         myButton.interactable = true;
-        nextWindow.Open();
+        if (success)
+        {
+            nextWindow.Open();
+        }
     }
 }
