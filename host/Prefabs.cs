@@ -54,18 +54,21 @@ namespace Host
         public static GameObject SimpleNotification => Get("SimpleNotification", true, go =>
         {
             go.AddComponent<CanvasGroup>();
+            go.AddComponent<Animator>();
             Kit.On<SimpleNotificationPanel>(go);
         });
 
         public static GameObject DoubleNotification => Get("DoubleNotification", true, go =>
         {
             go.AddComponent<CanvasGroup>();
+            go.AddComponent<Animator>();
             Kit.On<DoubleNotificationPanel>(go);
         });
 
         public static GameObject StarsNotification => Get("StarsNotification", true, go =>
         {
             go.AddComponent<CanvasGroup>();
+            go.AddComponent<Animator>();
             Kit.On<StarsNotificationPanel>(go);
         });
 

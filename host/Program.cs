@@ -11,7 +11,7 @@ namespace Host
     {
         public static int Main(string[] args)
         {
-            Game.Start(Console.WriteLine);
+            Game.Start(Console.WriteLine, firstScene: args.Length > 0 ? args[0] : "Menu");
             string line;
             while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null)
             {

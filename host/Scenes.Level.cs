@@ -8,6 +8,13 @@ namespace Host
         /// the ball spawner, the camera rig and the level's restarter.</summary>
         static void BuildLevel(Database.LevelData level)
         {
+            // A level scene holds the Managers and UI prefabs too; once they are kept from an earlier scene their copies
+            // would destroy themselves at once, so they are built only for a level that is the first scene.
+            if (!Managers.IsExist)
+            {
+                BuildManagers();
+                BuildUi();
+            }
             var containers = Object.FindObjectOfType<SceneNamesContainer>();
             CameraRig();
             Kit.Obj("GameStarterFromLevel").AddComponent<GameStarterFromLevel>();
@@ -51,15 +58,17 @@ namespace Host
             GameObject finishFlag = Kit.Obj("FinishFlag", cpFlag.transform, finish);
             GameObject ballPos = Kit.Obj("BallPos", go.transform);
             ballPos.transform.localPosition = new Vector3(0f, 0.5f, 0f);
-            Kit.Obj("Platform", go.transform).AddComponent<MeshRenderer>();
-            GolfHole hole = Kit.On<GolfHole>(go);
+            GameObject platform = Kit.Obj("Platform", go.transform);
+            platform.AddComponent<MeshRenderer>();
+            GolfHole hole = go.AddComponent<GolfHole>();
+            Kit.Set(hole, "holePlatform", platform);
             Kit.Set(hole, "holeId", id);
             Kit.Set(hole, "animator", animator);
             Kit.Set(hole, "cpFlagGO", cpFlag);
             Kit.Set(hole, "finishFlagGO", finishFlag);
             Kit.Set(hole, "ballPos", ballPos);
             Kit.Set(hole, "audioSource", go.AddComponent<AudioSource>());
-            return hole;
+            return Kit.Wire(hole);
         }
 
         /// <summary>The ball of a level: the ball prefab with its behaviours.</summary>
@@ -70,7 +79,7 @@ namespace Host
             Rigidbody body = go.AddComponent<Rigidbody>();
             body.useGravity = false;
             body.drag = 1f;
-            Kit.Set(go.AddComponent<BallMovement>(), "myRigidbody", body);
+            Kit.Set(Kit.Set(go.AddComponent<BallMovement>(), "myRigidbody", body), "power", 10f);
             go.AddComponent<BallAimer>();
             go.AddComponent<BallHoleBeh>();
             go.AddComponent<BallCamController>();
@@ -115,6 +124,9 @@ namespace Host
             controllers.AddComponent<DirCamController>();
             Kit.On<TrackingCamController>(controllers);
             controllers.AddComponent<IdleObserveCamController>();
+            GameObject poses = Kit.Obj("ObserveCamPoses");
+            poses.tag = "ObserveCamPoses";
+            Kit.Obj("ObservePos", poses.transform).transform.position = new Vector3(0f, 10f, -10f);
             Kit.Set(controllers.AddComponent<MovableObserveCamController>(), "ballPrefab", LevelBall);
         }
     }

@@ -14,6 +14,7 @@ namespace Host
             Kit.Set(players, "playerRowPrefab", Prefabs.PlayerRow);
             ShootButton shoot = Kit.Add<ShootButton>(g);
             Kit.Set(shoot, "playersPanel", players);
+            shoot.transform.Find("powerSlider").GetComponent<Slider>().onValueChanged.AddListener(shoot.SetPower);
             Kit.Set(game, "shootButton", shoot);
             Kit.Set(game, "playersPanel", players);
             Kit.Set(Kit.Add<PowerIncButton>(g), "shootButton", shoot);
@@ -24,7 +25,7 @@ namespace Host
             Kit.Add<LevelTimerPanel>(g);
             Kit.Set(Kit.Add<OpenPlayersPanelButton>(g), "playersPanel", players);
             Kit.Add<ObservePanel>(g);
-            Kit.Add<MatchEndPanel>(g).gameObject.AddComponent<NextMatchButton>();
+            Kit.Add<MatchEndPanel>(g).transform.Find("nextMatchButton").gameObject.AddComponent<NextMatchButton>();
             Kit.Add<MainMenuButton>(g);
             TouchPanel touch = Kit.Add<TouchPanel>(g);
             Kit.Set(touch, "playersPanel", players);

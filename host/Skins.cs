@@ -30,6 +30,7 @@ namespace Host
         public static GameObject Effects => Prefabs.Get("BallEffects", false, go =>
         {
             go.AddComponent<PhotonView>();
+            Kit.Obj("LaserBlow", Kit.Obj("Effects", go.transform).transform);
             BallSkinEffects effects = Kit.On<BallSkinEffects>(go);
             Kit.Set(effects, "ballPrefab", Prefabs.Ball);
             Kit.Set(effects, "particleSystemPrefab", Prefabs.Get("LaserParticles", false, p => p.AddComponent<ParticleSystem>()));

@@ -52,7 +52,9 @@ public class MatchSetupManager : ManagerBase<MatchSetupManager>
     }
 
     /// <summary>
-    /// The campaign mode last joined, which the campaign window joins again when it opens.
+    /// The campaign mode last chosen, which the campaign window joins again when it opens. It is
+    /// set when a join starts, so the campaign window, given back by the waiting window while the
+    /// join runs, does not switch back to the other mode.
     /// </summary>
     public GameMode AutoMatchmakingGameMode { get; private set; } = GameMode.OfflineCampaign;
 
@@ -75,6 +77,7 @@ public class MatchSetupManager : ManagerBase<MatchSetupManager>
     public void JoinOfflineCampaignRoom(Action<bool> onJoinRoomResult)
     {
         Mode = GameMode.OfflineCampaign;
+        AutoMatchmakingGameMode = Mode;
 
         if (PhotonNetwork.offlineMode && PhotonNetwork.inRoom)
         {
@@ -103,6 +106,7 @@ public class MatchSetupManager : ManagerBase<MatchSetupManager>
     public void JoinOnlineCampaignRoom(string sceneName, bool joinLobbyOnly, Action<bool> onSwitchMultiplayerResult, Action<bool> onJoinResult)
     {
         Mode = GameMode.OnlineCampaign;
+        AutoMatchmakingGameMode = Mode;
 
         if (PhotonNetwork.inRoom && !PhotonNetwork.offlineMode)
         {

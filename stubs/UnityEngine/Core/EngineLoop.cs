@@ -244,9 +244,11 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            foreach (Behaviour b in LiveBehaviours())
+            // Objects made during a Start also start before any FixedUpdate or Update, as in Unity.
+            Behaviour[] pending;
+            while ((pending = LiveBehaviours().Where(b => !b.started && b.awoken).ToArray()).Length > 0)
             {
-                if (!b.started && b.awoken)
+                foreach (Behaviour b in pending.Where(b => !b.started))
                 {
                     b.started = true;
                     Call(b, "Start");
