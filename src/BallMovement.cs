@@ -192,7 +192,7 @@ public class BallMovement : MonoBehaviour, IInitializable, IRestartable
             speedSelection[i] = 0.0f;
         }
         // Pads the window to full length so IsNeedToStop can decide immediately.
-        for (int i = 0; i < (speedSelectionCount - speedSelection.Count); i++)
+        for (int i = speedSelection.Count; i < speedSelectionCount; i++)
         {
             speedSelection.Add(0.0f);
         }
@@ -365,7 +365,11 @@ public class BallMovement : MonoBehaviour, IInitializable, IRestartable
         }
         else
         {
-            UpdateMoveState();
+            // A state set while frozen takes effect now; an unchanged one is re-evaluated.
+            if (_freezeMovementState != _curMovementState)
+                CurMovementState = _freezeMovementState;
+            else
+                UpdateMoveState();
         }
     }
 

@@ -82,7 +82,10 @@ public class CampaignWindow : Window
     {
         updateLevelUsersCooldown += Time.deltaTime;
         if (updateLevelUsersCooldown >= updateLevelUsersTimer)
+        {
+            updateLevelUsersCooldown = 0;
             UpdateUsersPanel();
+        }
 
         if (Input.GetKeyDown(KeyCode.Escape))
             MatchSetupManager.Instance.Mode = MatchSetupManager.GameMode.None;

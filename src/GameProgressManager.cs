@@ -174,9 +174,7 @@ public class GameProgressManager : ManagerBase<GameProgressManager>, ISaveable
                 var previousBestHit = CurLevelPassState.bestHoleHitTimes.Find(x => x.holeId == golfHole.HoleId);
                 if (previousBestHit != null)
                 {
-                    // Compares whole seconds only, so a run that is faster by less than a second
-                    // is not recorded as a new best and is reported as not better.
-                    if ((int)previousBestHit.hitTime > (int)holeHitTime.hitTime)
+                    if (previousBestHit.hitTime > holeHitTime.hitTime)
                     {
                         var difference = previousBestHit.hitTime - holeHitTime.hitTime;
                         previousBestHit.hitTime = holeHitTime.hitTime;
@@ -357,8 +355,8 @@ public class GameProgressManager : ManagerBase<GameProgressManager>, ISaveable
         else
         {
             // When every level is passed, continue after the last finished level, wrapping to the
-            // first level. Index 0 or the last index also wraps to the first level.
-            if (lastPassedLevelIndex == LevelsData.Count - 1 || lastPassedLevelIndex == 0)
+            // first level after the last one.
+            if (lastPassedLevelIndex == LevelsData.Count - 1)
             {
                 nextLevel = LevelsData[0].levelNumber;
             }

@@ -50,9 +50,9 @@ public class LevelBackground : MonoBehaviour, IInitializableUI
         if (!dontRotate)
         {
             if (curState == MatchManager.State.InMenu)
-                backTransform.Rotate(new Vector3(0, 0, -180));
+                backTransform.localEulerAngles = new Vector3(0, 0, 0);
             else if (curState == MatchManager.State.Playing)
-                backTransform.Rotate(new Vector3(0, 0, 180));
+                backTransform.localEulerAngles = new Vector3(0, 0, 180);
         }
     }
 }
