@@ -23,7 +23,9 @@ namespace Host
             spawn.tag = "BallSpawnPos";
             GameObject music = Kit.Obj("Music");
             music.tag = "Music";
-            music.AddComponent<AudioSource>().clip = Kit.Clip("levelMusic", 90f);
+            AudioSource musicSource = music.AddComponent<AudioSource>();
+            musicSource.clip = Kit.Clip("levelMusic", 90f);
+            musicSource.loop = true;
             Kit.Set(music.AddComponent<MusicController>(), "syncMusic", true);
         }
 

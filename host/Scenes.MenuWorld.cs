@@ -53,12 +53,16 @@ namespace Host
             Kit.Set(skinner, "ballPrefab", Prefabs.Ball);
             Kit.Set(skinner, "shadowGO", shadow);
 
+            Kit.Obj("MenuParticles", world.transform).AddComponent<ParticleSystemHelper>();
+
             RenderSettings.skybox = Kit.Material("NatureDaySkybox");
             Kit.Obj("Skybox", world.transform).AddComponent<SkyboxRotate>();
 
             GameObject music = Kit.Obj("Music", world.transform);
             music.tag = "Music";
-            music.AddComponent<AudioSource>().clip = Kit.Clip("menuMusic", 90f);
+            AudioSource musicSource = music.AddComponent<AudioSource>();
+            musicSource.clip = Kit.Clip("menuMusic", 90f);
+            musicSource.loop = true;
             music.AddComponent<MusicController>();
         }
     }

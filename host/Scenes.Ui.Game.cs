@@ -30,7 +30,7 @@ namespace Host
             Kit.Set(touch, "playersPanel", players);
             Kit.Set(touch, "shootButton", shoot);
             Kit.Add<RotatePanelSelector>(g);
-            Kit.Add<PingWifiPanel>(g);
+            Kit.Add<PingWifiPanel>(g).GetComponentInChildren<Localize>(true).Term = "PingWifiPanel/ping";
             TeleportsOpenButton teleports = Kit.Add<TeleportsOpenButton>(g);
             Kit.Set(Kit.Add<TeleportButton>(g), "tpOpenButton", teleports);
             Chat(Kit.Add<NewChat>(g), coroutines, true);

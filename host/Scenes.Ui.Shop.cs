@@ -10,7 +10,9 @@ namespace Host
             Kit.Add<WorkshopWindow>(ui, active: false);
             Kit.Add<PremiumWindow>(ui, active: false);
             Kit.Set(Kit.Add<NeedPremiumWindow>(ui, active: false), "premiumButton", getPremium);
-            Kit.Add<BannerWindow>(ui, active: false);
+            BannerWindow banner = Kit.Add<BannerWindow>(ui, active: false);
+            Kit.Text(banner.transform, "BannerFrequency", "BannerWindow/bannerFrequency");
+            Kit.Text(banner.transform, "TimeToDischarge", "BannerWindow/TimeToDischarge");
         }
     }
 }

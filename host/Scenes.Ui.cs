@@ -27,7 +27,7 @@ namespace Host
             Kit.Add<AuthorsButton>(m);
             Kit.Add<ExitButton>(m);
             Kit.Add<SettingsButton>(m);
-            Kit.Add<UrlButton>(m);
+            Kit.Set(Kit.Set(Kit.Add<UrlButton>(m), "androidUrl", "https://example.com/golf/android"), "iosUrl", "https://example.com/golf/ios");
             Kit.Add<LeaderboardButton>(m);
             Kit.Add<AchievementsButton>(m);
             Kit.Add<CloudSyncButton>(m);
@@ -38,7 +38,7 @@ namespace Host
             Kit.Add<PremiumPanel>(m);
             Kit.Add<NicknamePanel>(m);
             Kit.Add<RegionDropdown>(m);
-            Kit.Add<GameVersionPanel>(m);
+            Kit.Add<GameVersionPanel>(m).GetComponentInChildren<LocalizationParamsManager>(true).gameObject.AddComponent<Localize>().Term = "GameVersionPanel/gameVersionNumber";
             Kit.Add<RewardedAdPanel>(m);
 
             CampaignWindow campaign = BuildCampaign(ui);

@@ -40,5 +40,6 @@ public class ButtonSound : MonoBehaviour, IInitializableUI
 
     private void PlaySound()
     {
+        ManagerBase<SoundManager>.Instance.PlayButtonSound();
     }
 }

@@ -168,9 +168,9 @@ public class GameWindow : Window {
         
         float multy = SettingsManager.Instance.curPPIMulty * dpiMulty;
         Vector2 cameraRelDisplacement = new Vector2( Input.GetAxis( "Mouse X" ) * SettingsManager.Instance.HorSensitivity, Input.GetAxis( "Mouse Y" ) * SettingsManager.Instance.VertSensitivity ) * multy;
-        // With inversion off, x is negated and y kept; with it on, x is kept and y negated.
+        // x is negated unless invertRotation is on; y is kept unless invertVertRotation is on.
         int invertValue = SettingsManager.Instance.invertRotation ? 1 : -1;
-        cameraRelDisplacement = new Vector2( invertValue * cameraRelDisplacement.x, -1 * invertValue * cameraRelDisplacement.y );
+        cameraRelDisplacement = new Vector2( invertValue * cameraRelDisplacement.x, (SettingsManager.Instance.invertVertRotation ? -1 : 1) * cameraRelDisplacement.y );
 
         // Moving the mouse closes the player list if it is still showing.
         if ( playersPanel.gameObject.activeSelf ) {

@@ -80,13 +80,12 @@ public class InterfaceMirroringController : MonoBehaviour, IInitializableUI
 
                 if (child.text != null)
                 {
-                    // Any text not MiddleLeft becomes MiddleLeft, so centred text also shifts to
-                    // the left.
+                    // Only MiddleLeft and MiddleRight are swapped; centred text stays centred.
                     if (child.text.alignment == TextAnchor.MiddleLeft)
                     {
                         child.text.alignment = TextAnchor.MiddleRight;
                     }
-                    else
+                    else if (child.text.alignment == TextAnchor.MiddleRight)
                     {
                         child.text.alignment = TextAnchor.MiddleLeft;
                     }

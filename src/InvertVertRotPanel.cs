@@ -22,11 +22,16 @@ public class InvertVertRotPanel : MonoBehaviour, IInitializableUI
 	
 	public void Switch()
     {
+        ManagerBase<SettingsManager>.Instance.invertVertRotation = !ManagerBase<SettingsManager>.Instance.invertVertRotation;
         UpdateButton();
     }
 	
 	void UpdateButton ()
     {
+		if (ManagerBase<SettingsManager>.Instance.invertVertRotation)
+            myButton.image.sprite = onSprite;
+        else
+            myButton.image.sprite = offSprite;
 	}
 
     void OnDestroy()

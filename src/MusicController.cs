@@ -92,7 +92,8 @@ public class MusicController : Photon.PunBehaviour
 
     void Update()
     {
-        if (syncMusic)
+        // Only a source that has started is kept in sync; Start decides when it starts.
+        if (syncMusic && audioSource.isPlaying)
         {
             float curTime = Convert.ToSingle(NetworkTimer.Instance.GetTime() % ClipLength + offsetSec);
             // offsetSec may be negative, so the time is wrapped back into the loop.

@@ -4,6 +4,6 @@ public class SaveToCloudButton : MonoBehaviour
 {
     public void SaveToCloud()
     {
-        
+        ManagerBase<SaveManager>.Instance.SaveToCloud();
     }
 }

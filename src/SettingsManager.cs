@@ -33,6 +33,8 @@ public class SettingsManager : ManagerBase<SettingsManager>
     public float sensPow = 5f;
     [Save]
     public bool invertRotation;
+    [Save]
+    public bool invertVertRotation;
     public float curPPIMulty = 1f;
     public float zoomIncreasingSensitivity = 10f;
 
@@ -44,6 +46,10 @@ public class SettingsManager : ManagerBase<SettingsManager>
     public bool isTimerAlwaysVisible;
     [Save]
     public int currentMaxFrameRate = 60;
+    [Save]
+    public bool vSync;
+    [Save]
+    public float timeScale = 1f;
     [Save]
     public InterfaceMirroringController.HandUse handUse = InterfaceMirroringController.HandUse.RightHand;
 
@@ -64,10 +70,10 @@ public class SettingsManager : ManagerBase<SettingsManager>
     private CloudRegionCode curCloudRegion = CloudRegionCode.none;
 
     /// <summary>
-    /// Regions the game does not offer: the Russian regions need an app of the Russian Photon cloud.
+    /// Regions the game does not offer; the scene fills the list.
     /// </summary>
     [SerializeField]
-    private List<CloudRegionCode> excludedRegions = new List<CloudRegionCode> { CloudRegionCode.ru, CloudRegionCode.rue };
+    private List<CloudRegionCode> excludedRegions = new List<CloudRegionCode>();
 
     public float Sensitivity
     {

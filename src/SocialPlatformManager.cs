@@ -20,7 +20,23 @@ public class SocialPlatformManager : ManagerBase<SocialPlatformManager>
         Authenticate(null);
     }
 
+    /// <summary>
+    /// The callback runs after the sign-in, whether it succeeded or not, and at once when the
+    /// social services are off.
+    /// </summary>
     public void Authenticate(Action EndCallback)
     {
+        if (!IsEnabled)
+        {
+            EndCallback?.Invoke();
+            return;
+        }
+
+        Social.localUser.Authenticate(success =>
+        {
+            if (success)
+                authenticateEvent?.Invoke();
+            EndCallback?.Invoke();
+        });
     }
 }

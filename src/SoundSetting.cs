@@ -53,7 +53,13 @@ public class SoundSetting : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// A source with a MusicController is left to it: the controller scales the volume it started
+    /// with, which a change here would alter first.
+    /// </summary>
     void UpdateMusicVolume()
     {
+        if (musicAudioSource != null && musicAudioSource.GetComponent<MusicController>() == null)
+            musicAudioSource.volume = MusicVolume;
     }
 }

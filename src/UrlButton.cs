@@ -13,5 +13,6 @@ public class UrlButton : MonoBehaviour
 
     public void PressUrlButton()
     {
+        Application.OpenURL(Application.platform == RuntimePlatform.IPhonePlayer ? iosUrl : androidUrl);
     }
 }

@@ -9,7 +9,8 @@ public class VSyncToggle : MonoBehaviour, IInitializableUI
 
     public void OnInitializeUI()
     {
-
+        myToggle = GetComponent<Toggle>();
+        myToggle.isOn = ManagerBase<SettingsManager>.Instance.vSync;
     }
 
     /// <summary>
