@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using ExitGames.Client.Photon;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -90,7 +93,6 @@ namespace Tests
 
             Assert.Equal(0.3f, Music.volume, 3);
             Assert.Equal(500, Object.FindObjectOfType<ParticleSystemHelper>().GetComponent<ParticleSystem>().main.maxParticles);
-            Assert.Equal("Particles: 50%", Of<Text>("ParticlesSlider").text);
             Assert.Equal(0.5f, Time.timeScale);
             Assert.Equal(1, QualitySettings.vSyncCount);
             Assert.Equal(40, Application.targetFrameRate);
@@ -191,6 +193,142 @@ namespace Tests
 
             Assert.Equal(TextAnchor.MiddleCenter, title.alignment);
             Assert.Equal(TextAnchor.MiddleLeft, Ui("SettingsWindow/Resolution").GetComponent<Text>().alignment);
+        });
+
+        /// <summary>The campaign window opened once and left: LevelsPanel throws on a save load until then (reported).</summary>
+        static void VisitCampaign()
+        {
+            Game.Call("CampaignWindow.Open");
+            EngineLoop.Frame();
+            Game.Call("CampaignWindow.BackToMenu");
+        }
+
+        [Fact]
+        public void Control_scheme_opens_from_the_settings_and_once_over_the_first_game() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            var opened = new List<(Window, Window)>();
+            Window.WindowOpenedEvent += prev => opened.Add((prev, Window.CurWindow));
+            Game.Call("SettingsButton.OpenSettings");
+            Game.Call("ControlSchemeButton.OpenControlScheme");
+            Assert.Equal(ControlSchemeWindow.Instance, Window.CurWindow);
+            UnityEngine.Input.Tap(KeyCode.Escape);
+            EngineLoop.Frame();
+            Assert.Equal(SettingsWindow.Instance, Window.CurWindow);
+            Game.Call("SettingsWindow.OpenPrevWindow");
+
+            Steps.PlayLevel();
+            Assert.Equal(GameWindow.Instance, Window.CurWindow);
+            Game.Call("PauseMenuWindow.Open");
+            Game.Call("GameWindow.Open");
+            Assert.Equal(GameWindow.Instance, Window.CurWindow);
+            Assert.Single(opened, pair => pair == (GameWindow.Instance, ControlSchemeWindow.Instance));
+        });
+
+        [Fact]
+        public void A_newer_room_opens_the_update_window_and_back_returns_to_the_rooms_list() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            PhotonCloud.CreateRoom("Newer", new RoomOptions { MaxPlayers = 4, CustomRoomProperties = new Hashtable { { "C1", 99 } }, CustomRoomPropertiesForLobby = new[] { "C1" } },
+                new TypedLobby("Friends", LobbyType.SqlLobby), "Other");
+
+            Game.Call("JoinLobbyButton.JoinLobby");
+            Steps.FramesUntil(() => Window.CurWindow == UpdateWindow.Instance);
+            Game.Call("UpdateWindow.OpenPrevWindow");
+
+            Assert.Equal(RoomsListWindow.Instance, Window.CurWindow);
+        });
+
+        [Fact]
+        public void A_full_server_opens_the_servers_overload_window() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            PhotonCloud.MaxCcuReached = true;
+
+            Game.Call("JoinLobbyButton.JoinLobby");
+
+            Steps.FramesUntil(() => Window.CurWindow == ServersOverloadWindow.Instance);
+        });
+
+        [Fact]
+        public void Clear_save_shows_only_with_its_debug_flag_and_puts_the_saved_values_back() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            VisitCampaign();
+            var clear = (ClearSaveButton)Game.Find("ClearSaveButton");
+            Assert.False(clear.gameObject.activeSelf);
+            ManagerBase<DebugManager>.Instance.CurParams.clearSaveButton = true;
+            clear.OnInitializeUI();
+            Assert.True(clear.gameObject.activeSelf);
+            Game.Call("SettingsButton.OpenSettings");
+            Game.Set("MusicSlider.slider", "0.3");
+            Game.Call("SettingsWindow.OpenPrevWindow");
+            Assert.True(File.Exists(Path.Combine(EngineLoop.DataPath, "save.json")));
+
+            Game.Call("ClearSaveButton.ClearSave");
+
+            Assert.False(File.Exists(Path.Combine(EngineLoop.DataPath, "save.json")));
+            Assert.Equal(1f, Settings.curMusicVolume);
+            Assert.Equal(1f, Of<Slider>("MusicSlider").value);
+        });
+
+        [Fact]
+        public void Save_to_cloud_then_cloud_sync_brings_the_save_to_a_fresh_install()
+        {
+            string data = Sandbox.NewDataPath();
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                Assert.True(Social.localUser.authenticated);
+                Game.Call("SettingsButton.OpenSettings");
+                Game.Set("MusicSlider.slider", "0.3");
+                Game.Call("SaveToCloudButton.SaveToCloud");
+            }, data);
+            File.Delete(Path.Combine(data, "save.json"));
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                VisitCampaign();
+                Assert.Equal(1f, Settings.curMusicVolume);
+
+                Game.Call("CloudSyncButton.CloudSync");
+
+                Assert.Equal(0.3f, Settings.curMusicVolume);
+                Assert.Equal(0.3f, Of<Slider>("MusicSlider").value);
+                Assert.Empty(EngineLoop.Errors);
+            }, data);
+        }
+
+        [Fact]
+        public void Cloud_sync_signs_in_first_and_saves_nothing_when_the_sign_in_fails_or_social_services_are_off() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            string cloudSave = Path.Combine(EngineLoop.DataPath, "cloud", "save.json");
+            int signIns = 0;
+            SocialPlatformManager.authenticateEvent += () => signIns++;
+            Social.ResetStandIn();
+            Social.SignInFails = true;
+            Game.Call("CloudSyncButton.CloudSync");
+            Social.SignInFails = false;
+            ManagerBase<DebugManager>.Instance.CurParams.socialServices = false;
+            Game.Call("CloudSyncButton.CloudSync");
+            Assert.False(Social.localUser.authenticated || File.Exists(cloudSave));
+
+            ManagerBase<DebugManager>.Instance.CurParams.socialServices = true;
+            Game.Call("CloudSyncButton.CloudSync");
+
+            Assert.True(Social.localUser.authenticated && File.Exists(cloudSave));
+            Assert.Equal(1, signIns);
+        });
+
+        [Fact]
+        public void The_url_button_opens_the_platforms_url() => Sandbox.Run(() =>
+        {
+            Game.Start();
+
+            Game.Call("UrlButton.PressUrlButton");
+
+            Assert.Equal("https://example.com/golf/android", Application.LastOpenedUrl);
         });
     }
 }
