@@ -133,6 +133,8 @@ namespace Tests
             Assert.False(Camera.main.GetComponentInChildren<AmplifyMotionEffect>(true).enabled);
             EngineLoop.Frames(300);
             Assert.True(Object.FindObjectOfType<LevelTimerPanel>() != null);
+            Game.Call("TimerVisiblePanel.SwitchTimerVisible");
+            Assert.Null(Object.FindObjectOfType<LevelTimerPanel>());
         });
 
         [Fact]
