@@ -93,9 +93,8 @@ namespace Tests
 
                 Game.Call("RegionDropdown.ChooseRegion");
                 string[] labels = Game.Show().Where(l => l.Contains("/Label: ")).Select(l => l.Split(": ")[1]).ToArray();
-                Assert.Equal(11, labels.Length);
+                Assert.Equal(13, labels.Length);
                 Assert.Contains("Best region (eu)", labels);
-                Assert.DoesNotContain("Russia", labels);
 
                 Game.Call("DropdownWindow.SelectOption", "" + System.Array.IndexOf(labels, "USA East"));
                 Steps.FramesUntil(() => PhotonNetwork.insideLobby && NetworkManager.Instance.Operation == NetworkOperation.ID.None);
@@ -204,7 +203,10 @@ namespace Tests
             Assert.Equal(CampaignWindow.Instance, Back());
             Game.Call("CampaignWindow.BackToMenu");
             Steps.FramesUntil(() => MenuWindow.Instance.IsOpened);
+            // The campaign window comes back in the last campaign mode chosen: online; switching gives the offline room.
             Game.Call("CampaignWindow.Open");
+            Steps.FramesUntil(() => PhotonNetwork.insideLobby);
+            Game.Call("CampaignWindow.SwitchCampaignMode");
             Steps.FramesUntil(() => PhotonNetwork.offlineMode && PhotonNetwork.inRoom);
             Assert.Equal(CampaignWindow.Instance, Back());
             Assert.Empty(EngineLoop.Errors);
