@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using UnityEngine;
 
 namespace Host
@@ -7,7 +9,9 @@ namespace Host
         /// <summary>The workshop, the premium windows and the charging banner.</summary>
         static void BuildShop(Transform ui, GetPremiumButton getPremium)
         {
-            Kit.Add<WorkshopWindow>(ui, active: false);
+            WorkshopWindow workshop = Kit.Add<WorkshopWindow>(ui, active: false);
+            Kit.Set(workshop, "qualityColors", Enum.GetValues<WorkshopManager.ProductQuality>()
+                .Select(q => new WorkshopWindow.QualityColor { quality = q, termPath = "WorkshopPanel/" + q, color = Color.white }).ToList());
             Kit.Add<PremiumWindow>(ui, active: false);
             Kit.Set(Kit.Add<NeedPremiumWindow>(ui, active: false), "premiumButton", getPremium);
             Kit.Add<BannerWindow>(ui, active: false);
