@@ -14,7 +14,9 @@ namespace Host
                 .Select(q => new WorkshopWindow.QualityColor { quality = q, termPath = "WorkshopPanel/" + q, color = Color.white }).ToList());
             Kit.Add<PremiumWindow>(ui, active: false);
             Kit.Set(Kit.Add<NeedPremiumWindow>(ui, active: false), "premiumButton", getPremium);
-            Kit.Add<BannerWindow>(ui, active: false);
+            Transform banner = Kit.Add<BannerWindow>(ui, active: false).transform;
+            Kit.Text(banner, "bannerFrequency", "BannerWindow/bannerFrequency");
+            Kit.Text(banner, "timeToDischarge", "BannerWindow/TimeToDischarge");
         }
     }
 }

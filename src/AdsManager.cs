@@ -135,8 +135,10 @@ public class AdsManager : ManagerBase<AdsManager>, ISaveable
 
     private void LoadFromPrefs()
     {
-        // All prefs values are loaded together or none are. The right half is not checked before
-        // it is read.
+        if (ManagerBase<SaveManager>.Instance.NeedToLoadPrefs() && PlayerPrefs.HasKey("rewardedAdShowedTime"))
+            rewardedAdShowedTime = (long)PlayerPrefs.GetFloat("rewardedAdShowedTime");
+        // All banner prefs values are loaded together or none are. The right half is not checked
+        // before it is read.
         if (ManagerBase<SaveManager>.Instance.NeedToLoadPrefs() &&
             PlayerPrefs.HasKey(PlayerPrefsConsts.BANNER_COOLDOWN_SEC) &&
             PlayerPrefs.HasKey(PlayerPrefsConsts.BANNER_BLOCK_START_LEFT) &&
