@@ -15,8 +15,8 @@ namespace Host
     {
         static Action<string> print = _ => { };
 
-        /// <summary>Registers the scenes, loads the Menu scene and runs its first frame.</summary>
-        public static void Start(Action<string> output = null, string dataPath = null)
+        /// <summary>Registers the scenes, loads the first scene (the Menu scene unless named) and runs its first frame.</summary>
+        public static void Start(Action<string> output = null, string dataPath = null, string firstScene = "Menu")
         {
             print = output ?? (_ => { });
             if (dataPath != null)
@@ -25,7 +25,7 @@ namespace Host
             }
             Scenes.Register();
             Window.WindowOpenedEvent += _ => print("window: " + Window.CurWindow.GetType().Name);
-            EngineLoop.LoadFirstScene("Menu");
+            EngineLoop.LoadFirstScene(firstScene);
             EngineLoop.Frame();
         }
 

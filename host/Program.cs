@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace Host
 {
@@ -11,6 +12,10 @@ namespace Host
     {
         public static int Main(string[] args)
         {
+            if (string.IsNullOrEmpty(BundleServer.Folder))
+            {
+                BundleServer.Folder = Scenes.BundleServerFolder;
+            }
             Game.Start(Console.WriteLine);
             string line;
             while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null)

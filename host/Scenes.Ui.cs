@@ -40,6 +40,7 @@ namespace Host
             Kit.Add<RegionDropdown>(m);
             Kit.Add<GameVersionPanel>(m);
             Kit.Add<RewardedAdPanel>(m);
+            BuildBundles(root, m);
 
             CampaignWindow campaign = BuildCampaign(ui);
             SettingsWindow settings = BuildSettings(ui);

@@ -11,6 +11,8 @@ namespace Host
         {
             Layers();
             EngineLoop.RegisterScene("Menu", _ => BuildMenu());
+            EngineLoop.RegisterScene("System", _ => BuildSystem());
+            EngineLoop.RegisterScene("test", _ => BuildTestScene());
             foreach (Database.LevelData level in Database.LevelsData)
             {
                 EngineLoop.RegisterScene(level.sceneName, _ => BuildLevel(level));

@@ -55,11 +55,11 @@ public class BundleLoader : MonoBehaviour
 
     private void LoadManifestHash()
     {
-        if (File.Exists(Application.persistentDataPath + "manifestHash"))
+        if (File.Exists(Path.Combine(Application.persistentDataPath, "manifestHash")))
         {
             try
             {
-                string hashText = File.ReadAllText(Application.persistentDataPath + "manifestHash");
+                string hashText = File.ReadAllText(Path.Combine(Application.persistentDataPath, "manifestHash"));
 
                 manifestHash = Hash128.Parse(hashText.Trim());
                 isManifestHashLoaded = true;

@@ -123,6 +123,10 @@ public class BundlePatcher : MonoBehaviour
                 yield return null;
             }
 
+            // A failed download cuts the patch off: "isPatchCompleted" stays 0.
+            if (request.error != null)
+                yield break;
+
             AssetBundle bundle = DownloadHandlerAssetBundle.GetContent(request);
             bundle.Unload(true);
         }
