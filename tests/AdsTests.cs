@@ -28,13 +28,11 @@ namespace Tests
             Game.Call("SelectedLevelPanel.OnPressPlayButton");
         }
 
-        /// <summary>From the menu: playing with friends, a new room, until the room window is open.</summary>
-        static void CreateFriendsRoom()
+        /// <summary>From the menu: playing with friends, until the rooms list is open in the lobby.</summary>
+        static void OpenRoomsList()
         {
             Game.Call("MenuWindow.PressPlayingWithFriends");
             Steps.FramesUntil(() => RoomsListWindow.Instance.IsOpened && PhotonNetwork.insideLobby);
-            Game.Call("RoomsListWindow.CreateRoom");
-            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened);
         }
 
         [Fact]
@@ -179,10 +177,30 @@ namespace Tests
         });
 
         [Fact]
+        public void Creating_a_friends_room_during_a_block_waits_for_the_banner() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            OpenRoomsList();
+            Discharge();
+
+            Game.Call("RoomsListWindow.CreateRoom");
+            EngineLoop.Frames(2);
+            Assert.Equal(BannerWindow.Instance, Window.CurWindow);
+            Assert.False(PhotonNetwork.inRoom);
+
+            Game.Call("BannerWindow.ShowAd");
+            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened, 60);
+            Assert.True(PhotonNetwork.inRoom);
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
         public void In_a_friends_room_the_banner_leaves_the_room_once_after_30_s() => Sandbox.Run(() =>
         {
             Game.Start();
-            CreateFriendsRoom();
+            OpenRoomsList();
+            Game.Call("RoomsListWindow.CreateRoom");
+            Steps.FramesUntil(() => RoomWindow.Instance.IsOpened);
             int leaves = 0;
             MatchManager.ChangeStateEvent += (_, state) => leaves += state == MatchManager.State.LoadingMenu ? 1 : 0;
 
@@ -195,6 +213,7 @@ namespace Tests
             Assert.False(PhotonNetwork.inRoom);
             Assert.Equal(1, leaves);
             Assert.Equal(BannerWindow.Instance, Window.CurWindow);
+            Assert.Empty(EngineLoop.Errors);
         });
     }
 }
