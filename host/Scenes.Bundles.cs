@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -17,7 +19,8 @@ namespace Host
             PatchingPanel panel = Kit.Add<PatchingPanel>(root.transform);
             Kit.Set(panel, "bundlePatcher", patcher);
             Kit.Text(panel.transform, "text", "WaitingPanel/OperationLoadingText");
-            Kit.Set(Kit.Add<GameEnterButton>(menu, "CampaignButton"), "bundlePatcher", patcher);
+            Button campaign = Kit.Add<Button>(menu, "CampaignButton");
+            Kit.Set(Kit.Set(campaign.gameObject.AddComponent<GameEnterButton>(), "myButton", campaign), "bundlePatcher", patcher);
 
             SceneLoader loader = Kit.On<SceneLoader>(root);
             Kit.Set(loader, "bundlePatcher", patcher);
@@ -25,8 +28,8 @@ namespace Host
             object info = Activator.CreateInstance(infoType);
             infoType.GetField("sceneName").SetValue(info, "test");
             infoType.GetField("sceneBundleName").SetValue(info, "test");
-            infoType.GetField("sceneBundleDependencies").SetValue(info, new System.Collections.Generic.List<string> { "shared" });
-            var infos = (IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(infoType));
+            infoType.GetField("sceneBundleDependencies").SetValue(info, new List<string> { "shared" });
+            var infos = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(infoType));
             infos.Add(info);
             Kit.Set(loader, "scenesInfo", infos);
             Kit.On<BundleLoader>(root);
