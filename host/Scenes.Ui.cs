@@ -41,6 +41,7 @@ namespace Host
             Kit.Add<RegionDropdown>(m);
             Kit.Add<GameVersionPanel>(m).GetComponentInChildren<LocalizationParamsManager>(true).gameObject.AddComponent<Localize>().Term = "GameVersionPanel/gameVersionNumber";
             Kit.Add<RewardedAdPanel>(m);
+            BuildBundles(root, m);
 
             CampaignWindow campaign = BuildCampaign(ui);
             SettingsWindow settings = BuildSettings(ui);
