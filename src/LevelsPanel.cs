@@ -44,7 +44,8 @@ public class LevelsPanel : MonoBehaviour, IInitializableUI
 
     private void OnSelectButton()
     {
-        // A level chosen while the panel is hidden (a level passed before the campaign was opened) is scrolled to when it shows.
+        // A level chosen while the panel is hidden (a save loaded, or a level passed in a friends match, before the campaign
+        // was opened) has no shown buttons to scroll to; a choice made while it is shown scrolls.
         if (!gameObject.activeInHierarchy)
             return;
 
