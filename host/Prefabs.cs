@@ -53,21 +53,37 @@ namespace Host
 
         public static GameObject SimpleNotification => Get("SimpleNotification", true, go =>
         {
-            go.AddComponent<CanvasGroup>();
+            NotificationAnimator(go);
             Kit.On<SimpleNotificationPanel>(go);
+        });
+
+        /// <summary>The shots added at a checkpoint: a simple notification that the match's end takes away.</summary>
+        public static GameObject HitsNotification => Get("HitsNotification", true, go =>
+        {
+            NotificationAnimator(go);
+            Kit.On<SimpleNotificationPanel>(go).isHitNotification = true;
         });
 
         public static GameObject DoubleNotification => Get("DoubleNotification", true, go =>
         {
-            go.AddComponent<CanvasGroup>();
+            NotificationAnimator(go);
             Kit.On<DoubleNotificationPanel>(go);
         });
 
         public static GameObject StarsNotification => Get("StarsNotification", true, go =>
         {
-            go.AddComponent<CanvasGroup>();
+            NotificationAnimator(go);
             Kit.On<StarsNotificationPanel>(go);
         });
+
+        /// <summary>A notification's fade group and pop-up animator: the "Notification" trigger plays the pop-up, then it is idle again.</summary>
+        static void NotificationAnimator(GameObject go)
+        {
+            go.AddComponent<CanvasGroup>();
+            Animator animator = go.AddComponent<Animator>();
+            animator.AddState("Idle", 0f);
+            animator.AddState("Notification", 2f, "Notification");
+        }
 
         public static GameObject DropdownOption => Get("DropdownOption", true, go =>
         {

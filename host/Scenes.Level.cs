@@ -4,7 +4,7 @@ namespace Host
 {
     public static partial class Scenes
     {
-        /// <summary>The plain level layout used for every level of the data: start hole, a checkpoint hole, the finish hole,
+        /// <summary>The plain level layout used for every level of the data: start hole, two checkpoint holes (one per hitsFromHole entry after the start), the finish hole, an out-of-bounds trigger,
         /// the ball spawner, the camera rig and the level's restarter.</summary>
         static void BuildLevel(Database.LevelData level)
         {
@@ -18,7 +18,14 @@ namespace Host
             Kit.Set(spawner, "ballAimMaterial", Kit.Material("BallAim"));
             Hole("StartHole", 0, new Vector3(0f, 0f, 0f), false, false);
             Hole("CheckpointHole", 1, new Vector3(0f, 0f, 10f), true, false);
-            Hole("FinishHole", 2, new Vector3(0f, 0f, 20f), true, true);
+            Hole("CheckpointHole2", 2, new Vector3(0f, 0f, 15f), true, false);
+            Hole("FinishHole", 3, new Vector3(0f, 0f, 20f), true, true);
+            GameObject outOfBounds = Kit.Obj("OutOfBounds");
+            outOfBounds.tag = "ResetPosTrigger";
+            outOfBounds.transform.position = new Vector3(0f, -30f, 0f);
+            BoxCollider fall = outOfBounds.AddComponent<BoxCollider>();
+            fall.isTrigger = true;
+            fall.size = new Vector3(200f, 1f, 200f);
             GameObject spawn = Kit.Obj("BallSpawnPos");
             spawn.tag = "BallSpawnPos";
             GameObject music = Kit.Obj("Music");

@@ -75,10 +75,11 @@ namespace Host
 
         static void Workshop(WorkshopManager workshop)
         {
-            foreach (string name in new[] { "classic" })
+            foreach (string name in new[] { "classic", "scout", "airborne", "aqueduct", "hydra", "watchmaker", "calibrator", "re-shot" })
             {
                 var product = new WorkshopManager.WorkshopProduct { name = name, nameTerm = "WorkshopPanel/" + name, descriptionTerm = "WorkshopPanel/" + name + "Description" };
                 product.subProducts.Add(new WorkshopManager.WorkshopProduct.SubProduct { prefab = Skins.Drone("Skin" + name), color = Color.white, isPurchased = name == "classic" });
+                product.subProducts.Add(new WorkshopManager.WorkshopProduct.SubProduct { prefab = Skins.Drone("Skin" + name + "Red"), color = Color.red });
                 workshop.drones.Add(product);
             }
         }

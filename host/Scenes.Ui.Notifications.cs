@@ -12,7 +12,6 @@ namespace Host
             Kit.Set(notifications, "coroutineHelper", coroutines);
             NotificationPrefabs(notifications);
             NotificationPrefabs(Kit.Add<NotifiactionPanelsController>(ui));
-
         }
 
         static void NotificationPrefabs(Component controller)
@@ -21,11 +20,13 @@ namespace Host
             {
                 if (controller.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null)
                 {
-                    Kit.Set(controller, field, Prefabs.DoubleNotification);
+                    Kit.Set(controller, field, field.StartsWith("time") || field.StartsWith("placeNotification") ? Prefabs.SimpleNotification : Prefabs.DoubleNotification);
                 }
             }
-            Kit.Set(controller, "hitsNotificationPrefab", Prefabs.SimpleNotification);
+            Kit.Set(controller, "hitsNotificationPrefab", Prefabs.HitsNotification);
             Kit.Set(controller, "startsNotificationPrefab", Prefabs.StarsNotification);
+            Kit.Set(controller, "greenTextColor", new Color(0.2f, 0.8f, 0.2f));
+            Kit.Set(controller, "redTextColor", new Color(0.9f, 0.2f, 0.2f));
         }
 
     }

@@ -577,7 +577,8 @@ public class NotificationsPanelController : MonoBehaviour, IInitializableUI
 
                 DoubleNotificationPanel doubleNotificationPanel = notificationPrefabGO.GetComponent<DoubleNotificationPanel>();
                 doubleNotificationPanel.leftTextLoc.SetTerm(notif.term);
-                doubleNotificationPanel.leftTextParamsManager.SetParameterValue("levelNumber", ManagerBase<GameProgressManager>.Instance.CurLevelPassState.levelNumber.ToString(), true);
+                // The level's number, for the per-level achievements; none in the menu.
+                doubleNotificationPanel.leftTextParamsManager.SetParameterValue("levelNumber", ManagerBase<GameProgressManager>.Instance.CurLevelData?.levelNumber.ToString(), true);
                 doubleNotificationPanel.rightText.text = "+" + ManagerBase<MoneyManager>.Instance.GetCoinsAsString(5, notif.coins, 0);
                 doubleNotificationPanel.rightText.color = greenTextColor;
                 doubleNotificationPanel.rightPanel.SetActive(true);

@@ -20,7 +20,22 @@ public class SocialPlatformManager : ManagerBase<SocialPlatformManager>
         Authenticate(null);
     }
 
+    /// <summary>
+    /// Signs in when the social services are enabled, then raises authenticateEvent; the callback
+    /// runs in every case.
+    /// </summary>
     public void Authenticate(Action EndCallback)
     {
+        if (!IsEnabled)
+        {
+            EndCallback?.Invoke();
+            return;
+        }
+
+        Social.localUser.Authenticate(success =>
+        {
+            authenticateEvent?.Invoke();
+            EndCallback?.Invoke();
+        });
     }
 }
