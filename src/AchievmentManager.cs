@@ -328,7 +328,8 @@ public class AchievmentManager : ManagerBase<AchievmentManager>, ISaveable
 
     /// <summary>
     /// Adds a not-received entry for each database achievement missing from the saved list, so
-    /// newly added achievements can be earned. Existing entries are kept.
+    /// newly added achievements can be earned. Existing entries are kept. Listeners then read the
+    /// loaded list.
     /// </summary>
     private void OnLoadEnd()
     {
@@ -343,6 +344,7 @@ public class AchievmentManager : ManagerBase<AchievmentManager>, ISaveable
                 }
             }
         }
+        fillAchievementsFromSocialEvent?.Invoke();
     }
 
     private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)

@@ -78,6 +78,22 @@ namespace Tests
         /// <summary>A save a previous session left: the managers' saved fields, as JSON.</summary>
         public static void Saved(string dataPath, string json) => File.WriteAllText(Path.Combine(dataPath, "save.json"), json);
 
+        /// <summary>A new data folder whose cloud holds the save of another device, with 1,005,000 coins and one achievement.</summary>
+        public static string CloudSavedElsewhere()
+        {
+            string other = Sandbox.NewDataPath();
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                ManagerBase<MoneyManager>.Instance.ChangeCoins(1000000);
+                ManagerBase<SaveManager>.Instance.SaveToCloud();
+            }, other);
+            string data = Sandbox.NewDataPath();
+            Directory.CreateDirectory(Path.Combine(data, "cloud"));
+            File.Copy(Path.Combine(other, "cloud", "save.json"), Path.Combine(data, "cloud", "save.json"));
+            return data;
+        }
+
         /// <summary>No error of this issue's classes was logged.</summary>
         public static void Clean()
         {
@@ -197,7 +213,7 @@ namespace Tests
 
             Buy(drones.Find(d => d.name == "re-shot").subProducts[0]);
             Assert.True(Play.Steam("partyking"));
-            Assert.Single(Play.Notes().Where(t => t == "Party king: own a re-shot drone"));
+            Assert.Single(Play.Notes(), t => t == "Party king: own a re-shot drone");
             Assert.False(Play.Steam("favourite"));
             Buy(drones.Find(d => d.name == "calibrator").subProducts[0]);
             Buy(drones.Find(d => d.name == "calibrator").subProducts[1]);
@@ -213,5 +229,93 @@ namespace Tests
             Assert.Equal("3/27", Play.Count());
             Play.Clean();
         });
+
+        [Fact]
+        public void Every_level_passed_gives_compleat_and_the_leaderboards_the_best_totals()
+        {
+            string data = Sandbox.NewDataPath();
+            string levels = string.Join(",", Enumerable.Range(1, 25).Select(n =>
+                $"{{\"sceneName\":\"Level{n}\",\"levelNumber\":{n},\"bestHoleHitTimes\":[],\"bestHitsMadeCount\":4,\"levelPassedByStars\":[1,0,0],\"bestLevelPassTime\":30.0}}"));
+            Play.Saved(data, "{\"GameProgressManager\":{\"levelsPassState\":[" + levels + "]}}");
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                Play.Level(26, Play.Shoot);
+                Assert.True(Play.Steam("compleat"));
+                Assert.Equal(new long[] { 25 * 4 + 1 }, Social.ReportedScores["LEADERBOARD_ID_FEWEST_STROKES"]);
+                long time = Social.ReportedScores["LEADERBOARD_ID_FASTEST_COMPLETION"].Single();
+                Assert.InRange(time, 25 * 30000 + 1000, 25 * 30000 + 10000);
+                Assert.Equal(Play.Coins, Social.ReportedScores["LEADERBOARD_ID_MAX_COINS"].Last());
+                Play.Clean();
+            }, data);
+        }
+
+        [Fact]
+        public void Won_matches_and_the_highest_coin_balance_are_reported_when_signed_in() => Sandbox.Run(() =>
+        {
+            Social.SignInFails = true;
+            Game.Start();
+            Steps.PlayLevel(1);
+            Play.ArenaMatch(MatchSetupManager.GameMode.FriendsArena);
+            ManagerBase<MoneyManager>.Instance.ChangeCoins(100);
+            Assert.Empty(Social.ReportedScores);
+
+            Social.SignInFails = false;
+            ManagerBase<SocialPlatformManager>.Instance.Authenticate(null);
+            Play.ArenaMatch(MatchSetupManager.GameMode.FriendsArena);
+            Play.ArenaMatch(MatchSetupManager.GameMode.FriendsArenaBet);
+            Assert.Equal(new long[] { 2 }, Social.ReportedScores["LEADERBOARD_ID_WON_MATCHES"]);
+            ManagerBase<MoneyManager>.Instance.ChangeCoins(-50);
+            ManagerBase<MoneyManager>.Instance.ChangeCoins(30);
+            Assert.False(Social.ReportedScores.ContainsKey("LEADERBOARD_ID_MAX_COINS"));
+            ManagerBase<MoneyManager>.Instance.ChangeCoins(50);
+            Assert.Equal(new long[] { 130 }, Social.ReportedScores["LEADERBOARD_ID_MAX_COINS"]);
+        });
+
+        [Fact]
+        public void The_achievements_and_leaderboard_buttons_sign_in_sync_the_cloud_save_and_open_their_screens()
+        {
+            string data = Play.CloudSavedElsewhere();
+            Sandbox.Run(() =>
+            {
+                Social.SignInFails = true;
+                Game.Start();
+                // The campaign seen first: a load before that fails in the closed levels panel (issue "Campaign").
+                Game.Call("CampaignWindow.Open");
+                EngineLoop.Frames(5);
+                Game.Call("BackToMenuButton.Back");
+                Game.Call("AchievementsButton.OpenAchievementsUI");
+                Assert.Equal(0, Social.AchievementsUIShown);
+                Assert.Equal("0/27", Play.Count());
+
+                Social.SignInFails = false;
+                Game.Call("LeaderboardButton.OpenLeaderboardUI");
+                Assert.Equal(1, Social.LeaderboardUIShown);
+                // The cloud save of the other device is loaded, its achievement counted.
+                Assert.Equal(1005000, Play.Coins);
+                Assert.Equal("1/27", Play.Count());
+                Game.Call("AchievementsButton.OpenAchievementsUI");
+                Assert.Equal(1, Social.AchievementsUIShown);
+                Play.Clean();
+            }, data);
+        }
+
+        [Fact]
+        public void A_cloud_save_loaded_fills_the_achievements_and_tells_the_count_panel()
+        {
+            string data = Play.CloudSavedElsewhere();
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                Game.Call("CampaignWindow.Open");
+                EngineLoop.Frames(5);
+                Game.Call("BackToMenuButton.Back");
+                int filled = 0;
+                AchievmentManager.fillAchievementsFromSocialEvent += () => filled++;
+                Game.Call("CloudSyncButton.CloudSync");
+                Assert.Equal(1, filled);
+                Assert.Equal("1/27", Play.Count());
+            }, data);
+        }
     }
 }
