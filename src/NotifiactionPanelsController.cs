@@ -75,6 +75,7 @@ public class NotifiactionPanelsController : MonoBehaviour, IInitializableUI
 	{
 		GameProgressManager.RewardEvent += OnReward;
 		LevelRestarter.AddHoleHitsEvent += OnAddHoleHits;
+		GameProgressManager.HoleHitTimeEvent += OnHoleHitTime;
 		
 		MoneyManager.MakeBetEvent += OnMakeBet;
 		MoneyManager.FinishBetEvent += OnFinishBet;
@@ -88,6 +89,7 @@ public class NotifiactionPanelsController : MonoBehaviour, IInitializableUI
 	{
 		GameProgressManager.RewardEvent -= OnReward;
 		LevelRestarter.AddHoleHitsEvent -= OnAddHoleHits;
+		GameProgressManager.HoleHitTimeEvent -= OnHoleHitTime;
 		
 		MoneyManager.MakeBetEvent -= OnMakeBet;
 		MoneyManager.FinishBetEvent -= OnFinishBet;
@@ -107,6 +109,17 @@ public class NotifiactionPanelsController : MonoBehaviour, IInitializableUI
 	{	
 		Notification notification = new Notification() { id = NotificationId.HitsFromHole, hits = hits };
 		notificationsQueue.Enqueue(notification);
+	}
+
+	/// <summary>
+	/// A split better than the hole's best is shown by how much.
+	/// </summary>
+	private void OnHoleHitTime(float time, bool isBetter)
+	{
+		if (isBetter)
+		{
+			notificationsQueue.Enqueue(new Notification() { id = NotificationId.BestHoleTime, time = (int)time });
+		}
 	}
 
 	private void OnMakeBet(int coins)
@@ -158,13 +171,16 @@ public class NotifiactionPanelsController : MonoBehaviour, IInitializableUI
 			if (!GameWindow.Instance.IsOpened)
 			{
 				// While the game window is closed, in-match notifications are dropped from the
-				// queue until another kind is found; if the last item left is in-match, it is
-				// still shown.
+				// queue until another kind is found, the last item left too.
 				do 
 				{
 					notification = notificationsQueue.Dequeue();
 				}
 				while((notification.id & NotificationId.GameWindowNotificationsMask) != 0 && notificationsQueue.Count > 0);
+				if ((notification.id & NotificationId.GameWindowNotificationsMask) != 0)
+				{
+					notification = null;
+				}
 			}
 			else
 			{

@@ -690,6 +690,8 @@ public class NotificationsPanelController : MonoBehaviour, IInitializableUI
 
         while (opaqueNotify.Count > 0)
         {
+            // Hit pop-ups destroyed at the end of play meanwhile are dropped.
+            opaqueNotify.RemoveAll(x => x == null);
             float timeDelta = Time.deltaTime * addingTranspSpeed;
 
             // The index only advances when no item was removed, so no item is skipped.
