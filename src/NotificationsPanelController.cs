@@ -577,7 +577,8 @@ public class NotificationsPanelController : MonoBehaviour, IInitializableUI
 
                 DoubleNotificationPanel doubleNotificationPanel = notificationPrefabGO.GetComponent<DoubleNotificationPanel>();
                 doubleNotificationPanel.leftTextLoc.SetTerm(notif.term);
-                doubleNotificationPanel.leftTextParamsManager.SetParameterValue("levelNumber", ManagerBase<GameProgressManager>.Instance.CurLevelPassState.levelNumber.ToString(), true);
+                // The level's number, for the per-level achievements; none in the menu.
+                doubleNotificationPanel.leftTextParamsManager.SetParameterValue("levelNumber", ManagerBase<GameProgressManager>.Instance.CurLevelData?.levelNumber.ToString(), true);
                 doubleNotificationPanel.rightText.text = "+" + ManagerBase<MoneyManager>.Instance.GetCoinsAsString(5, notif.coins, 0);
                 doubleNotificationPanel.rightText.color = greenTextColor;
                 doubleNotificationPanel.rightPanel.SetActive(true);
@@ -689,6 +690,8 @@ public class NotificationsPanelController : MonoBehaviour, IInitializableUI
 
         while (opaqueNotify.Count > 0)
         {
+            // Hit pop-ups destroyed at the end of play meanwhile are dropped.
+            opaqueNotify.RemoveAll(x => x == null);
             float timeDelta = Time.deltaTime * addingTranspSpeed;
 
             // The index only advances when no item was removed, so no item is skipped.
