@@ -20,6 +20,8 @@ namespace Tests
         static string Shown(string pathEnd) => Game.Show().First(line => line.Contains(pathEnd + ": ")).Split(": ", 2)[1];
 
         /// <summary>The engine reports the ball in the hole's trigger (0 start, 1 checkpoint, 2 finish).</summary>
+        static int Finish => GolfHole.Instances.IndexOf(GolfHole.FinishHole);
+
         static void Reach(int hole) =>
             Physics.ReportContact(BallSpawner.Ball.GetComponent<Collider>(), GolfHole.Instances[hole].GetComponent<Collider>(), ContactPhase.Enter);
 
@@ -170,7 +172,7 @@ namespace Tests
                 int coins = 0;
                 MoneyManager.coinsChangedEvent += () => coins = MoneyManager.Instance.CurCoins;
 
-                Reach(2);
+                Reach(Finish);
                 Steps.FramesUntil(() => MatchManager.Instance.MyState == MatchManager.State.NextMatchAttempt);
 
                 Assert.True(MatchManager.Instance.IsCurrentLevelPassed);
@@ -215,7 +217,7 @@ namespace Tests
             Assert.Equal(MatchManager.State.Playing, MatchManager.Instance.MyState);
             Assert.Equal(BallSpot(0), BallSpawner.Ball.transform.position);
 
-            Reach(2);
+            Reach(Finish);
             Steps.FramesUntil(() => MatchManager.Instance.MyState == MatchManager.State.NextMatchAttempt);
             Game.Call("NextMatchButton.OnPressNextMatch");
             Steps.FramesUntil(() => MatchManager.Instance.MyState == MatchManager.State.Playing && BallSpawner.Ball != null);
@@ -328,7 +330,7 @@ namespace Tests
             DebugManager.Instance.CurParams.unlockAllLevels = true;
             Steps.PlayLevel(1);
 
-            Reach(2);
+            Reach(Finish);
             Steps.FramesUntil(() => MatchManager.Instance.MyState == MatchManager.State.NextMatchAttempt);
 
             Assert.Equal("Level2", SelectedLevelPanel.SelectedLevel);
