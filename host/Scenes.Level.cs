@@ -25,6 +25,7 @@ namespace Host
             music.tag = "Music";
             music.AddComponent<AudioSource>().clip = Kit.Clip("levelMusic", 90f);
             Kit.Set(music.AddComponent<MusicController>(), "syncMusic", true);
+            BuildLevelObjects(level);
         }
 
         /// <summary>A golf hole: its trigger, flags, ball spot, platform, animator (with the animation events the hole's
@@ -88,6 +89,8 @@ namespace Host
             platformDetector.AddComponent<TriggerEvents>();
             go.AddComponent<BallPlatformBeh>();
             go.AddComponent<BallUnsafeZoneBeh>();
+            Kit.Set(go.AddComponent<BallRepulseInvertBeh>(), "collidersMask", (LayerMask)LayerMask.GetMask("RepulseWall"));
+            go.AddComponent<BallScreenshotsHelper>();
             BallSkinner skinner = go.AddComponent<BallSkinner>();
             Kit.Set(skinner, "ballShadowPrefab", Skins.Shadow);
             Kit.Set(skinner, "ballEffectsPrefab", Skins.Effects);
@@ -103,9 +106,14 @@ namespace Host
                 go.AddComponent<Camera>();
                 go.AddComponent<AudioListener>();
                 go.AddComponent<AudioSource>();
-                go.AddComponent<DirCamera>();
+                DirCamera dirCamera = go.AddComponent<DirCamera>();
+                Kit.Set(dirCamera, "cutoffMask", (LayerMask)LayerMask.GetMask("Collider"));
+                Kit.Set(dirCamera, "curoffTags", new System.Collections.Generic.List<string> { "CamCutoff" });
                 go.AddComponent<TrackingCamera>();
-                Kit.On<CameraSettingsHelper>(go);
+                Kit.Set(go.AddComponent<TranspMaker>(), "transpMask", (LayerMask)LayerMask.GetMask("TransparentFX"));
+                CameraSettingsHelper settings = Kit.On<CameraSettingsHelper>(go);
+                AddEntry(settings, "cameraSettingsList", ("levelNumberList", new System.Collections.Generic.List<int> { 1, 5 }),
+                    ("clearFlags", CameraClearFlags.SolidColor), ("background", new Color(0.1f, 0.1f, 0.2f)));
             });
             BallCameraSpawner spawner = Kit.Obj("BallCameraSpawner").AddComponent<BallCameraSpawner>();
             Kit.Set(spawner, "IceBallCamera", camera);
@@ -113,7 +121,6 @@ namespace Host
             Kit.Set(spawner, "SandBallCamera", camera);
             GameObject controllers = Kit.Obj("CamControllers");
             controllers.AddComponent<DirCamController>();
-            Kit.On<TrackingCamController>(controllers);
             controllers.AddComponent<IdleObserveCamController>();
             Kit.Set(controllers.AddComponent<MovableObserveCamController>(), "ballPrefab", LevelBall);
         }

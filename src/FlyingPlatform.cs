@@ -86,10 +86,7 @@ public class FlyingPlatform : MonoBehaviour
                     Sync();
                 }
             }
-            else
-            {
-                waitForSync += Time.fixedDeltaTime;
-            }
+            waitForSync += Time.fixedDeltaTime;
 
             transform.localPosition = routeSolver.GetLocalPositionByTime(timer);
         }

@@ -153,13 +153,13 @@ namespace Telranex
             {
                 case RouteSolverPoint.RoutePointType.Acceleration:
                     double accTime = localTime - route[curpoint - 1].time;
-                    result = (float)((acceleration * Mathf.Pow((float)accTime, 2)) / 2) / (float)accTime * Vector3.Normalize(route[curpoint].globalPosition - route[curpoint - 1].globalPosition);
+                    result = (float)(acceleration * accTime) * Vector3.Normalize(route[curpoint].globalPosition - route[curpoint - 1].globalPosition);
                     break;
 
                 case RouteSolverPoint.RoutePointType.Deceleration:
                     double deaccTime = localTime - route[curpoint - 1].time;
 
-                    result = (float)(route[curpoint - 1].value * deaccTime - (acceleration * Mathf.Pow((float)deaccTime, 2)) / 2) / (float)deaccTime * Vector3.Normalize(route[curpoint].globalPosition - route[curpoint - 1].globalPosition);
+                    result = (float)(route[curpoint - 1].value - acceleration * deaccTime) * Vector3.Normalize(route[curpoint].globalPosition - route[curpoint - 1].globalPosition);
                     break;
 
                 case RouteSolverPoint.RoutePointType.UniformMotion:

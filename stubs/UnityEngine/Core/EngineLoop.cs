@@ -242,14 +242,19 @@ namespace UnityEngine
                 .ToArray()
                 .Where(b => b.IsAlive && b.gameObject.activeInHierarchy && (includeDisabled || b.enabled));
 
+        // Again while a Start made new objects, so every behaviour has started before its first FixedUpdate or Update.
         static void RunStarts()
         {
-            foreach (Behaviour b in LiveBehaviours())
+            for (bool again = true; again;)
             {
-                if (!b.started && b.awoken)
+                again = false;
+                foreach (Behaviour b in LiveBehaviours())
                 {
-                    b.started = true;
-                    Call(b, "Start");
+                    if (!b.started && b.awoken)
+                    {
+                        b.started = again = true;
+                        Call(b, "Start");
+                    }
                 }
             }
         }

@@ -1,0 +1,173 @@
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Issue "Level objects, cameras, ghost replay and the menu scene's motion": the level's traps, platforms,
+    /// surfaces and triggers, the ball's resets, the ghost replay and the screenshot freeze.</summary>
+    public class LevelObjectsTests
+    {
+        static BallMovement Movement => BallSpawner.Ball.GetComponent<BallMovement>();
+
+        /// <summary>Turns the aim to the yaw (degrees, 0 along +z, 90 along +x) and shoots with the power (0..1), as the
+        /// touch panel and the shoot button do.</summary>
+        internal static void Shoot(float power, float yaw)
+        {
+            Telranex.Input.FireTouchRotateBall(new Vector2(BallSpawner.Ball.GetComponent<BallAimer>().AimRotateAngle - yaw, 0f));
+            Game.Call("ShootButton.SetPower", power.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Game.Call("ShootButton.Shoot");
+            Steps.FramesUntil(() => Movement.CurMovementState == BallMovement.MovementState.Moving, 10);
+        }
+
+        internal static void UntilStopped() => Steps.FramesUntil(() => Movement.CurMovementState == BallMovement.MovementState.Stopped);
+
+        /// <summary>The engine reports a contact between the ball and the named object, then runs a frame.</summary>
+        internal static void Touch(string name, ContactPhase phase = ContactPhase.Enter)
+        {
+            Physics.ReportContact(BallSpawner.Ball.GetComponent<Collider>(), GameObject.Find(name).GetComponent<Collider>(), phase);
+            EngineLoop.Frame();
+        }
+
+        /// <summary>No error was logged, apart from those of other areas not yet mended on this branch.</summary>
+        internal static void AssertClean() =>
+            Assert.DoesNotContain(EngineLoop.Errors, e => !e.Contains("BallSkinEffects.OnInit") && !e.Contains("NotifiactionPanelsController.Update"));
+
+        [Fact]
+        public void Laser_on_a_moving_block_blows_the_ball_up_and_back_to_its_saved_position() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            var trap = Object.FindObjectOfType<BlockTrap>();
+            Transform block = trap.GetComponentInChildren<BlockTrapTransform>().transform;
+            Shoot(0f, 0f);
+            UntilStopped();
+            Vector3 saved = BallSpawner.Ball.transform.position;
+            Shoot(0.2f, 90f);
+            BallLaserBeh laser = BallSpawner.Ball.GetComponent<BallLaserBeh>();
+            float minZ = 9f, maxZ = -9f;
+            for (int i = 0; i < 1200 && !laser.IsLaserBlowProcessing; i++)
+            {
+                EngineLoop.Frame();
+                minZ = Mathf.Min(minZ, block.position.z);
+                maxZ = Mathf.Max(maxZ, block.position.z);
+                Assert.True((block.localPosition - trap.routeSolver.GetLocalPositionByTime(NetworkTimer.Instance.GetTime())).magnitude < 0.2f);
+            }
+            Assert.True(laser.IsLaserBlowProcessing);
+            Assert.True(maxZ - minZ > 0.5f);
+            EngineLoop.Frames(5);
+            Assert.True(BallSpawner.Ball.transform.position.y > saved.y);
+
+            Steps.FramesUntil(() => !laser.IsLaserBlowProcessing);
+            UntilStopped();
+            Assert.Equal(saved, BallSpawner.Ball.transform.position);
+            Assert.Equal(LayerMask.NameToLayer("Ball"), BallSpawner.Ball.layer);
+            AssertClean();
+        });
+    
+        internal static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
+        [Fact]
+        public void Ball_rides_a_flying_platform_that_moves_on_network_time_and_leaves_it() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            var platform = Object.FindObjectOfType<FlyingPlatform>();
+            var route = Field<Telranex.RouteSolver>(platform, "routeSolver");
+            Vector3 start = platform.transform.position;
+            BallSpawner.Ball.transform.position = start + Vector3.up * 0.6f;
+
+            Touch("FlyingPlatform");
+            Vector3 onPlatform = BallSpawner.Ball.transform.position - platform.transform.position;
+            EngineLoop.Frames(60);
+
+            Assert.Equal(platform.transform, BallSpawner.Ball.transform.parent);
+            Assert.True((platform.transform.position - start).magnitude > 0.5f);
+            Assert.True((BallSpawner.Ball.transform.position - platform.transform.position - onPlatform).magnitude < 0.01f);
+            Assert.True((platform.transform.localPosition - route.GetLocalPositionByTime(NetworkTimer.Instance.GetTime())).magnitude < 0.05f);
+            Touch("FlyingPlatform", ContactPhase.Exit);
+            Assert.Null(BallSpawner.Ball.transform.parent);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Flying_platform_slowed_by_the_time_scale_is_put_back_on_network_time() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            var platform = Object.FindObjectOfType<FlyingPlatform>();
+            TimeScaleSetting.ChangeTimeScale(0.5f);
+            bool resynced = false;
+            for (int i = 0; i < 800 && !resynced; i++)
+            {
+                EngineLoop.Frame();
+                resynced = i > 120 && System.Math.Abs(Field<double>(platform, "timer") - NetworkTimer.Instance.GetTime()) < 0.05;
+            }
+            // Always fast, so only the forced resync after syncTimeLimit (5 s of its steps) can catch it up.
+            Assert.True(resynced);
+        });
+
+        [Fact]
+        public void Route_speed_is_the_rate_of_its_position_on_the_ramps_too() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            var user = new GameObject("User");
+            var a = new GameObject("A");
+            var b = new GameObject("B");
+            b.transform.position = new Vector3(0f, 0f, 6f);
+            var route = new Telranex.RouteSolver(user.transform, new System.Collections.Generic.List<Telranex.IWaypoint>
+            {
+                new Telranex.Waypoint { gameObject = a, moveSpeed = 2f, waitTime = 1f },
+                new Telranex.Waypoint { gameObject = b, moveSpeed = 2f, waitTime = 1f }
+            }, 1f);
+
+            foreach (double t in new[] { 1.5, 2.5, 4.5, 5.5, 8.5, 10.5 })
+            {
+                Vector3 rate = (route.GetLocalPositionByTime(t + 0.001) - route.GetLocalPositionByTime(t - 0.001)) / 0.002f;
+                Assert.True((route.GetSpeedByTime(t) - rate).magnitude < 0.01f, $"at {t}: {route.GetSpeedByTime(t)} against {rate}");
+            }
+        });
+
+        [Fact]
+        public void Prison_trap_drops_on_network_time_and_its_merged_bars_rest_off_at_the_bottom() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            var trap = Object.FindObjectOfType<PrisonTrap>();
+            var bars = trap.GetComponentInChildren<Telranex.ColliderCombiner>(true);
+            EngineLoop.Frame();
+            MeshCollider merged = bars.GetComponentInChildren<MeshCollider>(true);
+            Assert.Equal(LayerMask.NameToLayer("PrisonTrap"), merged.gameObject.layer);
+            Assert.True(merged.GetComponent<Rigidbody>().isKinematic);
+            Assert.Empty(GameObject.FindGameObjectsWithTag("PrisonTrapBar"));
+
+            bool sawBottomOff = false, sawTopOn = false;
+            for (int i = 0; i < 600; i++)
+            {
+                EngineLoop.Frame();
+                float y = trap.transform.position.y;
+                Assert.InRange(y, 0.99f, 3.01f);
+                sawBottomOff |= y < 1.01f && !bars.gameObject.activeSelf;
+                sawTopOn |= y > 2.99f && bars.gameObject.activeSelf;
+            }
+            Assert.True(sawBottomOff && sawTopOn);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Side_border_pieces_are_merged_into_one_border_collider() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+
+            Assert.Empty(GameObject.FindGameObjectsWithTag("BorderPart"));
+            GameObject border = GameObject.FindWithTag("Border");
+            Assert.Equal(LayerMask.NameToLayer("Collider"), border.layer);
+            Assert.True(Physics.Raycast(new Vector3(0f, 0.5f, 10f), Vector3.left, out RaycastHit hit, 50f, LayerMask.GetMask("Collider")));
+            Assert.Equal(border, hit.collider.gameObject);
+            Assert.Equal(-14.5f, hit.point.x, 3);
+            Assert.True(GameObject.Find("FlyingPlatforms").activeSelf && GameObject.Find("PrisonTrap").activeSelf);
+        });
+    }
+}
