@@ -51,12 +51,26 @@ public class BallHoleBeh : MonoBehaviour, IInitializable
 
         BallMovement.PushEvent += OnBallPush;
         BallMovement.ChangeMoveStateEvent += OnBallChangeMoveState;
+        Telranex.Input.PressTeleportEvent += OnPressTeleport;
     }
 
     private void OnDestroy()
     {
         BallMovement.PushEvent -= OnBallPush;
         BallMovement.ChangeMoveStateEvent -= OnBallChangeMoveState;
+        Telranex.Input.PressTeleportEvent -= OnPressTeleport;
+    }
+
+    /// <summary>
+    /// The debug teleport: the key's number is the id of the hole whose ball spot takes the ball, stopped.
+    /// </summary>
+    private void OnPressTeleport(int holeId)
+    {
+        GolfHole golfHole = GolfHole.Instances.Find(x => x.HoleId == holeId);
+        ballMovement.myRigidbody.velocity = Vector3.zero;
+        ballMovement.myRigidbody.angularVelocity = Vector3.zero;
+        ballMovement.SetPosition(golfHole.BallPosGO.transform.position);
+        ballMovement.CurMovementState = BallMovement.MovementState.Stopped;
     }
 
     /// <summary>

@@ -54,11 +54,24 @@ public class BallReseter : MonoBehaviour, IInitializable, IRestartable
 		myCollider = GetComponent<SphereCollider>();
 
 		BallMovement.PushEvent += OnBallPush;
+		Telranex.Input.PressResetToPosEvent += OnPressResetToPos;
 	}
 
 	private void OnDestroy()
 	{
 		BallMovement.PushEvent -= OnBallPush;
+		Telranex.Input.PressResetToPosEvent -= OnPressResetToPos;
+	}
+
+	/// <summary>
+	/// The reset button sends the ball back as a fall out of bounds does, without the wait.
+	/// </summary>
+	void OnPressResetToPos()
+	{
+		if (!ResetToPos())
+		{
+			ResetToCPOrStartPos();
+		}
 	}
 
 	/// <summary>

@@ -60,8 +60,10 @@ public class BallScreenshotsHelper : MonoBehaviour
 
         if (rigidbody.constraints == RigidbodyConstraints.None)
 		{
-            ballMovement.FreezeBallState(true);
+            // Frozen constraints first, so the freeze of a stopped ball starts no BallStopping,
+            // which would clear them a step later.
             rigidbody.constraints = RigidbodyConstraints.FreezeAll;
+            ballMovement.FreezeBallState(true);
             NetworkManager.Instance.SetCustomProperty(PhotonNetwork.player, "IS_DRONE_FREEZED", true);
             UpdateTrailFreezeState(PhotonNetwork.player);
         }
@@ -108,7 +110,8 @@ public class BallScreenshotsHelper : MonoBehaviour
 
         var freezables = BallSpawner.BallSkin.GetComponentsInChildren<IFreezableSkinPart>(true);
 
-        new List<IFreezableSkinPart>(freezables).ForEach(freezable => freezable.SwitchFreezeState(isFreezed));
+        new List<IFreezableSkinPart>(freezables).FindAll(freezable => ((Component)freezable).GetComponentInParent<PhotonView>().owner == player)
+            .ForEach(freezable => freezable.SwitchFreezeState(isFreezed));
     }
 
     private void Update()

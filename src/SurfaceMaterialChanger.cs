@@ -22,6 +22,10 @@ public class SurfaceMaterialChanger : MonoBehaviour
 
 	private void OnCollisionEnter(Collision collision)
 	{
+		if (renderer != null)
+		{
+			StartCoroutine(ApplyCollisionMaterial());
+		}
 	}
 
 	/// <summary>

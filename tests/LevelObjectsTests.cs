@@ -1,3 +1,4 @@
+using System.Linq;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -168,6 +169,167 @@ namespace Tests
             Assert.Equal(border, hit.collider.gameObject);
             Assert.Equal(-14.5f, hit.point.x, 3);
             Assert.True(GameObject.Find("FlyingPlatforms").activeSelf && GameObject.Find("PrisonTrap").activeSelf);
+        });
+    
+        [Fact]
+        public void Ice_zone_pad_speed_limiter_and_repulse_wall_act_on_the_ball() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Collider floor = GameObject.Find("Floor").GetComponent<Collider>();
+            PhysicMaterial grass = floor.sharedMaterial, ice = GameObject.Find("IceZone").GetComponent<Collider>().sharedMaterial;
+            var changer = BallSpawner.Ball.GetComponent<BallPhysicMatChanger>();
+            Touch("IceZone");
+            Assert.Equal(ice, floor.sharedMaterial);
+            Assert.Equal(ice, changer.CurPhysicMaterial);
+            Touch("IceZone", ContactPhase.Exit);
+            Assert.Equal(grass, floor.sharedMaterial);
+            Assert.Null(changer.CurPhysicMaterial);
+
+            Renderer pad = GameObject.Find("PadMesh").GetComponent<Renderer>();
+            Touch("Pad");
+            Assert.Equal("PadHit", pad.sharedMaterial.name);
+            EngineLoop.Frames(125);
+            Assert.Equal("PadMain", pad.sharedMaterial.name);
+
+            Rigidbody body = BallSpawner.Ball.GetComponent<Rigidbody>();
+            body.velocity = new Vector3(1f, 6f, 0f);
+            Touch("SpeedLimiter", ContactPhase.Stay);
+            Assert.InRange(body.velocity.y, 0.9f, 1f);
+            body.velocity = new Vector3(0f, -6f, 0f);
+            Touch("SpeedLimiter", ContactPhase.Stay);
+            Assert.True(body.velocity.y < -5f);
+
+            BallSpawner.Ball.transform.position = new Vector3(-5f, 1f, 19f);
+            body.velocity = new Vector3(-4f, 0f, 0f);
+            EngineLoop.Frames(2);
+            Vector3 before = BallSpawner.Ball.transform.position;
+            Touch("RepulseWall");
+            Assert.True(body.velocity.x > 0f);
+            Assert.True(BallSpawner.Ball.transform.position.x > before.x);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Unsafe_zone_keeps_no_reset_position_and_the_enable_zone_shows_its_bridge() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            BallReseter reseter = BallSpawner.Ball.GetComponent<BallReseter>();
+            Shoot(0f, 0f);
+            UntilStopped();
+            Touch("UnsafeZone");
+            Shoot(0f, 0f);
+            Assert.DoesNotContain(reseter.resetPositions, p => p.IsEnabled);
+            UntilStopped();
+            Touch("UnsafeZone", ContactPhase.Exit);
+            Shoot(0f, 0f);
+            Assert.Single(reseter.resetPositions, p => p.IsEnabled);
+
+            GameObject bridge = Field<System.Collections.Generic.List<GameObject>>(GameObject.Find("EnableZone").GetComponent<EnableTrigger>(), "switchGameObjects")[0];
+            Assert.False(bridge.activeSelf);
+            Touch("EnableZone");
+            Assert.True(bridge.activeSelf);
+            Touch("EnableZone", ContactPhase.Exit);
+            Assert.False(bridge.activeSelf);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Gate_opens_once_its_control_point_is_saved() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Assert.True(GameObject.Find("OneLeft").activeSelf && GameObject.Find("GateLaser").activeSelf);
+
+            Touch("CheckpointHole");
+            EngineLoop.Frames(5);
+
+            Assert.Null(GameObject.Find("GateLaser"));
+            Assert.Null(GameObject.Find("OneLeft"));
+            Assert.Equal("GateTowerOff", GameObject.Find("Tower1").GetComponent<Renderer>().sharedMaterial.name);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Ball_out_of_bounds_and_the_reset_button_go_back_to_the_previous_safe_position() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Shoot(0f, 0f);
+            UntilStopped();
+            Vector3 safe = BallSpawner.Ball.transform.position;
+            Shoot(0.3f, 0f);
+            EngineLoop.Frames(20);
+            Touch("OutOfBounds");
+            Assert.True(BallSpawner.Ball.GetComponent<BallReseter>().IsBallOut);
+            Steps.FramesUntil(() => !BallSpawner.Ball.GetComponent<BallReseter>().IsBallOut, 120);
+            Assert.Equal(safe, BallSpawner.Ball.transform.position);
+
+            UntilStopped();
+            Shoot(0.3f, 0f);
+            EngineLoop.Frames(20);
+            Game.Call("ResetToPosButton.ResetToPos");
+            Assert.Equal(safe, BallSpawner.Ball.transform.position);
+            AssertClean();
+        });
+    
+        [Fact]
+        public void Debug_teleport_puts_the_ball_stopped_on_the_chosen_hole() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Shoot(0.5f, 90f);
+            EngineLoop.Frames(10);
+
+            Game.Call("TeleportButton.Teleport", "2");
+            EngineLoop.Frames(2);
+
+            Assert.Equal(new Vector3(0f, 1f, 20f), BallSpawner.Ball.transform.position);
+            Assert.Equal(Vector3.zero, BallSpawner.Ball.GetComponent<Rigidbody>().velocity);
+            AssertClean();
+        });
+    
+        class SkinPart : MonoBehaviour, IFreezableSkinPart
+        {
+            public bool frozen;
+
+            public void SwitchFreezeState(bool isFreezed) => frozen = isFreezed;
+        }
+
+        static SkinPart Part(int viewId)
+        {
+            var go = new GameObject("Part" + viewId);
+            go.transform.SetParent(BallSpawner.BallSkin.transform);
+            go.AddComponent<PhotonView>().viewID = viewId;
+            return go.AddComponent<SkinPart>();
+        }
+
+        [Fact]
+        public void Screenshot_freeze_by_key_and_unfreeze_by_button_switch_only_this_players_skin() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Shoot(0f, 0f);
+            UntilStopped();
+            SkinPart mine = Part(PhotonNetwork.player.ID * 1000 + 900), others = Part(2900);
+            Rigidbody body = BallSpawner.Ball.GetComponent<Rigidbody>();
+
+            Input.Tap(KeyCode.Space);
+            EngineLoop.Frames(5);
+            Assert.True(Movement.IsBallFreezed);
+            Assert.Equal(RigidbodyConstraints.FreezeAll, body.constraints);
+            Assert.True(PhotonNetwork.player.CustomProperties.ContainsKey("IS_DRONE_FREEZED"));
+            Assert.True(mine.frozen);
+            Assert.False(others.frozen);
+
+            Game.Call("FreezeButton.Freeze");
+            EngineLoop.Frames(5);
+            Assert.False(Movement.IsBallFreezed);
+            Assert.Equal(RigidbodyConstraints.None, body.constraints);
+            Assert.False(PhotonNetwork.player.CustomProperties.ContainsKey("IS_DRONE_FREEZED"));
+            Assert.False(mine.frozen);
+            AssertClean();
         });
     }
 }
