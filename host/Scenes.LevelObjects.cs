@@ -18,10 +18,10 @@ namespace Host
             Triggers();
             Borders();
             CameraViews();
-            GameObject recorder = Kit.Obj("SessionRecorder");
-            recorder.AddComponent<BallSessionRecorder>();
-            recorder.AddComponent<BallSessionPlayer>();
-            Kit.Obj("Ghost", recorder.transform, false).AddComponent<MeshRenderer>();
+            Kit.Obj("SessionRecorder").AddComponent<BallSessionRecorder>();
+            GameObject player = Kit.Obj("SessionPlayer");
+            player.AddComponent<BallSessionPlayer>();
+            Kit.Obj("Ghost", player.transform, false).AddComponent<MeshRenderer>();
             if (level.levelNumber == 4)
             {
                 DemoFlight();

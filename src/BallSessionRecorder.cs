@@ -143,7 +143,7 @@ public class BallSessionRecorder : MonoBehaviour
 	void WriteRecord()
 	{
 		Record nextFrameRecord = null;
-		if (curSessionRecords.Count - 1 > 0)
+		if (curSessionRecords.Count > 0)
 		{
 			nextFrameRecord = curSessionRecords[curSessionRecords.Count - 1];
 		}

@@ -331,5 +331,46 @@ namespace Tests
             Assert.False(mine.frozen);
             AssertClean();
         });
+    
+        static string RecordFile => System.IO.Path.Combine(Application.persistentDataPath, "Level1SessionRecord");
+
+        // The run is written when the game quits; the finish writes it too, once the finish flow reaches the recorder
+        // (GameProgressManager's handler of the finish stops in WorkshopWindow on this branch).
+        [Fact]
+        public void A_run_is_written_and_played_back_as_a_ghost_next_time()
+        {
+            var data = Sandbox.NewDataPath();
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                Steps.PlayLevel();
+                Shoot(0.3f, 0f);
+                EngineLoop.Frames(90);
+                EngineLoop.Quit();
+                Assert.True(System.IO.File.Exists(RecordFile));
+            }, data);
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                Steps.PlayLevel();
+                Transform ghost = GameObject.Find("SessionPlayer").transform.GetChild(0);
+                Assert.True(ghost.gameObject.activeInHierarchy);
+                Vector3 first = ghost.position;
+                EngineLoop.Frames(30);
+                Assert.True(ghost.position.z > first.z + 1f);
+                Assert.Equal(0f, ghost.position.x, 3);
+                AssertClean();
+            }, data);
+        }
+
+        [Fact]
+        public void A_ball_that_never_moved_leaves_one_record() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            EngineLoop.Frames(10);
+            EngineLoop.Quit();
+            Assert.Equal(1, System.BitConverter.ToInt32(System.IO.File.ReadAllBytes(RecordFile), 0));
+        });
     }
 }
