@@ -120,7 +120,7 @@ namespace Host
             Kit.Set(spawner, "NatureBallCamera", camera);
             Kit.Set(spawner, "SandBallCamera", camera);
             GameObject controllers = Kit.Obj("CamControllers");
-            controllers.AddComponent<DirCamController>();
+            controllers.AddComponent<DirCamController>().obstacleMask = LayerMask.GetMask("CamObstacle");
             controllers.AddComponent<IdleObserveCamController>();
             Kit.Set(controllers.AddComponent<MovableObserveCamController>(), "ballPrefab", LevelBall);
         }

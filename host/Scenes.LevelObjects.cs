@@ -199,8 +199,8 @@ namespace Host
         }
 
         /// <summary>What the cameras see and where they go: a tree that turns see-through between the follow camera and the
-        /// ball, a wall behind the start that the follow camera stays in front of, the tracking camera's zone, the observe
-        /// camera's zone and poses.</summary>
+        /// ball, a wall behind the start that the follow camera stays in front of, the zones of the tracking camera, of
+        /// the orbiting observe camera (with obstacles it avoids) and of the idle observe camera with its poses.</summary>
         static void CameraViews()
         {
             GameObject tree = Box("Tree", new Vector3(0f, 5f, -6f), new Vector3(2f, 12f, 2f), layer: "TransparentFX");
@@ -212,10 +212,14 @@ namespace Host
             GameObject tracking = Box("TrackingZone", new Vector3(-8f, 0.5f, 16f), new Vector3(3f, 2f, 3f), trigger: true);
             GameObject camPos = Kit.Obj("CamPos", tracking.transform);
             camPos.transform.position = new Vector3(-8f, 5f, 12f);
-            tracking.AddComponent<CamTrigger>().camController = Kit.Set(tracking.AddComponent<TrackingCamController>(), "camPosGO", camPos);
+            TrackingCamController trackingCam = Kit.Set(tracking.AddComponent<TrackingCamController>(), "camPosGO", camPos);
+            tracking.GetComponent<CamTrigger>().camController = Kit.Set(trackingCam, "lerpSpeed", 5f);
 
             GameObject observe = Box("ObserveZone", new Vector3(4f, 0.5f, 20f), new Vector3(3f, 2f, 3f), trigger: true);
             observe.AddComponent<CamTrigger>().camController = Object.FindObjectOfType<IdleObserveCamController>();
+            GameObject orbit = Box("OrbitZone", new Vector3(-4f, 0.5f, 12f), new Vector3(3f, 2f, 3f), trigger: true);
+            orbit.AddComponent<CamTrigger>().camController = Object.FindObjectOfType<MovableObserveCamController>();
+            Box("OrbitObstacles", new Vector3(-4f, 1f, 12f), new Vector3(1f, 2f, 1f), layer: "CamObstacle", trigger: true);
             GameObject poses = Kit.Obj("ObserveCamPoses");
             poses.tag = "ObserveCamPoses";
             foreach (Vector3 p in new[] { new Vector3(-10f, 6f, 0f), new Vector3(10f, 6f, 10f), new Vector3(-10f, 6f, 24f) })

@@ -20,7 +20,7 @@ namespace Host
         /// <summary>The project's user layers (its tag and layer settings).</summary>
         static void Layers()
         {
-            string[] names = { "Ball", "BallNotTriggerable", "Trigger", "PrevPosition", "PrisonTrap", "Collider", "Aim", "RepulseWall" };
+            string[] names = { "Ball", "BallNotTriggerable", "Trigger", "PrevPosition", "PrisonTrap", "Collider", "Aim", "RepulseWall", "CamObstacle" };
             for (int i = 0; i < names.Length; i++)
             {
                 LayerMask.Define(8 + i, names[i]);

@@ -8,6 +8,40 @@ using UnityEngine;
 public class BallCamController : MonoBehaviour
 {
     private List<CamTrigger> curCamTriggers = new List<CamTrigger>();
+    private List<Collider> curTriggersHit = new List<Collider>();
+
+    private void Awake()
+    {
+        BallHoleBeh.UsedControlPointEvent += OnUsedControlPoint;
+    }
+
+    private void OnDestroy()
+    {
+        BallHoleBeh.UsedControlPointEvent -= OnUsedControlPoint;
+    }
+
+    /// <summary>
+    /// Back on a control point, the level's fly-over may be due; it hands the view back to the
+    /// ball's camera when it ends.
+    /// </summary>
+    private void OnUsedControlPoint()
+    {
+        if (FindObjectOfType<DemoFlightCamera>() != null && DemoFlightCamera.Instance.NeedDemoFlight())
+        {
+            DemoFlightCamera.Instance.StartFlight(UpdateCam);
+        }
+    }
+
+    /// <summary>
+    /// The observe camera that orbits this ball's skin hears which triggers the ball is in.
+    /// </summary>
+    private void SendTriggersHit()
+    {
+        if (FindObjectOfType<MovableObserveCamController>() != null)
+        {
+            MovableObserveCamController.Instance.OnTargetTriggered(curTriggersHit);
+        }
+    }
 
     /// <summary>
     /// Stops the follow camera where it is, e.g. while the ball falls out; the next instant move
@@ -46,6 +80,8 @@ public class BallCamController : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
+        curTriggersHit.Add(other);
+        SendTriggersHit();
         CamTrigger camTrigger = other.GetComponent<CamTrigger>();
         if (camTrigger != null && !curCamTriggers.Contains(camTrigger))
         {
@@ -56,6 +92,8 @@ public class BallCamController : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
+        curTriggersHit.Remove(other);
+        SendTriggersHit();
         CamTrigger camTrigger = other.GetComponent<CamTrigger>();
         if (camTrigger != null && curCamTriggers.Remove(camTrigger))
         {

@@ -62,6 +62,7 @@ public class DirCamera : MonoBehaviour
 	private Quaternion localRot;
 	private Vector3 tempCurPos;
 	private Quaternion tempCurRot;
+	private float verticalRot;
 	
 	private Vector3 CurLocalPos
 	{
@@ -196,7 +197,7 @@ public class DirCamera : MonoBehaviour
 			addXRot = Mathf.Lerp(minAngleScale.xAngle, maxAngleScale.xAngle, scalePercent);
 		}
 		
-		transform.RotateAround(curTargetPos, transform.right, addXRot);
+		transform.RotateAround(curTargetPos, transform.right, addXRot + verticalRot);
 	}
 	
 	private void CutoffObstacle()
@@ -240,9 +241,13 @@ public class DirCamera : MonoBehaviour
 		transform.rotation = Quaternion.Lerp(tempCurRot, transform.rotation, lerpRot);
 	}
 	
+	/// <summary>
+	/// The player's vertical drag tilts the camera around the target on top of the zoom's angle,
+	/// at most straight above or below it.
+	/// </summary>
 	public void AddVerticalRot(float angle)
 	{
-		
+		verticalRot = Mathf.Clamp(verticalRot + angle, -90f, 90f);
 	}
 
 	public void AddCamZoom(float val)

@@ -96,7 +96,7 @@ public class IdleObserveCamController : CamControllerBase
         observePosesParent = GameObject.FindWithTag("ObserveCamPoses");
 
         // With no parent or no children the list stays empty, and UpdateObservePos returns early
-        // for an empty list.
+        // for a missing parent or an empty list.
         if (observePosesParent == null || observePosesParent.transform.childCount == 0)
         {
             return;
@@ -209,6 +209,11 @@ public class IdleObserveCamController : CamControllerBase
 
     private void UpdateObservePos()
     {
+        if (observePosesParent == null)
+        {
+            return;
+        }
+
         // Rebuilds the list when children are added or removed at runtime; the old per-point
         // distances are dropped, so the next frame starts from zero.
         if (observePoses.Count != observePosesParent.transform.childCount)

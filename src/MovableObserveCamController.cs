@@ -158,7 +158,7 @@ public class MovableObserveCamController : CamControllerBase
         return Target != null && !PlayerStatsManager.Instance.IsPlayerFinished(Target.photonView.owner);
     }
 
-    void OnTargetTriggered(List<Collider> curTriggersHit)
+    public void OnTargetTriggered(List<Collider> curTriggersHit)
     {
         // Layer bitmask test: avoidance turns on when any collider in the current trigger set lies
         // on an obstacle layer.

@@ -23,11 +23,12 @@ namespace Tests
 
         internal static void UntilStopped() => Steps.FramesUntil(() => Movement.CurMovementState == BallMovement.MovementState.Stopped);
 
-        /// <summary>The engine reports a contact between the ball and the named object, then runs a frame.</summary>
+        /// <summary>The engine reports a contact between the ball and the named object, delivered in the next fixed step
+        /// (within two frames).</summary>
         internal static void Touch(string name, ContactPhase phase = ContactPhase.Enter)
         {
             Physics.ReportContact(BallSpawner.Ball.GetComponent<Collider>(), GameObject.Find(name).GetComponent<Collider>(), phase);
-            EngineLoop.Frame();
+            EngineLoop.Frames(2);
         }
 
         /// <summary>No error was logged, apart from those of other areas not yet mended on this branch.</summary>

@@ -1,0 +1,161 @@
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Tests.LevelObjectsTests;
+
+namespace Tests
+{
+    /// <summary>Issue "Level objects, cameras, ghost replay and the menu scene's motion": the level's cameras and the
+    /// menu scene's motion.</summary>
+    public class CameraTests
+    {
+        static Transform Cam => GameObject.FindWithTag("MainCamera").transform;
+
+        static Vector3 Ball => BallSpawner.Ball.transform.position;
+
+        [Fact]
+        public void Follow_camera_zooms_stays_before_the_back_wall_and_turns_up_with_a_vertical_drag() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            EngineLoop.Frames(60);
+            Assert.Equal(CamControllerBase.ActiveController, DirCamController.Instance);
+            // Fully zoomed out the camera would stand 48 m away, behind the wall at z = -20: it is pulled in front of it.
+            Assert.InRange(Cam.position.z, -19.6f, -19f);
+            Assert.InRange(Vector3.Angle(Cam.position - Ball, CameraSettingsHelper.Instance.CamLocalPos), 0f, 1f);
+
+            // 5 scale units a second (zoomSpeed) for 0.1 s.
+            Game.Call("ZoomButton.ButtonDownAddZoom");
+            EngineLoop.Frames(6);
+            Game.Call("ZoomButton.ButtonUpAddZoom");
+            EngineLoop.Frames(90);
+            Assert.InRange(CameraSettingsHelper.Instance.scale, 0.49f, 0.51f);
+            Assert.InRange((Cam.position - Ball).magnitude, 0.99f * 1.6f * 16.09f, 1.01f * 1.6f * 16.09f);
+
+            Telranex.Input.FireTouchRotateBall(new Vector2(0f, 2f));
+            EngineLoop.Frames(90);
+            Assert.InRange(Vector3.Angle(Cam.position - Ball, CameraSettingsHelper.Instance.CamLocalPos), 9.9f, 10.1f);
+            Assert.InRange(Cam.eulerAngles.x, 9.9f, 10.1f);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Tree_between_camera_and_ball_turns_see_through_and_back() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Renderer tree = GameObject.Find("TreeMesh").GetComponent<Renderer>();
+            EngineLoop.Frames(30);
+            Assert.Equal("TreeSeeThrough", tree.sharedMaterial.name);
+
+            Shoot(0.3f, 0f);
+            UntilStopped();
+            EngineLoop.Frames(30);
+            Assert.Equal("TreeOpaque", tree.sharedMaterial.name);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Tracking_zone_hands_the_view_to_the_tracking_camera_and_back() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            EngineLoop.Frames(10);
+            Vector3 camPos = GameObject.Find("CamPos").transform.position;
+            float far = (Cam.position - camPos).magnitude;
+
+            Touch("TrackingZone");
+            EngineLoop.Frames(120);
+            Assert.IsType<TrackingCamController>(CamControllerBase.ActiveController);
+            Assert.True((Cam.position - camPos).magnitude < far - 1f);
+            Assert.InRange(Vector3.Angle(Cam.forward, Ball - Cam.position), 0f, 1f);
+
+            Touch("TrackingZone", ContactPhase.Exit);
+            Assert.Equal(CamControllerBase.ActiveController, DirCamController.Instance);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Observe_zones_show_the_player_from_the_observe_poses_and_orbit_avoiding_obstacles() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Touch("ObserveZone");
+            EngineLoop.Frames(30);
+            Assert.Equal(CamControllerBase.ActiveController, IdleObserveCamController.Instance);
+            BallSkinTransform skin = IdleObserveCamController.Instance.Target;
+            Assert.NotNull(skin);
+            Assert.InRange(Vector3.Angle(Cam.forward, skin.transform.position - Cam.position), 0f, 2f);
+            Game.Call("ObservePanel.ChangeObserveTarget", "true");
+            Assert.Equal(skin, IdleObserveCamController.Instance.Target);
+            Assert.Contains(Game.Show(), line => line.EndsWith("playerNumberText: 1/1"));
+            Touch("ObserveZone", ContactPhase.Exit);
+
+            Touch("OrbitZone");
+            Assert.Equal(CamControllerBase.ActiveController, MovableObserveCamController.Instance);
+            Assert.Equal(skin, MovableObserveCamController.Instance.Target);
+            Assert.False(MovableObserveCamController.Instance.avoidObstacleEnabled);
+            Touch("OrbitObstacles");
+            Assert.True(MovableObserveCamController.Instance.avoidObstacleEnabled);
+            Touch("OrbitObstacles", ContactPhase.Exit);
+            Assert.False(MovableObserveCamController.Instance.avoidObstacleEnabled);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Idle_observe_camera_runs_in_a_level_without_observe_poses() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            SceneManager.sceneLoaded += (scene, mode) => GameObject.FindWithTag("ObserveCamPoses")?.SetActive(false);
+            Steps.PlayLevel();
+
+            Touch("ObserveZone");
+            EngineLoop.Frames(10);
+
+            Assert.Equal(CamControllerBase.ActiveController, IdleObserveCamController.Instance);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Level_4_flies_over_the_course_once_the_first_checkpoint_is_reached() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            ManagerBase<DebugManager>.Instance.CurParams.unlockAllLevels = true;
+            Steps.PlayLevel(4);
+            var flight = Object.FindObjectOfType<DemoFlightCamera>();
+            Camera lens = flight.GetComponentInChildren<Camera>(true);
+            Assert.False(lens.enabled);
+
+            Touch("CheckpointHole");
+            Steps.FramesUntil(() => CamControllerBase.ActiveController == flight, 300);
+            Assert.True(lens.enabled);
+            Vector3 start = flight.transform.position;
+            EngineLoop.Frames(60);
+            Assert.True((flight.transform.position - start).magnitude > 3f);
+
+            Steps.FramesUntil(() => CamControllerBase.ActiveController == DirCamController.Instance, 600);
+            Assert.False(lens.enabled);
+            Assert.InRange((flight.transform.position - new Vector3(0f, 6f, 26f)).magnitude, 0f, 0.5f);
+            Assert.False(flight.NeedDemoFlight());
+            AssertClean();
+        });
+
+        [Fact]
+        public void Level_camera_takes_its_level_settings_and_the_field_of_view() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Camera camera = Cam.GetComponent<Camera>();
+            Assert.Equal(CameraClearFlags.SolidColor, camera.clearFlags);
+            Assert.Equal(new Color(0.1f, 0.1f, 0.2f), camera.backgroundColor);
+            Assert.Equal(ManagerBase<SettingsManager>.Instance.curFieldOfView, camera.fieldOfView);
+
+            Game.Set("FieldOfViewPanel.slider", "75");
+            Game.Call("FieldOfViewPanel.SetSlider");
+
+            Assert.Equal(75f, camera.fieldOfView);
+            AssertClean();
+        });
+    }
+}
