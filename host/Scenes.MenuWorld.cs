@@ -43,6 +43,7 @@ namespace Host
             Kit.Set(menuCamera, "menuPath", Path("MenuPath", world.transform, Vector3.zero, new Vector3(0f, 2f, -6f), new Vector3(2f, 2.5f, -5f), new Vector3(0f, 2f, -6f)));
             Kit.Set(menuCamera, "workshopPath", Path("WorkshopPath", world.transform, Vector3.zero, new Vector3(0f, 1f, -3f), new Vector3(0.5f, 1.2f, -3f), new Vector3(0f, 1f, -3f)));
             Kit.Set(menuCamera, "pathSpeed", 0.05f);
+            Kit.Set(menuCamera, "nextPosMoveSpeed", 0.7f);
 
             GameObject ball = Kit.Obj("MenuBall", world.transform);
             MenuBallMovement movement = ball.AddComponent<MenuBallMovement>();

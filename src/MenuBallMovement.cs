@@ -173,7 +173,7 @@ public class MenuBallMovement : MonoBehaviour
         if (isMiddlePathDecelerating)
             transform.position = moveCurve.GetPointAt(0.5f);
         else
-            moveCurve.GetPointAt(1f);
+            transform.position = moveCurve.GetPointAt(1f);
 
         if (MoveEndCallback != null)
         {

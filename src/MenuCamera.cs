@@ -83,10 +83,12 @@ public class MenuCamera : MonoBehaviour
             transform.forward = Vector3.Lerp(startForward, lookDir, curLerp);
 
             // The speed is in lerp fraction per second, so with nextPosMoveSpeed 1 the move takes
-            // about a second; the clamp makes the loop end exactly at 1.
+            // about a second; the clamp makes the loop end exactly at 1, where the end pose is set.
             curLerp = Mathf.Clamp(curLerp + (Time.deltaTime * nextPosMoveSpeed), 0, 1);
             yield return null;
         }
+        transform.position = endPos;
+        transform.forward = lookDir;
 
         // The callback usually starts a path coroutine, so it runs after the camera has reached
         // the end pose.

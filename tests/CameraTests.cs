@@ -157,5 +157,67 @@ namespace Tests
             Assert.Equal(75f, camera.fieldOfView);
             AssertClean();
         });
+    
+        /// <summary>How far the point is from the curve, sampled finely.</summary>
+        static float OffCurve(BezierCurve curve, Vector3 point)
+        {
+            float best = float.MaxValue;
+            for (int i = 0; i <= 2000; i++)
+            {
+                best = Mathf.Min(best, (curve.GetPointAt(i / 2000f) - point).magnitude);
+            }
+            return best;
+        }
+
+        [Fact]
+        public void Menu_camera_drifts_along_its_path_and_moves_onto_the_skin_view() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Transform cam = Object.FindObjectOfType<MenuCamera>().transform;
+            Vector3 start = cam.position;
+            EngineLoop.Frames(120);
+            Assert.True((cam.position - start).magnitude > 0.1f);
+            Assert.InRange(OffCurve(GameObject.Find("MenuPath").GetComponent<BezierCurve>(), cam.position), 0f, 0.005f);
+
+            Game.Call("MenuCamera.MoveToPos", "DronesBrowse");
+            EngineLoop.Frames(120);
+
+            // Arrived exactly on the skin view, the camera drifts along the workshop path from there.
+            Assert.InRange(OffCurve(GameObject.Find("WorkshopPath").GetComponent<BezierCurve>(), cam.position), 0f, 0.005f);
+            Assert.InRange((cam.position - GameObject.Find("CamPosSkin").transform.position).magnitude, 0.01f, 0.5f);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Menu_ball_rolls_and_stops_at_the_end_of_its_path() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            var ball = Object.FindObjectOfType<MenuBallMovement>();
+            BezierCurve curve = GameObject.Find("MenuBallPath").GetComponent<BezierCurve>();
+            Quaternion rotation = ball.transform.rotation;
+            Game.Call("MenuBallMovement.StartMove");
+            Steps.FramesUntil(() => ball.transform.position.x > -0.5f && ball.transform.position.x < 0.5f, 300);
+            Assert.NotEqual(rotation, ball.transform.rotation);
+
+            bool stopped = false;
+            ball.StopMove(() => stopped = true);
+            Steps.FramesUntil(() => stopped, 300);
+
+            Assert.Equal(curve.GetPointAt(1f), ball.transform.position);
+            Vector3 there = ball.transform.position;
+            EngineLoop.Frames(30);
+            Assert.Equal(there, ball.transform.position);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Menu_skybox_turns() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            EngineLoop.Frames(30);
+            float angle = RenderSettings.skybox.GetFloat("_Rotation");
+            EngineLoop.Frames(60);
+            Assert.InRange(RenderSettings.skybox.GetFloat("_Rotation") - angle, 0.9f, 1.1f);
+        });
     }
 }

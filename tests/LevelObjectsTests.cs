@@ -144,12 +144,14 @@ namespace Tests
             Assert.True(merged.GetComponent<Rigidbody>().isKinematic);
             Assert.Empty(GameObject.FindGameObjectsWithTag("PrisonTrapBar"));
 
+            var route = Field<Telranex.RouteSolver>(trap, "routeSolver");
             bool sawBottomOff = false, sawTopOn = false;
             for (int i = 0; i < 600; i++)
             {
                 EngineLoop.Frame();
                 float y = trap.transform.position.y;
                 Assert.InRange(y, 0.99f, 3.01f);
+                Assert.True((trap.transform.localPosition - route.GetLocalPositionByTime(NetworkTimer.Instance.GetTime())).magnitude < 0.05f);
                 sawBottomOff |= y < 1.01f && !bars.gameObject.activeSelf;
                 sawTopOn |= y > 2.99f && bars.gameObject.activeSelf;
             }
