@@ -157,7 +157,7 @@ namespace Tests
             Assert.Equal(75f, camera.fieldOfView);
             AssertClean();
         });
-    
+
         /// <summary>How far the point is from the curve, sampled finely.</summary>
         static float OffCurve(BezierCurve curve, Vector3 point)
         {

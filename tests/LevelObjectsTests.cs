@@ -1,4 +1,3 @@
-using System.Linq;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -35,6 +34,10 @@ namespace Tests
         internal static void AssertClean() =>
             Assert.DoesNotContain(EngineLoop.Errors, e => !e.Contains("BallSkinEffects.OnInit") && !e.Contains("NotifiactionPanelsController.Update"));
 
+        /// <summary>A private field's value, for the state the player sees only as motion (a route, a clock).</summary>
+        internal static T Field<T>(object target, string name) =>
+            (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
         [Fact]
         public void Laser_on_a_moving_block_blows_the_ball_up_and_back_to_its_saved_position() => Sandbox.Run(() =>
         {
@@ -66,9 +69,6 @@ namespace Tests
             Assert.Equal(LayerMask.NameToLayer("Ball"), BallSpawner.Ball.layer);
             AssertClean();
         });
-    
-        internal static T Field<T>(object target, string name) =>
-            (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
         [Fact]
         public void Ball_rides_a_flying_platform_that_moves_on_network_time_and_leaves_it() => Sandbox.Run(() =>
@@ -173,7 +173,7 @@ namespace Tests
             Assert.Equal(-14.5f, hit.point.x, 3);
             Assert.True(GameObject.Find("FlyingPlatforms").activeSelf && GameObject.Find("PrisonTrap").activeSelf);
         });
-    
+
         [Fact]
         public void Ice_zone_pad_speed_limiter_and_repulse_wall_act_on_the_ball() => Sandbox.Run(() =>
         {
@@ -276,7 +276,7 @@ namespace Tests
             Assert.Equal(safe, BallSpawner.Ball.transform.position);
             AssertClean();
         });
-    
+
         [Fact]
         public void Debug_teleport_puts_the_ball_stopped_on_the_chosen_hole() => Sandbox.Run(() =>
         {
@@ -292,7 +292,7 @@ namespace Tests
             Assert.Equal(Vector3.zero, BallSpawner.Ball.GetComponent<Rigidbody>().velocity);
             AssertClean();
         });
-    
+
         class SkinPart : MonoBehaviour, IFreezableSkinPart
         {
             public bool frozen;
@@ -334,7 +334,7 @@ namespace Tests
             Assert.False(mine.frozen);
             AssertClean();
         });
-    
+
         static string RecordFile => System.IO.Path.Combine(Application.persistentDataPath, "Level1SessionRecord");
 
         // The run is written when the game quits; the finish writes it too, once the finish flow reaches the recorder
