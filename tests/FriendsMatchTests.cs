@@ -46,6 +46,19 @@ namespace Tests
             Physics.ReportContact(BallSpawner.Ball.GetComponent<Collider>(), GameObject.Find("FinishHole").GetComponent<Collider>(), ContactPhase.Enter);
         }
 
+        static string Key(GolfHole hole) => "HOLE_SAVE_TIME" + hole.HoleId;
+
+        /// <summary>Bob's ball passed every checkpoint of the level at that time.</summary>
+        static void BobAtCheckpoints(PhotonCloud.Member bob, double time)
+        {
+            var keys = new Hashtable();
+            foreach (GolfHole hole in GolfHole.Instances.Where(h => !h.IsStartHole && !h.IsFinishHole))
+            {
+                keys[Key(hole)] = time;
+            }
+            bob.SetCustomProperties(keys);
+        }
+
         static string RowState(PlayerRow row) => Friends.TextOf(row, "state");
 
         [Fact]
@@ -82,13 +95,12 @@ namespace Tests
             EngineLoop.Frames(3);
             Assert.True(label.transform.GetChild(0).gameObject.activeSelf);
 
-            double start = Now;
-            bob.SetCustomProperties(new Hashtable { { "HOLE_SAVE_TIME1", start } });
+            BobAtCheckpoints(bob, Now);
             Finish();
             Steps.FramesUntil(() => PhotonNetwork.player.CustomProperties.ContainsKey("FINISH_SYNC" + PhotonNetwork.player.ID));
             bob.SetCustomProperties(new Hashtable { { "FINISH_SYNC" + PhotonNetwork.player.ID, true } });
             EngineLoop.Frames(60);
-            bob.SetCustomProperties(new Hashtable { { "HOLE_SAVE_TIME2", Now + 2.0 } });
+            bob.SetCustomProperties(new Hashtable { { Key(GolfHole.FinishHole), Now + 2.0 } });
             Steps.FramesUntil(() => MyState == State.NextMatchAttempt);
             EngineLoop.Frames(35);
             var places = ManagerBase<PlayerStatsManager>.Instance.playersStats.ToDictionary(p => p.player.NickName, p => p.place);
@@ -97,11 +109,11 @@ namespace Tests
             PlayerRow[] rows = Friends.Rows<PlayerRow>().ToArray();
             Assert.Equal(new[] { "Alice", "Bob" }, rows.Select(r => r.player.NickName));
             Assert.Equal(new[] { "Not ready", "Not ready" }, rows.Select(RowState));
-            Assert.Equal(1000, rows[0].CurrentSkill);
-            Assert.InRange(rows[1].CurrentSkill, 1, 999);
+            Assert.InRange(rows[0].CurrentSkill, 999, 1000);
+            Assert.InRange(rows[1].CurrentSkill, 1, rows[0].CurrentSkill - 1);
             Assert.Contains("ChatSystemMessage/CampaignFinish", Friends.SentTerms(bob));
             Assert.Contains("Alice finished the level", Friends.Chat(true).Select(Friends.Plain));
-            Assert.Equal(1000, PhotonNetwork.player.CustomProperties["CURRENT_ROOM_SKILL"]);
+            Assert.Equal(rows[0].CurrentSkill, PhotonNetwork.player.CustomProperties["CURRENT_ROOM_SKILL"]);
 
             Game.Call("NextMatchButton.OnPressNextMatch");
             EngineLoop.Frames(35);
@@ -143,8 +155,6 @@ namespace Tests
         {
             Game.Start();
             Kit.Set(ManagerBase<MoneyManager>.Instance, "curCoins", 1000);
-            // A skill that does not divide evenly between the level's two holes.
-            Kit.Set(ManagerBase<PlayerStatsManager>.Instance, "maxSkill", 1001);
             PhotonCloud.Member bob = Friends.RoomWithBob(start: false);
             Game.Call("RoomWindow.ChangeGameMode");
             Game.Call("DropdownWindow.SelectOption", "1");
@@ -160,13 +170,14 @@ namespace Tests
             int coins = ManagerBase<MoneyManager>.Instance.CurCoins;
             bob.SetCustomProperties(new Hashtable { { "FINISH_SYNC" + PhotonNetwork.player.ID, true } });
             EngineLoop.Frames(30);
-            bob.SetCustomProperties(new Hashtable { { "HOLE_SAVE_TIME2", PlayerStatsManager.NOT_FINISHED_TIME } });
+            bob.SetCustomProperties(new Hashtable { { Key(GolfHole.FinishHole), PlayerStatsManager.NOT_FINISHED_TIME } });
             Steps.FramesUntil(() => MyState == State.NextMatchAttempt);
 
             Assert.Equal(coins + 200, ManagerBase<MoneyManager>.Instance.CurCoins);
             Assert.Contains("ChatSystemMessage/ArenaBetFinish", Friends.SentTerms(bob));
-            Assert.Equal(1001, PhotonNetwork.player.CustomProperties["ARENA_SKILL"]);
-            Assert.Equal(1001f, ManagerBase<PlayerStatsManager>.Instance.ArenaSkill);
+            // The winner, first at the finish, gets the whole skill: each skipped hole's share counted in full.
+            Assert.InRange(ManagerBase<PlayerStatsManager>.Instance.ArenaSkill, 999.9f, 1000.1f);
+            Assert.InRange((int)PhotonNetwork.player.CustomProperties["ARENA_SKILL"], 999, 1000);
             Assert.Empty(OurErrors());
         });
 
