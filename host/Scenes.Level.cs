@@ -5,7 +5,7 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>The plain level layout used for every level of the data: start hole, a checkpoint hole, the finish hole,
-        /// the ball spawner, the camera rig and the level's restarter.</summary>
+        /// the floor, the ball spawner, the camera rig and the level's restarter.</summary>
         static void BuildLevel(Database.LevelData level)
         {
             var containers = Object.FindObjectOfType<SceneNamesContainer>();
@@ -19,6 +19,10 @@ namespace Host
             Hole("StartHole", 0, new Vector3(0f, 0f, 0f), false, false);
             Hole("CheckpointHole", 1, new Vector3(0f, 0f, 10f), true, false);
             Hole("FinishHole", 2, new Vector3(0f, 0f, 20f), true, true);
+            GameObject floor = Kit.Obj("Floor");
+            floor.tag = "Floor";
+            BoxCollider ground = floor.AddComponent<BoxCollider>();
+            (ground.center, ground.size) = (new Vector3(0f, -0.5f, 10f), new Vector3(20f, 1f, 40f));
             GameObject spawn = Kit.Obj("BallSpawnPos");
             spawn.tag = "BallSpawnPos";
             GameObject music = Kit.Obj("Music");
@@ -90,7 +94,7 @@ namespace Host
             go.AddComponent<BallUnsafeZoneBeh>();
             BallSkinner skinner = go.AddComponent<BallSkinner>();
             Kit.Set(skinner, "ballShadowPrefab", Skins.Shadow);
-            Kit.Set(skinner, "ballEffectsPrefab", Skins.Effects);
+            Kit.Set(skinner, "ballEffectsPrefab", Skins.Effects(go));
             Skins.Sound.GetType();
         });
 

@@ -73,12 +73,16 @@ namespace Host
             sounds.achievmentSound.achivmentClip = ClipVolume("achievment");
         }
 
+        /// <summary>One product per skin of the data, each with its colour variants; the first variant of the first is owned.</summary>
         static void Workshop(WorkshopManager workshop)
         {
-            foreach (string name in new[] { "classic" })
+            foreach (var (name, stem, variants) in Skins.Products)
             {
                 var product = new WorkshopManager.WorkshopProduct { name = name, nameTerm = "WorkshopPanel/" + name, descriptionTerm = "WorkshopPanel/" + name + "Description" };
-                product.subProducts.Add(new WorkshopManager.WorkshopProduct.SubProduct { prefab = Skins.Drone("Skin" + name), color = Color.white, isPurchased = name == "classic" });
+                foreach (var (suffix, color) in variants)
+                {
+                    product.subProducts.Add(new WorkshopManager.WorkshopProduct.SubProduct { prefab = Skins.Drone(stem, suffix, color), color = color, isPurchased = workshop.drones.Count == 0 && product.subProducts.Count == 0 });
+                }
                 workshop.drones.Add(product);
             }
         }

@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using I2.Loc;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -7,10 +10,53 @@ namespace Host
         /// <summary>The workshop, the premium windows and the charging banner.</summary>
         static void BuildShop(Transform ui, GetPremiumButton getPremium)
         {
-            Kit.Add<WorkshopWindow>(ui, active: false);
+            BuildWorkshop(ui);
             Kit.Add<PremiumWindow>(ui, active: false);
             Kit.Set(Kit.Add<NeedPremiumWindow>(ui, active: false), "premiumButton", getPremium);
             Kit.Add<BannerWindow>(ui, active: false);
+        }
+
+        /// <summary>The workshop: the browsed product's panels, a colour panel per variant (buttons wired to the window's
+        /// handler) and the quality colours and terms.</summary>
+        static void BuildWorkshop(Transform ui)
+        {
+            GameObject go = Kit.Ui("WorkshopWindow", ui, false);
+            WorkshopWindow workshop = go.AddComponent<WorkshopWindow>();
+            Transform w = go.transform;
+            Kit.Set(workshop, "selectedFrameColor", Color.yellow);
+            Kit.Set(workshop, "unselectedFrameColor", Color.white);
+            Kit.Set(workshop, "normalBoostTextColor", Color.white);
+            Kit.Set(workshop, "upgradetBoostTextColor", Color.green);
+            Text closed = Kit.Text(Kit.Ui("productClosedPanel", w).transform, "ClosedText", "WorkshopPanel/ProductClosedCount");
+            Kit.Set(workshop, "productClosedPanel", closed.transform.parent.gameObject);
+            Kit.Set(workshop, "productClosedParamManager", closed.GetComponent<LocalizationParamsManager>());
+            Kit.Wire(workshop);
+
+            var panels = new List<WorkshopWindow.ColorPanel>();
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject panel = Kit.Ui("ColorPanel" + i, w);
+                panel.AddComponent<CanvasGroup>();
+                Button button = Kit.Add<Button>(panel.transform, "Button");
+                int index = i;
+                button.onClick.AddListener(() => workshop.OnPressColorPanelButton(index));
+                panels.Add(new WorkshopWindow.ColorPanel
+                {
+                    panelGO = panel,
+                    colorImage = Kit.Add<Image>(panel.transform, "Color"),
+                    buttonText = Kit.Text(button.transform, "Text", "WorkshopPanel/ViewProductButtonText").GetComponent<Localize>(),
+                    button = button,
+                    frameImage = Kit.Add<Image>(panel.transform, "Frame")
+                });
+            }
+            Kit.Set(workshop, "colorPanels", panels);
+            var qualities = new List<WorkshopWindow.QualityColor>();
+            Color[] colors = { Color.white, Color.green, Color.blue, Color.magenta, Color.yellow };
+            foreach (WorkshopManager.ProductQuality quality in System.Enum.GetValues(typeof(WorkshopManager.ProductQuality)))
+            {
+                qualities.Add(new WorkshopWindow.QualityColor { quality = quality, termPath = "WorkshopPanel/" + quality, color = colors[(int)quality] });
+            }
+            Kit.Set(workshop, "qualityColors", qualities);
         }
     }
 }

@@ -36,10 +36,10 @@ public class IAPManager : ManagerBase<IAPManager>
         {
             return purchasedPremium;
         }
+        // A purchase sets the tier: only an upgrade takes effect, with its coins and event.
         set
         {
-            purchasedPremium = value;
-            ManagerBase<SaveManager>.Instance.SaveLocal();
+            UpgradePremium(value);
         }
     }
     public bool HaveUnlockProduct
@@ -107,9 +107,9 @@ public class IAPManager : ManagerBase<IAPManager>
                     ManagerBase<MoneyManager>.Instance.ChangeCoins(premiumLegendaryCoins - premiumEpicCoins);
                 }
             }
-            // Goes through the property setter, so the new tier is saved locally before being
-            // broadcast to other players.
-            PurchasedPremium = upgradedPremium;
+            // Saved locally before being broadcast to other players.
+            purchasedPremium = upgradedPremium;
+            ManagerBase<SaveManager>.Instance.SaveLocal();
             Debug.Log(string.Format("Premium upgraded to {0}", PurchasedPremium));
             NetworkManager.Instance.SetCustomProperty(PhotonNetwork.player, "PURCHASED_PREMIUM", PurchasedPremium);
             UpgradePremiumEvent?.Invoke();

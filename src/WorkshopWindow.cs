@@ -347,7 +347,7 @@ public class WorkshopWindow : Window, IInitializableUI
                 continue;
             }
 
-            if (browseMode == BrowseMode.Drones && i == WorkshopManager.Instance.curDroneSubProductIndex)
+            if (browseMode == BrowseMode.Drones && browsedProductIndex == WorkshopManager.Instance.curDroneIndex && i == WorkshopManager.Instance.curDroneSubProductIndex)
             {
                 colorPanels[i].frameImage.color = selectedFrameColor;
             }
@@ -513,11 +513,6 @@ public class WorkshopWindow : Window, IInitializableUI
         {
             int randomClipIndex = UnityEngine.Random.Range(0, clips.Count);
             AudioClipVolume clip = clips[randomClipIndex];
-            PlayClip(clip, volumeMulty);
-        }
-        else
-        {
-            AudioClipVolume clip = clips[0];
             PlayClip(clip, volumeMulty);
         }
     }

@@ -116,7 +116,11 @@ public static class PhotonCloud
     public sealed class Member(CloudRoom room, int actorId, string nickName, string userId, bool isThisClient)
     {
         internal readonly Hashtable props = new Hashtable();
+        internal readonly List<Message> inbox = new List<Message>();
         internal float inactiveSince;
+
+        /// <summary>Stand-in only: what this other client received from this client while in the room, oldest first.</summary>
+        public IReadOnlyList<Message> Received => inbox;
 
         public CloudRoom Room { get; } = room;
         public int ActorId { get; } = actorId;
@@ -181,6 +185,10 @@ public static class PhotonCloud
             return !IsInactive && Room.members.Contains(this);
         }
     }
+
+    /// <summary>Stand-in only: a message this client sent to another: "Instantiate" (Name: the prefab), "Destroy", "Rpc" (Name: the
+    /// method, Data: its arguments) or "Serialize" (Data: what the view's observed components wrote).</summary>
+    public sealed record Message(string Kind, int ViewId, string Name, object[] Data);
 
     // ---- the server side of PhotonNetwork's operations ----
 

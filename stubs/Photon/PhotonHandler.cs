@@ -1,4 +1,4 @@
-// Stand-in for PUN classic's PhotonHandler: hidden object whose Update runs the cloud's clock and delivers pending results and events; the best region in PlayerPrefs.
+// Stand-in for PUN classic's PhotonHandler: hidden object whose Update runs the cloud's clock, delivers pending results and events and serializes the views; the best region in PlayerPrefs.
 using System;
 using UnityEngine;
 
@@ -44,5 +44,6 @@ public class PhotonHandler : MonoBehaviour
     {
         PhotonCloud.Tick();
         PhotonNetwork.Dispatch();
+        PhotonNetwork.SerializeViews();
     }
 }

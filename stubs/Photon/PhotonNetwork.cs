@@ -635,6 +635,7 @@ public static class PhotonNetwork
         {
             GameObject go = UnityEngine.Object.Instantiate(prefab, position, rotation);
             instantiated.Add(go);
+            ToOthers(null, new PhotonCloud.Message("Instantiate", views[0].viewID, prefabName, null));
             return go;
         }
         finally
@@ -657,7 +658,43 @@ public static class PhotonNetwork
             return;
         }
         instantiated.Remove(targetGo);
+        ToOthers(null, new PhotonCloud.Message("Destroy", view.viewID, targetGo.name, null));
         UnityEngine.Object.Destroy(targetGo);
+    }
+
+    // In an online room, the other active clients (or only the one with that actor ID) receive the message.
+    internal static void ToOthers(int? actorId, PhotonCloud.Message message)
+    {
+        foreach (Member m in currentRoom?.cloud?.members.Where(m => !m.IsThisClient && !m.IsInactive && (actorId == null || m.ActorId == actorId)) ?? new Member[0])
+        {
+            m.inbox.Add(message);
+        }
+    }
+
+    // PUN's send rate of OnPhotonSerializeView (10 a second): the views of this client write their observed components'
+    // state for the other clients of an online room.
+    static float nextSerialize;
+
+    internal static void SerializeViews()
+    {
+        if (Time.time < nextSerialize || currentRoom?.cloud == null || !currentRoom.cloud.members.Any(m => !m.IsThisClient && !m.IsInactive))
+        {
+            return;
+        }
+        nextSerialize = Time.time + 0.1f;
+        foreach (PhotonView view in UnityEngine.Object.FindObjectsOfType<PhotonView>().Where(v => v.viewID > 0 && v.isMine))
+        {
+            var stream = new PhotonStream(true, null);
+            var info = new PhotonMessageInfo(player, time, view);
+            foreach (IPunObservable observed in view.GetComponents<UnityEngine.MonoBehaviour>().OfType<IPunObservable>())
+            {
+                observed.OnPhotonSerializeView(stream, info);
+            }
+            if (stream.Count > 0)
+            {
+                ToOthers(null, new PhotonCloud.Message("Serialize", view.viewID, view.name, stream.ToArray()));
+            }
+        }
     }
 
     public static void DestroyAll()

@@ -41,6 +41,8 @@ public class PhotonStream
 
     public void SendNext(object obj) => data.Enqueue(obj);
     public object ReceiveNext() => data.Count > 0 ? data.Dequeue() : null;
+    internal int Count => data.Count;
+    internal object[] ToArray() => data.ToArray();
 }
 
 public interface IPunObservable
@@ -83,6 +85,10 @@ public class PhotonView : MonoBehaviour
         }
         parameters ??= new object[0];
         var info = new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, this);
+        if (target != PhotonTargets.MasterClient || !PhotonNetwork.isMasterClient)
+        {
+            PhotonNetwork.ToOthers(target == PhotonTargets.MasterClient ? PhotonNetwork.masterClient?.ID : null, new PhotonCloud.Message("Rpc", viewID, methodName, parameters));
+        }
         bool viaServer = target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer;
         if (target == PhotonTargets.Others || target == PhotonTargets.MasterClient && !PhotonNetwork.isMasterClient)
         {
@@ -159,10 +165,26 @@ public class PhotonView : MonoBehaviour
     }
 }
 
+// Streams the object's position and rotation; on another client's copy the received values are applied as they come
+// (no interpolation, so there are no old positions to clear).
 [RequireComponent(typeof(PhotonView))]
-public class PhotonTransformView : MonoBehaviour
+public class PhotonTransformView : MonoBehaviour, IPunObservable
 {
     public void ClearOldPositions()
     {
+    }
+
+    public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
+    {
+        if (stream.isWriting)
+        {
+            stream.SendNext(transform.position);
+            stream.SendNext(transform.rotation);
+        }
+        else
+        {
+            transform.position = (Vector3)stream.ReceiveNext();
+            transform.rotation = (Quaternion)stream.ReceiveNext();
+        }
     }
 }

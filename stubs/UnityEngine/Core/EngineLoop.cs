@@ -242,14 +242,19 @@ namespace UnityEngine
                 .ToArray()
                 .Where(b => b.IsAlive && b.gameObject.activeInHierarchy && (includeDisabled || b.enabled));
 
+        // Objects made in a Start get theirs in the same pass, before any FixedUpdate or Update of theirs.
         static void RunStarts()
         {
-            foreach (Behaviour b in LiveBehaviours())
+            for (bool any = true; any;)
             {
-                if (!b.started && b.awoken)
+                any = false;
+                foreach (Behaviour b in LiveBehaviours())
                 {
-                    b.started = true;
-                    Call(b, "Start");
+                    if (!b.started && b.awoken)
+                    {
+                        any = b.started = true;
+                        Call(b, "Start");
+                    }
                 }
             }
         }

@@ -1,0 +1,289 @@
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+
+namespace Tests
+{
+    /// <summary>Issue "Skins, the workshop and premium": the workshop, the skins in a match, premium.</summary>
+    public class SkinsTests
+    {
+        static WorkshopWindow Workshop => WorkshopWindow.Instance;
+
+        static string Shown(string path) => Workshop.transform.Find(path).GetComponent<Text>().text;
+
+        static T Local<T>() where T : SkinBase<T> => SkinBase<T>.LocalInstance;
+
+        static string MenuDrone => Object.FindObjectOfType<MenuBallSkinner>().GetComponentInChildren<BallSkinTransform>().name;
+
+        /// <summary>In the workshop: browse forward to a product, pick a colour variant and buy it.</summary>
+        static void Buy(int product, int variant = 0)
+        {
+            for (int i = 0; i < product; i++)
+            {
+                Game.Call("WorkshopWindow.BrowseOtherProduct", "true");
+            }
+            Game.Call("WorkshopWindow.OnPressColorPanelButton", variant.ToString());
+            Game.Call("WorkshopWindow.BuyProduct");
+        }
+
+        /// <summary>Coins, then the workshop: the product bought and equipped; back to the menu.</summary>
+        static void Equip(int product, int variant = 0)
+        {
+            ManagerBase<MoneyManager>.Instance.ChangeCoins(100000);
+            Game.Call("WorkshopWindow.Open");
+            Buy(product, variant);
+            Game.Call("WorkshopWindow.BackToMenu");
+            EngineLoop.Frames(3);
+        }
+
+        /// <summary>An online campaign match of level 1, entered as the level panel does in the online mode.</summary>
+        static void PlayOnline()
+        {
+            ManagerBase<MatchSetupManager>.Instance.JoinOnlineCampaignRoom("Level1", false, null, ok => ManagerBase<MatchManager>.Instance.StartMatch("Level1"));
+            Steps.FramesUntil(() => ManagerBase<MatchManager>.Instance.MyState == MatchManager.State.Playing && BallSpawner.Ball != null);
+            if (ControlSchemeWindow.Instance.IsOpened)
+            {
+                Game.Call("ControlSchemeWindow.OpenPrevWindow");
+            }
+        }
+
+        static void Shoot()
+        {
+            Game.Call("ShootButton.Shoot");
+            EngineLoop.Frames(5);
+        }
+
+        /// <summary>The engine reports the ball hitting the floor.</summary>
+        static void HitFloor(ContactPhase phase = ContactPhase.Enter)
+        {
+            Physics.ReportContact(BallSpawner.Ball.GetComponent<SphereCollider>(), GameObject.Find("Floor").GetComponent<Collider>(), phase);
+            EngineLoop.Frame();
+        }
+
+        /// <summary>Errors logged by the skin, workshop and premium code (other areas' errors are theirs).</summary>
+        static string[] SkinErrors => EngineLoop.Errors.Select(e => e.ToString())
+            .Where(e => new[] { "Skin", "Trail", "Workshop", "Premium", "IAPManager", "MenuBall" }.Any(e.Contains)).ToArray();
+
+        [Fact]
+        public void Workshop_buys_a_drone_for_coins_and_equips_it_on_the_menu_ball_and_after_a_restart() => Sandbox.Run(() =>
+        {
+            string data = Sandbox.NewDataPath();
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                ManagerBase<MoneyManager>.Instance.ChangeCoins(1000);
+                Game.Call("WorkshopWindow.Open");
+                Assert.Equal("Classic", Shown("browsedProductNameText"));
+                Assert.Equal("1/16", Shown("dronesCountText"));
+
+                Game.Call("WorkshopWindow.BrowseOtherProduct", "true");
+                Assert.Equal("Scout", Shown("browsedProductNameText"));
+                Assert.Equal("500", Shown("productPriceText"));
+                Assert.Equal("SkinClassic(Clone)", MenuDrone);
+                Game.Call("WorkshopWindow.BuyProduct");
+                EngineLoop.Frames(3);
+
+                Assert.Equal(500, ManagerBase<MoneyManager>.Instance.CurCoins);
+                Assert.Equal("2/16", Shown("dronesCountText"));
+                Assert.Equal("SkinScout(Clone)", MenuDrone);
+                // The other colour of an owned drone costs half; it is only shown, not equipped.
+                Game.Call("WorkshopWindow.OnPressColorPanelButton", "1");
+                EngineLoop.Frames(3);
+                Assert.Equal("250", Shown("productPriceText"));
+                Assert.Equal("SkinScoutYellow(Clone)", MenuDrone);
+                Game.Call("WorkshopWindow.BackToMenu");
+                EngineLoop.Frames(3);
+                Assert.Equal(MenuWindow.Instance, Window.CurWindow);
+                Assert.Equal("SkinScout(Clone)", MenuDrone);
+                Assert.Empty(SkinErrors);
+            }, data);
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                EngineLoop.Frames(3);
+                Assert.Equal("SkinScout(Clone)", MenuDrone);
+                Assert.Equal(500, ManagerBase<MoneyManager>.Instance.CurCoins);
+            }, data);
+        });
+
+        [Fact]
+        public void Workshop_rules_required_drones_coins_modes_browsing_back_and_the_random_drone() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Game.Call("WorkshopWindow.Open");
+            // Previous from the first wraps to the last: the re-shot needs six owned drones.
+            Game.Call("WorkshopWindow.BrowseOtherProduct", "false");
+            Assert.Equal("Re-shot", Shown("browsedProductNameText"));
+            Assert.Equal("8/8", Shown("browsedProductIndexText"));
+            Assert.Equal("Own 5 more drones to unlock", Shown("productClosedPanel/ClosedText"));
+            Assert.False(Workshop.transform.Find("buyProductButton").gameObject.activeSelf);
+            Game.Call("WorkshopWindow.BrowseOtherProduct", "true");
+            Game.Call("WorkshopWindow.BrowseOtherProduct", "true");
+            // Without the coins the scout's button does nothing.
+            Assert.False(Workshop.transform.Find("buyProductButton").GetComponent<Button>().interactable);
+            Game.Call("WorkshopWindow.BuyProduct");
+            Assert.Equal("1/16", Shown("dronesCountText"));
+
+            Game.Call("WorkshopWindow.SetTrailsMode");
+            Assert.Equal(WorkshopWindow.BrowseMode.Drones, ManagerBase<WorkshopManager>.Instance.lastBrowseMode);
+            Game.Call("WorkshopWindow.SetDronesMode");
+            Assert.Equal("Classic", Shown("browsedProductNameText"));
+            Game.Call("WorkshopWindow.SwitchRandomDrone");
+            UnityEngine.Input.Tap(KeyCode.Escape);
+            EngineLoop.Frame();
+            Assert.Equal(MenuWindow.Instance, Window.CurWindow);
+
+            // The random drone is one of the owned ones.
+            Equip(1);
+            Assert.True(ManagerBase<WorkshopManager>.Instance.isRandomDrone);
+            Steps.PlayLevel();
+            Assert.Contains(Local<BallSkinTransform>().name, new[] { "SkinClassic(Clone)", "SkinScout(Clone)" });
+        });
+
+        [Fact]
+        public void Buying_a_drone_whose_sound_pack_is_empty_still_runs_the_purchase_achievements() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            ManagerBase<MoneyManager>.Instance.ChangeCoins(750);
+            Game.Call("WorkshopWindow.Open");
+
+            // Both colours of the scout (no clips of its own): "favourite" and its 500 coins.
+            Buy(1);
+            Game.Call("WorkshopWindow.OnPressColorPanelButton", "1");
+            Game.Call("WorkshopWindow.BuyProduct");
+
+            Assert.Equal(1, ManagerBase<AchievmentManager>.Instance.CountReceivedAcheivments);
+            Assert.Equal(500, ManagerBase<MoneyManager>.Instance.CurCoins);
+        });
+
+        [Fact]
+        public void The_colour_panel_frames_as_selected_only_the_equipped_variant() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Game.Call("WorkshopWindow.Open");
+            Image Frame(int i) => Workshop.transform.Find("ColorPanel" + i + "/Frame").GetComponent<Image>();
+            Assert.Equal(Color.yellow, Frame(0).color);
+
+            // The scout is not owned: none of its colours is the equipped drone.
+            Game.Call("WorkshopWindow.BrowseOtherProduct", "true");
+
+            Assert.Equal(Color.white, Frame(0).color);
+            Assert.Equal(Color.white, Frame(1).color);
+        });
+
+        [Fact]
+        public void Match_spawns_the_selected_skin_trail_shadow_and_sound_which_follow_the_ball() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Equip(1);
+            Steps.PlayLevel();
+            BallSkinTransform skin = Local<BallSkinTransform>();
+            BallSkinTrail trail = Local<BallSkinTrail>();
+            Assert.Equal("SkinScout(Clone)", skin.name);
+            Assert.Equal("TrailScout(Clone)", trail.name);
+            TrailRenderer line = trail.trails[0].trailRenderer;
+            Assert.False(line.enabled);
+
+            Shoot();
+            Vector3 ball = BallSpawner.Ball.transform.position;
+            Assert.NotEqual(Vector3.zero, ball - GolfHole.Instances.First(h => h.IsStartHole).transform.position - Vector3.up * 0.5f);
+            Assert.Equal(ball, skin.transform.position);
+            Assert.Equal(ball, trail.transform.position);
+            Assert.True(line.enabled);
+            Assert.True(line.positionCount > 1);
+            // The shadow lies on the floor under the ball.
+            MeshRenderer shadow = Local<BallSkinShadow>().GetComponent<MeshRenderer>();
+            Assert.True(shadow.enabled);
+            Assert.Equal(new Vector3(ball.x, 0f, ball.z), shadow.transform.position);
+            // The ball stops and the trail goes; the player turns trails off in the settings: the next shot shows none.
+            Steps.FramesUntil(() => BallSpawner.Ball.GetComponent<BallMovement>().CurMovementState == BallMovement.MovementState.Stopped);
+            EngineLoop.Frames(30);
+            Assert.False(line.enabled);
+            Game.Call("TrailVisibiliyPanel.SwitchTrailVisibility");
+            Shoot();
+            Assert.False(line.enabled);
+
+            // A hard hit on the floor plays the scout's sound (the ball sound's own clip: the scout has none).
+            AudioSource sounds = Camera.main.GetComponent<AudioSource>();
+            BallSpawner.Ball.GetComponent<Rigidbody>().velocity = Vector3.forward * 40f;
+            HitFloor();
+            Assert.Equal("ballHit", sounds.LastOneShotClip.name);
+            Assert.Empty(SkinErrors);
+        });
+
+        [Fact]
+        public void The_laser_burns_the_skin_and_hides_the_trail_until_the_blow_ends() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Shoot();
+            BallSkinTransform skin = Local<BallSkinTransform>();
+            Renderer model = skin.meshRenderers[0];
+            Material own = model.sharedMaterial;
+            GameObject blow = Local<BallSkinEffects>().transform.GetChild(0).GetChild(0).gameObject;
+
+            // A laser trap hits the ball.
+            BallSpawner.Ball.GetComponent<BallLaserBeh>().LaserBlow();
+            EngineLoop.Frames(20);
+            Assert.True(blow.activeSelf);
+            Assert.StartsWith("Dissolve", model.sharedMaterial.name);
+            Assert.True(skin.transform.localScale.x < skin.SkinScale);
+            Assert.False(Local<BallSkinTrail>().trails[0].trailRenderer.enabled);
+            Assert.Equal("laserBlow", Camera.main.GetComponent<AudioSource>().LastOneShotClip.name);
+
+            EngineLoop.Frames(60);
+            Assert.False(blow.activeSelf);
+            Assert.Equal(own, model.sharedMaterial);
+            Assert.Equal(skin.SkinScale, skin.transform.localScale.x);
+            Assert.Empty(SkinErrors);
+        });
+
+        [Fact]
+        public void Special_skins_reshot_calibrator_airborne_and_aqueduct_do_their_part() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            // The re-shot shoots again while the ball still rolls on the floor.
+            Equip(7);
+            Steps.PlayLevel();
+            Assert.NotNull(Local<SkinReshotCrown>());
+            Shoot();
+            HitFloor();
+            EngineLoop.Frames(60);
+            int hits = LevelRestarter.Instance.HitsLeft;
+            Shoot();
+            Assert.Equal(hits - 1, LevelRestarter.Instance.HitsLeft);
+            Assert.True(PhotonNetwork.player.CustomProperties.ContainsKey("BALL_PUSH_TIME"));
+        });
+
+        [Fact]
+        public void Premium_window_and_button_follow_the_tier_a_test_sets_and_nothing_else_grants_it() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            IAPManager iap = ManagerBase<IAPManager>.Instance;
+            Text button = Object.FindObjectOfType<GetPremiumButton>().GetComponentInChildren<Text>();
+            Assert.Equal(PremiumType.None, iap.PurchasedPremium);
+            Assert.False(iap.HaveUnlockProduct);
+            Assert.Equal("Get premium", button.text);
+            Game.Call("GetPremiumButton.OpenPremiumWindow");
+            Assert.Equal(PremiumWindow.Instance, Window.CurWindow);
+            Text Bonus(string name) => PremiumWindow.Instance.transform.Find(name).GetComponent<Text>();
+            Assert.Equal("+30000", Bonus("epicPremiumBonus").text);
+
+            // The test's own purchase: Epic pays its coins, the texts follow at once, the window closes.
+            iap.PurchasedPremium = PremiumType.Epic;
+            EngineLoop.Frames(10);
+            Assert.Equal(30000, ManagerBase<MoneyManager>.Instance.CurCoins);
+            Assert.Equal("Upgrade premium", button.text);
+            Assert.Equal("0", Bonus("epicPremiumBonus").text);
+            Assert.Equal("+47777", Bonus("legendPremiumBonus").text);
+            Assert.Equal(MenuWindow.Instance, Window.CurWindow);
+            Assert.Equal(PremiumType.Epic, PhotonNetwork.player.CustomProperties["PURCHASED_PREMIUM"]);
+            iap.PurchasedPremium = PremiumType.Legendary;
+            Assert.Equal(77777, ManagerBase<MoneyManager>.Instance.CurCoins);
+            Assert.False(button.gameObject.activeInHierarchy);
+        });
+    }
+}
