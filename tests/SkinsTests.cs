@@ -29,13 +29,38 @@ namespace Tests
             Game.Call("WorkshopWindow.BuyProduct");
         }
 
-        /// <summary>Coins, then the workshop: the product bought and equipped; back to the menu.</summary>
-        static void Equip(int product, int variant = 0)
+        /// <summary>Coins, then the workshop: every product up to this one bought with its shown button (so that enough are
+        /// owned), the last equipped; back to the menu.</summary>
+        static void Equip(int product)
         {
             ManagerBase<MoneyManager>.Instance.ChangeCoins(100000);
             Game.Call("WorkshopWindow.Open");
-            Buy(product, variant);
+            for (int i = 0; i < product; i++)
+            {
+                Game.Call("WorkshopWindow.BrowseOtherProduct", "true");
+                Assert.True(Workshop.transform.Find("buyProductButton").gameObject.activeSelf);
+                Game.Call("WorkshopWindow.BuyProduct");
+            }
             Game.Call("WorkshopWindow.BackToMenu");
+            EngineLoop.Frames(3);
+        }
+
+        /// <summary>In the workshop: browsing to an owned product equips it.</summary>
+        static void SelectOwned(int product)
+        {
+            Game.Call("WorkshopWindow.Open");
+            while (ManagerBase<WorkshopManager>.Instance.curDroneIndex != product)
+            {
+                Game.Call("WorkshopWindow.BrowseOtherProduct", "true");
+            }
+            Game.Call("WorkshopWindow.BackToMenu");
+        }
+
+        /// <summary>From a match back to the menu.</summary>
+        static void LeaveToMenu()
+        {
+            Game.Call("MainMenuButton.OnPressMainMenu");
+            Steps.FramesUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Menu" && BallSpawner.Ball == null);
             EngineLoop.Frames(3);
         }
 
@@ -245,10 +270,10 @@ namespace Tests
         public void Special_skins_reshot_calibrator_airborne_and_aqueduct_do_their_part() => Sandbox.Run(() =>
         {
             Game.Start();
-            // The re-shot shoots again while the ball still rolls on the floor.
+            // The re-shot shoots again while the ball still rolls on the floor; its crown floats with it.
             Equip(7);
             Steps.PlayLevel();
-            Assert.NotNull(Local<SkinReshotCrown>());
+            Assert.True(Local<SkinReshotCrown>().gameObject.activeSelf);
             Shoot();
             HitFloor();
             EngineLoop.Frames(60);
@@ -256,6 +281,47 @@ namespace Tests
             Shoot();
             Assert.Equal(hits - 1, LevelRestarter.Instance.HitsLeft);
             Assert.True(PhotonNetwork.player.CustomProperties.ContainsKey("BALL_PUSH_TIME"));
+            LeaveToMenu();
+
+            // The calibrator changes its material, its trail's and its hit sound together, through a player property.
+            SelectOwned(6);
+            Steps.PlayLevel();
+            EngineLoop.Frames(40);
+            int index = (int)PhotonNetwork.player.CustomProperties["SKIN_CALIBRATOR_MATERIAL_INDEX"];
+            Assert.Equal("Calibrator" + index, Local<BallSkinTransform>().meshRenderers[0].sharedMaterial.name);
+            Assert.StartsWith("CalibratorTrail" + index + " ", Local<BallSkinTrail>().trails[0].trailRenderer.sharedMaterial.name);
+            BallSpawner.Ball.GetComponent<Rigidbody>().velocity = Vector3.forward * 40f;
+            HitFloor();
+            Assert.Equal("SkinCalibratorHit" + index, Camera.main.GetComponent<AudioSource>().LastOneShotClip.name);
+            LeaveToMenu();
+
+            // The airborne folds its thorns in near an obstacle; its trail turns to the grounded material.
+            SelectOwned(2);
+            Steps.PlayLevel();
+            SkinAirborne airborne = Local<BallSkinTransform>().GetComponent<SkinAirborne>();
+            TrailRenderer line = Local<BallSkinTrail>().trails[0].trailRenderer;
+            Steps.FramesUntil(() => airborne.IsThornsEnabled, 60);
+            Assert.Equal("TrailFlying", line.sharedMaterial.name);
+            Collider detector = airborne.transform.Find("ObstacleDetector").GetComponent<Collider>();
+            Physics.ReportContact(detector, GameObject.Find("Floor").GetComponent<Collider>(), ContactPhase.Stay);
+            Steps.FramesUntil(() => !airborne.IsThornsEnabled, 10);
+            Assert.Equal("TrailAirborne", line.sharedMaterial.name);
+            LeaveToMenu();
+
+            // The aqueduct's glow brightens with speed; its trail shows only while it flies.
+            SelectOwned(3);
+            Steps.PlayLevel();
+            Material glow = Local<BallSkinTransform>().transform.Find("SkinAqueductGlow").GetComponent<MeshRenderer>().material;
+            line = Local<BallSkinTrail>().trails[0].trailRenderer;
+            Assert.Equal(0.2f, glow.GetColor("_TintColor").a, 3);
+            Game.Call("ShootButton.SetPower", "0.5");
+            Shoot();
+            Assert.True(glow.GetColor("_TintColor").a > 0.2f);
+            Assert.True(line.enabled);
+            Steps.FramesUntil(() => BallSpawner.Ball.GetComponent<BallMovement>().CurMovementState == BallMovement.MovementState.Stopped);
+            EngineLoop.Frames(30);
+            Assert.False(line.enabled);
+            Assert.Empty(SkinErrors);
         });
 
         [Fact]
