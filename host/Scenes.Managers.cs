@@ -34,7 +34,7 @@ namespace Host
             go.AddComponent<LeaderboardsManager>();
             go.AddComponent<SocialPlatformManager>();
             go.AddComponent<SteamManager>();
-            go.AddComponent<IAPManager>();
+            Premium(go.AddComponent<IAPManager>());
             go.AddComponent<AdsManager>();
             go.AddComponent<AdCreator>();
             go.AddComponent<BannerController>();

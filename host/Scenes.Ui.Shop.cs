@@ -16,6 +16,36 @@ namespace Host
             Kit.Add<BannerWindow>(ui, active: false);
         }
 
+        static readonly Color[] TierColors = { Color.white, Color.green, Color.magenta, Color.yellow };
+
+        /// <summary>The premium tiers' nick colours (none, standard, epic, legendary) and the VIP rooms' colour.</summary>
+        static void Premium(IAPManager iap)
+        {
+            string[] fields = { "withoutPremNickColor", "standartPremNickColor", "epicPremNickColor", "legendaryPremNickColor" };
+            for (int i = 0; i < fields.Length; i++)
+            {
+                Kit.Set(iap, fields[i], TierColors[i]);
+            }
+            Kit.Set(iap, "roomNameVipColor", Color.yellow);
+        }
+
+        /// <summary>The name labels over the other players' balls: a prefab per premium tier, in the tier's colour.</summary>
+        static void Nicknames(PlayerNicknamesPanel panel)
+        {
+            var prefabs = new List<PlayerNicknamesPanel.PlayerPanelPrefab>();
+            foreach (PremiumType tier in System.Enum.GetValues(typeof(PremiumType)))
+            {
+                prefabs.Add(new PlayerNicknamesPanel.PlayerPanelPrefab { premiumType = tier, prefab = Prefabs.Get("NicknamePanel" + tier, true, go =>
+                {
+                    GameObject graphic = Kit.Ui("Graphic", go.transform);
+                    graphic.AddComponent<Image>().color = TierColors[(int)tier];
+                    Kit.Add<Text>(graphic.transform, "Nick");
+                    go.AddComponent<PlayerNicknamePanel>();
+                }) });
+            }
+            Kit.Set(panel, "playerPanelPrefabs", prefabs);
+        }
+
         /// <summary>The workshop: the browsed product's panels, a colour panel per variant (buttons wired to the window's
         /// handler) and the quality colours and terms.</summary>
         static void BuildWorkshop(Transform ui)

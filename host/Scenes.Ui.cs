@@ -19,7 +19,7 @@ namespace Host
 
             Kit.Add<LevelBackground>(ui);
             MainStatsPanels stats = Kit.Add<MainStatsPanels>(ui);
-            Kit.Add<PlayerNicknamesPanel>(ui);
+            Nicknames(Kit.Add<PlayerNicknamesPanel>(ui));
             Kit.Add<AchievmentNotification>(ui);
             BuildNotifications(ui, coroutines);
             MenuWindow menu = Kit.Add<MenuWindow>(ui, active: false);

@@ -110,7 +110,7 @@ public class BallSkinEffects : SkinBase<BallSkinEffects>, IFreezableSkinPart
 		laserBlowGO.SetActive(value: false);
 		laserBlowParticleSystem = laserBlowGO.GetComponentInChildren<ParticleSystem>(includeInactive: true);
 		startParticlesScale = laserBlowParticleSystem.transform.localScale.x;
-		ballLaserBeh = ballPrefab.GetComponent<BallLaserBeh>();
+		ballLaserBeh = (BallSpawner.Ball != null ? BallSpawner.Ball : ballPrefab).GetComponent<BallLaserBeh>();
 		// Only a possible sync controller listens for laser events, and the handlers still check
 		// IsSyncController, so one client sends each RPC.
 		if (base.IsPotentialSyncController)

@@ -70,6 +70,7 @@ public class BallSkinner : MonoBehaviour, IInitializable, IRestartable
         if (curSound != null & destroyBackup)
         {
             Destroy(curSound.gameObject);
+            curSound = null;
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -35,7 +36,8 @@ public class TrailAnimatorController : Photon.PunBehaviour
             ballSkinTransform = SkinBase<BallSkinTransform>.instances.Find((x) => x.photonView.owner == photonView.owner);
         }
 
-        if (ballSkinTransform != null && ballSkinTrail.IsEnabled)
+        // The shown state comes by RPC to every copy, other players' too.
+        if (ballSkinTransform != null && ballSkinTrail.trails.Any(x => x.trailRenderer.enabled))
         {
             float lerpValue = 0;
             // Above maxBallSpeed the value is held at 1; at or below minBallSpeed it stays 0.

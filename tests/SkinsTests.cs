@@ -75,6 +75,18 @@ namespace Tests
             }
         }
 
+        /// <summary>What another device running the game publishes about its player (as this one does), with its premium tier.</summary>
+        static Hashtable Friend(PremiumType premium)
+        {
+            var props = new Hashtable();
+            foreach (var p in PhotonNetwork.player.CustomProperties)
+            {
+                props[p.Key] = p.Value;
+            }
+            props["PURCHASED_PREMIUM"] = premium;
+            return props;
+        }
+
         static void Shoot()
         {
             Game.Call("ShootButton.Shoot");
@@ -322,6 +334,86 @@ namespace Tests
             EngineLoop.Frames(30);
             Assert.False(line.enabled);
             Assert.Empty(SkinErrors);
+        });
+
+        [Fact]
+        public void A_second_client_in_the_room_gets_the_skin_its_moves_the_trail_and_the_players_properties() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Equip(1);
+            PlayOnline();
+            PhotonCloud.Member friend = PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Friend", Friend(PremiumType.None));
+            EngineLoop.Frames(5);
+            Shoot();
+            EngineLoop.Frames(10);
+
+            // The room's cache brings the skin parts made before it joined; on its joining, the skin's place.
+            Assert.Contains(friend.Received, m => m.Kind == "Instantiate" && m.Name == "SkinScout");
+            Assert.Contains(friend.Received, m => m.Kind == "Instantiate" && m.Name == "TrailScout");
+            Assert.Contains(friend.Received, m => m.Kind == "Rpc" && m.Name == "SyncPosRPC");
+            // The shot: the trail shows; the drone streams its place, rotation, roll and speed.
+            Assert.Contains(friend.Received, m => m.Kind == "Rpc" && m.Name == "UpdateTrailStateRPC" && (bool)m.Data[0]);
+            PhotonCloud.Message moves = friend.Received.Last(m => m.Kind == "Serialize" && m.ViewId == Local<BallSkinTransform>().photonView.viewID);
+            Assert.Equal(new object[] { Local<BallSkinTransform>().transform.position, Local<BallSkinTransform>().transform.rotation }, moves.Data.Take(2));
+            Assert.Equal(4, moves.Data.Length);
+            PhotonCloud.Member me = PhotonCloud.FindRoom(PhotonNetwork.room.Name).Members.First(m => m.IsThisClient);
+            Assert.Equal(true, me.CustomProperties["TRAIL_VISIBILITY"]);
+            Assert.Equal(PremiumType.None, me.CustomProperties["PURCHASED_PREMIUM"]);
+            Assert.Empty(SkinErrors);
+        });
+
+        [Fact]
+        public void Another_players_trail_animates_with_that_players_speed() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            PlayOnline();
+            PhotonCloud.Member friend = PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Friend", Friend(PremiumType.None));
+            int drone = friend.Instantiate("SkinHydra", Vector3.zero, Quaternion.identity);
+            int trail = friend.Instantiate("TrailHydra", Vector3.zero, Quaternion.identity);
+            EngineLoop.Frames(3);
+
+            // The friend's ball flies at half the trail's top speed, its trail shown.
+            friend.Serialize(drone, Vector3.zero, Quaternion.identity, Vector3.right, Vector3.forward * 23.5f);
+            friend.SendRpc(trail, "UpdateTrailStateRPC", PhotonTargets.All, true, 0f);
+            EngineLoop.Frames(3);
+
+            Animator animator = Object.FindObjectsOfType<TrailAnimatorController>().First(t => t.photonView.viewID == trail).GetComponent<Animator>();
+            Assert.Equal(0.5f, animator.speed, 3);
+        });
+
+        [Fact]
+        public void After_a_reconnect_to_the_room_the_ball_still_has_its_sound() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            PlayOnline();
+
+            PhotonCloud.DropConnection();
+            Steps.FramesUntil(() => PhotonNetwork.inRoom && NetworkManager.Instance.Operation == Telranex.Network.NetworkOperation.ID.None);
+            EngineLoop.Frames(3);
+
+            AudioSource sounds = Camera.main.GetComponent<AudioSource>();
+            int played = sounds.OneShotCount;
+            BallSpawner.Ball.GetComponent<Rigidbody>().velocity = Vector3.forward * 40f;
+            HitFloor();
+            Assert.Equal(played + 1, sounds.OneShotCount);
+            Assert.StartsWith("SkinClassicHit", sounds.LastOneShotClip.name);
+        });
+
+        [Fact]
+        public void A_laser_burn_running_when_the_connection_drops_goes_on_on_the_backup_skin() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            PlayOnline();
+            Shoot();
+            BallSpawner.Ball.GetComponent<BallLaserBeh>().LaserBlow();
+            EngineLoop.Frames(5);
+
+            PhotonCloud.DropConnection();
+            Steps.FramesUntil(() => (NetworkManager.Instance.Operation & Telranex.Network.NetworkOperation.ID.Reconnect) != 0, 10);
+
+            BallSkinEffects backup = SkinBase<BallSkinEffects>.BackupInstance;
+            Assert.True(backup.transform.GetChild(0).GetChild(0).gameObject.activeSelf);
+            Assert.StartsWith("Dissolve", SkinBase<BallSkinTransform>.BackupInstance.meshRenderers[0].sharedMaterial.name);
         });
 
         [Fact]

@@ -176,6 +176,31 @@ public static class PhotonCloud
             }
         }
 
+        /// <summary>Stand-in only: this other client instantiates a networked prefab (from Resources); this client makes its copy,
+        /// owned by that client, on the next frame. Returns the copy's view ID.</summary>
+        public int Instantiate(string prefabName, Vector3 position, Quaternion rotation)
+        {
+            int viewId = ActorId * 1000 + lastViewId + 1;
+            lastViewId += Resources.Load<GameObject>(prefabName)?.GetComponentsInChildren<PhotonView>(true).Length ?? 1;
+            if (Acting())
+            {
+                Notify(Room, () => PhotonNetwork.OnRemoteInstantiate(Room, prefabName, viewId, position, rotation));
+            }
+            return viewId;
+        }
+
+        /// <summary>Stand-in only: this other client's view sends what its observed components wrote; this client's copy reads it
+        /// on the next frame.</summary>
+        public void Serialize(int viewId, params object[] data)
+        {
+            if (Acting())
+            {
+                Notify(Room, () => PhotonNetwork.OnRemoteSerialize(Room, viewId, data));
+            }
+        }
+
+        int lastViewId;
+
         bool Acting()
         {
             if (IsThisClient)
@@ -246,6 +271,7 @@ public static class PhotonCloud
         Activated(member);
         if (!thisClient)
         {
+            PhotonNetwork.SendCache(member);
             int master = room.MasterClientId;
             var snapshot = new Hashtable(member.props);
             Notify(room, () => PhotonNetwork.OnPlayerJoined(room, member.ActorId, nickName, snapshot, master));

@@ -519,6 +519,7 @@ public static class PhotonNetwork
             instantiated.Where(go => go != null).ToList().ForEach(UnityEngine.Object.Destroy);
         }
         instantiated.Clear();
+        prefabNames.Clear();
         currentRoom = null;
         LocalMember = null;
         player.ID = -1;
@@ -635,6 +636,7 @@ public static class PhotonNetwork
         {
             GameObject go = UnityEngine.Object.Instantiate(prefab, position, rotation);
             instantiated.Add(go);
+            prefabNames[go] = prefabName;
             ToOthers(null, new PhotonCloud.Message("Instantiate", views[0].viewID, prefabName, null));
             return go;
         }
@@ -660,6 +662,61 @@ public static class PhotonNetwork
         instantiated.Remove(targetGo);
         ToOthers(null, new PhotonCloud.Message("Destroy", view.viewID, targetGo.name, null));
         UnityEngine.Object.Destroy(targetGo);
+    }
+
+    static readonly Dictionary<GameObject, string> prefabNames = new Dictionary<GameObject, string>();
+
+    // The room's cache: a client that joins gets the instantiations of this client's objects that still exist.
+    internal static void SendCache(Member joined)
+    {
+        if (currentRoom?.cloud == joined.Room)
+        {
+            foreach (GameObject go in instantiated.Where(go => go != null && prefabNames.ContainsKey(go)))
+            {
+                joined.inbox.Add(new PhotonCloud.Message("Instantiate", go.GetComponent<PhotonView>().viewID, prefabNames[go], null));
+            }
+        }
+    }
+
+    // Another client's networked object: this client's copy, its views numbered as that client numbered them.
+    internal static void OnRemoteInstantiate(CloudRoom from, string prefabName, int viewId, Vector3 position, Quaternion rotation)
+    {
+        GameObject prefab = currentRoom?.cloud == from ? Resources.Load<GameObject>(prefabName) : null;
+        if (prefab == null)
+        {
+            return;
+        }
+        PhotonView[] views = prefab.GetComponentsInChildren<PhotonView>(true);
+        int[] saved = views.Select(v => v.viewID).ToArray();
+        for (int i = 0; i < views.Length; i++)
+        {
+            views[i].viewID = viewId + i;
+        }
+        try
+        {
+            UnityEngine.Object.Instantiate(prefab, position, rotation);
+        }
+        finally
+        {
+            for (int i = 0; i < views.Length; i++)
+            {
+                views[i].viewID = saved[i];
+            }
+        }
+    }
+
+    internal static void OnRemoteSerialize(CloudRoom from, int viewId, object[] data)
+    {
+        PhotonView view = currentRoom?.cloud != from ? null : UnityEngine.Object.FindObjectsOfType<PhotonView>().FirstOrDefault(v => v.viewID == viewId);
+        if (view != null)
+        {
+            var stream = new PhotonStream(false, data);
+            var info = new PhotonMessageInfo(PhotonPlayer.Find(viewId / 1000), time, view);
+            foreach (IPunObservable observed in view.GetComponents<UnityEngine.MonoBehaviour>().OfType<IPunObservable>())
+            {
+                observed.OnPhotonSerializeView(stream, info);
+            }
+        }
     }
 
     // In an online room, the other active clients (or only the one with that actor ID) receive the message.
@@ -706,6 +763,7 @@ public static class PhotonNetwork
         }
         instantiated.Where(go => go != null).ToList().ForEach(UnityEngine.Object.Destroy);
         instantiated.Clear();
+        prefabNames.Clear();
     }
 
     public static void LoadLevel(string levelName) => SceneManager.LoadScene(levelName);
@@ -744,6 +802,7 @@ public static class PhotonNetwork
         queue.Clear();
         roomList.Clear();
         instantiated.Clear();
+        prefabNames.Clear();
         state = ClientState.PeerCreated;
         offline = linkUp = everConnected = inLobby = listUpdateQueued = false;
         region = lastRegion = CloudRegionCode.none;
