@@ -417,6 +417,32 @@ namespace Tests
         });
 
         [Fact]
+        public void Nick_colours_follow_each_players_tier_and_a_vip_room_asks_for_premium() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            PlayOnline();
+            PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Gold", Friend(PremiumType.Legendary));
+            PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Plain", Friend(PremiumType.None));
+            EngineLoop.Frames(3);
+            string Nick(string name) => ManagerBase<IAPManager>.Instance.GetPlayerColoredNick(PhotonNetwork.otherPlayers.First(p => p.NickName == name));
+            Assert.Equal("<color=#FFEB04>Gold</color>", Nick("Gold"));
+            Assert.Equal("<color=#FFFFFF>Plain</color>", Nick("Plain"));
+            Assert.Equal("NicknamePanelLegendary(Clone)", Object.FindObjectsOfType<PlayerNicknamePanel>().First(p => p.Player.NickName == "Gold").name);
+            LeaveToMenu();
+
+            // Without premium, entering a VIP room of the friends' list offers premium instead; back returns to the list.
+            Game.Call("JoinLobbyButton.JoinLobby");
+            Steps.FramesUntil(() => PhotonNetwork.insideLobby && PhotonNetwork.lobby.Name == "Friends");
+            var vip = new Hashtable { { "C1", GameConfigManager.Instance.GameConnectVersion }, { "VIP_ROOM", true }, { "GAME_MODE", MatchSetupManager.GameMode.FriendsCampaign } };
+            PhotonCloud.CreateRoom("Vip", new RoomOptions { MaxPlayers = 4, IsOpen = true, IsVisible = true, CustomRoomProperties = vip, CustomRoomPropertiesForLobby = new[] { "C1", "VIP_ROOM", "GAME_MODE" } }, PhotonNetwork.lobby, "Host");
+            Steps.FramesUntil(() => Object.FindObjectOfType<RoomRow>() != null, 200);
+            Game.Call("RoomRow.EnterRoom");
+            Assert.Equal(NeedPremiumWindow.Instance, Window.CurWindow);
+            Game.Call("NeedPremiumWindow.Back");
+            Assert.Equal(RoomsListWindow.Instance, Window.CurWindow);
+        });
+
+        [Fact]
         public void Premium_window_and_button_follow_the_tier_a_test_sets_and_nothing_else_grants_it() => Sandbox.Run(() =>
         {
             Game.Start();
