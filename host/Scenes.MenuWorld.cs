@@ -48,7 +48,10 @@ namespace Host
             MenuBallMovement movement = ball.AddComponent<MenuBallMovement>();
             Kit.Set(movement, "moveCurve", Path("MenuBallPath", world.transform, Vector3.forward, new Vector3(-2f, 0.5f, 0f), new Vector3(0f, 0.5f, 1f), new Vector3(2f, 0.5f, 0f)));
             MenuBallSkinner skinner = ball.AddComponent<MenuBallSkinner>();
-            GameObject shadow = Kit.Obj("MenuBallShadow", world.transform);
+            // The shadow under the ball follows it without its roll.
+            GameObject shadow = Kit.Obj("MenuBallShadow", ball.transform);
+            shadow.transform.localPosition = new Vector3(0f, -0.5f, 0f);
+            shadow.AddComponent<MeshRenderer>().sharedMaterial = Kit.Material("Shadow");
             shadow.AddComponent<MenuBallShadow>();
             Kit.Set(skinner, "ballPrefab", Prefabs.Ball);
             Kit.Set(skinner, "shadowGO", shadow);

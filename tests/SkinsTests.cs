@@ -94,9 +94,9 @@ namespace Tests
         }
 
         /// <summary>The engine reports the ball hitting the floor.</summary>
-        static void HitFloor(ContactPhase phase = ContactPhase.Enter)
+        static void HitFloor()
         {
-            Physics.ReportContact(BallSpawner.Ball.GetComponent<SphereCollider>(), GameObject.Find("Floor").GetComponent<Collider>(), phase);
+            Physics.ReportContact(BallSpawner.Ball.GetComponent<SphereCollider>(), GameObject.Find("Floor").GetComponent<Collider>(), ContactPhase.Enter);
             EngineLoop.Frame();
         }
 
@@ -105,7 +105,7 @@ namespace Tests
             .Where(e => new[] { "Skin", "Trail", "Workshop", "Premium", "IAPManager", "MenuBall" }.Any(e.Contains)).ToArray();
 
         [Fact]
-        public void Workshop_buys_a_drone_for_coins_and_equips_it_on_the_menu_ball_and_after_a_restart() => Sandbox.Run(() =>
+        public void Workshop_buys_a_drone_for_coins_and_equips_it_on_the_menu_ball_and_after_a_restart()
         {
             string data = Sandbox.NewDataPath();
             Sandbox.Run(() =>
@@ -143,8 +143,11 @@ namespace Tests
                 EngineLoop.Frames(3);
                 Assert.Equal("SkinScout(Clone)", MenuDrone);
                 Assert.Equal(500, ManagerBase<MoneyManager>.Instance.CurCoins);
+                Game.Call("WorkshopWindow.Open");
+                Assert.Equal("2/16", Shown("dronesCountText"));
+                Assert.Equal(PremiumType.None, ManagerBase<IAPManager>.Instance.PurchasedPremium);
             }, data);
-        });
+        }
 
         [Fact]
         public void Workshop_rules_required_drones_coins_modes_browsing_back_and_the_random_drone() => Sandbox.Run(() =>
