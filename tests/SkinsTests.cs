@@ -287,6 +287,7 @@ namespace Tests
             Game.Start();
             // The re-shot shoots again while the ball still rolls on the floor; its crown floats with it.
             Equip(7);
+            Assert.Equal(true, PhotonNetwork.player.CustomProperties["IS_RESHOT_SKIN"]);
             Steps.PlayLevel();
             Assert.True(Local<SkinReshotCrown>().gameObject.activeSelf);
             Shoot();
