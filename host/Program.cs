@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace Host
 {
@@ -11,7 +12,11 @@ namespace Host
     {
         public static int Main(string[] args)
         {
-            Game.Start(Console.WriteLine);
+            if (string.IsNullOrEmpty(BundleServer.Folder))
+            {
+                BundleServer.Folder = Scenes.BundleServerFolder;
+            }
+            Game.Start(Console.WriteLine, firstScene: args.Length > 0 ? args[0] : "Menu");
             string line;
             while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null)
             {

@@ -4,10 +4,17 @@ namespace Host
 {
     public static partial class Scenes
     {
-        /// <summary>The plain level layout used for every level of the data: start hole, a checkpoint hole, the finish hole,
+        /// <summary>The plain level layout used for every level of the data: start hole, two checkpoint holes (one per hitsFromHole entry after the start), the finish hole, an out-of-bounds trigger,
         /// the floor, the ball spawner, the camera rig and the level's restarter.</summary>
         static void BuildLevel(Database.LevelData level)
         {
+            // A level scene holds the Managers and UI prefabs too; once they are kept from an earlier scene their copies
+            // would destroy themselves at once, so they are built only for a level that is the first scene.
+            if (!Managers.IsExist)
+            {
+                BuildManagers();
+                BuildUi();
+            }
             var containers = Object.FindObjectOfType<SceneNamesContainer>();
             CameraRig();
             Kit.Obj("GameStarterFromLevel").AddComponent<GameStarterFromLevel>();
@@ -18,7 +25,14 @@ namespace Host
             Kit.Set(spawner, "ballAimMaterial", Kit.Material("BallAim"));
             Hole("StartHole", 0, new Vector3(0f, 0f, 0f), false, false);
             Hole("CheckpointHole", 1, new Vector3(0f, 0f, 10f), true, false);
-            Hole("FinishHole", 2, new Vector3(0f, 0f, 20f), true, true);
+            Hole("CheckpointHole2", 2, new Vector3(0f, 0f, 15f), true, false);
+            Hole("FinishHole", 3, new Vector3(0f, 0f, 20f), true, true);
+            GameObject outOfBounds = Kit.Obj("OutOfBounds");
+            outOfBounds.tag = "ResetPosTrigger";
+            outOfBounds.transform.position = new Vector3(0f, -30f, 0f);
+            BoxCollider fall = outOfBounds.AddComponent<BoxCollider>();
+            fall.isTrigger = true;
+            fall.size = new Vector3(200f, 1f, 200f);
             GameObject floor = Kit.Obj("Floor");
             floor.tag = "Floor";
             BoxCollider ground = floor.AddComponent<BoxCollider>();
@@ -27,7 +41,9 @@ namespace Host
             spawn.tag = "BallSpawnPos";
             GameObject music = Kit.Obj("Music");
             music.tag = "Music";
-            music.AddComponent<AudioSource>().clip = Kit.Clip("levelMusic", 90f);
+            AudioSource musicSource = music.AddComponent<AudioSource>();
+            musicSource.clip = Kit.Clip("levelMusic", 90f);
+            musicSource.loop = true;
             Kit.Set(music.AddComponent<MusicController>(), "syncMusic", true);
         }
 
@@ -55,15 +71,17 @@ namespace Host
             GameObject finishFlag = Kit.Obj("FinishFlag", cpFlag.transform, finish);
             GameObject ballPos = Kit.Obj("BallPos", go.transform);
             ballPos.transform.localPosition = new Vector3(0f, 0.5f, 0f);
-            Kit.Obj("Platform", go.transform).AddComponent<MeshRenderer>();
-            GolfHole hole = Kit.On<GolfHole>(go);
+            GameObject platform = Kit.Obj("Platform", go.transform);
+            platform.AddComponent<MeshRenderer>();
+            GolfHole hole = go.AddComponent<GolfHole>();
+            Kit.Set(hole, "holePlatform", platform);
             Kit.Set(hole, "holeId", id);
             Kit.Set(hole, "animator", animator);
             Kit.Set(hole, "cpFlagGO", cpFlag);
             Kit.Set(hole, "finishFlagGO", finishFlag);
             Kit.Set(hole, "ballPos", ballPos);
             Kit.Set(hole, "audioSource", go.AddComponent<AudioSource>());
-            return hole;
+            return Kit.Wire(hole);
         }
 
         /// <summary>The ball of a level: the ball prefab with its behaviours.</summary>
@@ -74,7 +92,7 @@ namespace Host
             Rigidbody body = go.AddComponent<Rigidbody>();
             body.useGravity = false;
             body.drag = 1f;
-            Kit.Set(go.AddComponent<BallMovement>(), "myRigidbody", body);
+            Kit.Set(Kit.Set(go.AddComponent<BallMovement>(), "myRigidbody", body), "power", 10f);
             go.AddComponent<BallAimer>();
             go.AddComponent<BallHoleBeh>();
             go.AddComponent<BallCamController>();
@@ -119,6 +137,9 @@ namespace Host
             controllers.AddComponent<DirCamController>();
             Kit.On<TrackingCamController>(controllers);
             controllers.AddComponent<IdleObserveCamController>();
+            GameObject poses = Kit.Obj("ObserveCamPoses");
+            poses.tag = "ObserveCamPoses";
+            Kit.Obj("ObservePos", poses.transform).transform.position = new Vector3(0f, 10f, -10f);
             Kit.Set(controllers.AddComponent<MovableObserveCamController>(), "ballPrefab", LevelBall);
         }
     }

@@ -13,7 +13,9 @@ namespace Host
             BuildWorkshop(ui);
             Kit.Add<PremiumWindow>(ui, active: false);
             Kit.Set(Kit.Add<NeedPremiumWindow>(ui, active: false), "premiumButton", getPremium);
-            Kit.Add<BannerWindow>(ui, active: false);
+            BannerWindow banner = Kit.Add<BannerWindow>(ui, active: false);
+            Kit.Text(banner.transform, "BannerFrequency", "BannerWindow/bannerFrequency");
+            Kit.Text(banner.transform, "TimeToDischarge", "BannerWindow/TimeToDischarge");
         }
 
         static readonly Color[] TierColors = { Color.white, Color.green, Color.magenta, Color.yellow };

@@ -14,13 +14,13 @@ namespace Host
         /// variants (a variant's prefab is the stem and its suffix).</summary>
         public static readonly (string product, string stem, (string suffix, Color color)[] variants)[] Products =
         {
-            ("classic", "SkinClassic", new[] { ("", Color.white), ("Red", Color.red), ("Blue", Color.blue) }),
+            ("classic", "SkinClassic", new[] { ("", Color.white), ("Red", Color.red) }),
             ("scout", "SkinScout", new[] { ("", Color.green), ("Yellow", Color.yellow) }),
             ("airborne", "SkinAirborne", new[] { ("", Color.cyan), ("Magenta", Color.magenta) }),
             ("aqueduct", "SkinAqueduct", new[] { ("", Color.blue), ("Green", Color.green) }),
             ("hydra", "SkinHydra", new[] { ("", Color.red), ("Black", Color.black) }),
             ("watchmaker", "SkinWatchmaker", new[] { ("", Color.yellow), ("Gray", Color.gray) }),
-            ("calibrator", "SkinCalibrator", new[] { ("", Color.white) }),
+            ("calibrator", "SkinCalibrator", new[] { ("", Color.white), ("Blue", Color.blue) }),
             ("re-shot", "SkinReshot", new[] { ("", Color.red), ("Gold", Color.yellow) }),
         };
 
