@@ -5,7 +5,7 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>The plain level layout used for every level of the data: start hole, two checkpoint holes (one per hitsFromHole entry after the start), the finish hole, an out-of-bounds trigger,
-        /// the floor, the ball spawner, the camera rig and the level's restarter.</summary>
+        /// the ball spawner, the camera rig and the level's restarter.</summary>
         static void BuildLevel(Database.LevelData level)
         {
             // A level scene holds the Managers and UI prefabs too; once they are kept from an earlier scene their copies
@@ -33,10 +33,6 @@ namespace Host
             BoxCollider fall = outOfBounds.AddComponent<BoxCollider>();
             fall.isTrigger = true;
             fall.size = new Vector3(200f, 1f, 200f);
-            GameObject floor = Kit.Obj("Floor");
-            floor.tag = "Floor";
-            BoxCollider ground = floor.AddComponent<BoxCollider>();
-            (ground.center, ground.size) = (new Vector3(0f, -0.5f, 10f), new Vector3(20f, 1f, 40f));
             GameObject spawn = Kit.Obj("BallSpawnPos");
             spawn.tag = "BallSpawnPos";
             GameObject music = Kit.Obj("Music");
