@@ -19,11 +19,16 @@ namespace Host
         {
             if (!made.TryGetValue(name, out GameObject prefab))
             {
-                prefab = Kit.Prefab(name, ui, build);
+                // Known before it is built, so prefabs may refer to each other.
+                prefab = Kit.Prefab(name, ui, _ => { });
                 made[name] = prefab;
                 if (resource)
                 {
                     Resources.Register(name, prefab);
+                }
+                using (EngineLoop.AssetScope())
+                {
+                    build(prefab);
                 }
             }
             return prefab;
@@ -93,16 +98,6 @@ namespace Host
             label.AddComponent<Text>();
             label.AddComponent<LocalizationParamsManager>();
             label.AddComponent<Localize>();
-        });
-
-        /// <summary>The ball: physics body, the ball's behaviours, on the "Ball" layer.</summary>
-        public static GameObject Ball => Get("Ball", false, go =>
-        {
-            go.layer = LayerMask.NameToLayer("Ball");
-            go.AddComponent<SphereCollider>().radius = 0.5f;
-            Rigidbody body = go.AddComponent<Rigidbody>();
-            body.useGravity = false;
-            body.drag = 1f;
         });
     }
 }

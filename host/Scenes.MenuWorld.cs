@@ -51,7 +51,7 @@ namespace Host
             MenuBallSkinner skinner = ball.AddComponent<MenuBallSkinner>();
             GameObject shadow = Kit.Obj("MenuBallShadow", world.transform);
             shadow.AddComponent<MenuBallShadow>();
-            Kit.Set(skinner, "ballPrefab", Prefabs.Ball);
+            Kit.Set(skinner, "ballPrefab", Scenes.LevelBall);
             Kit.Set(skinner, "shadowGO", shadow);
 
             Kit.Obj("MenuParticles", world.transform).AddComponent<ParticleSystemHelper>();

@@ -15,7 +15,7 @@ namespace Host
             go.AddComponent<MeshRenderer>().sharedMaterial = Kit.Material(name);
             go.AddComponent<SoundPack>().collisionClips.Add(new AudioClipVolume { clip = Kit.Clip(name + "Hit"), volume = 0.8f });
             BallSkinTransform skin = go.AddComponent<BallSkinTransform>();
-            Kit.Set(skin, "ballPrefab", Prefabs.Ball);
+            Kit.Set(skin, "ballPrefab", Scenes.LevelBall);
             Kit.Set(skin, "_soundPack", go.GetComponent<SoundPack>());
             Kit.Set(skin, "_trailPrefab", Trail(name + "Trail"));
         }, true);
@@ -32,7 +32,7 @@ namespace Host
             go.AddComponent<PhotonView>();
             Kit.Obj("LaserBlow", Kit.Obj("Effects", go.transform).transform);
             BallSkinEffects effects = Kit.On<BallSkinEffects>(go);
-            Kit.Set(effects, "ballPrefab", Prefabs.Ball);
+            Kit.Set(effects, "ballPrefab", Scenes.LevelBall);
             Kit.Set(effects, "particleSystemPrefab", Prefabs.Get("LaserParticles", false, p => p.AddComponent<ParticleSystem>()));
         }, true);
 

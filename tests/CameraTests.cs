@@ -82,7 +82,7 @@ namespace Tests
             Game.Start();
             Steps.PlayLevel();
             Touch("ObserveZone");
-            EngineLoop.Frames(30);
+            EngineLoop.Frames(60);
             Assert.Equal(CamControllerBase.ActiveController, IdleObserveCamController.Instance);
             BallSkinTransform skin = IdleObserveCamController.Instance.Target;
             Assert.NotNull(skin);

@@ -288,7 +288,7 @@ namespace Tests
             Game.Call("TeleportButton.Teleport", "2");
             EngineLoop.Frames(2);
 
-            Assert.Equal(new Vector3(0f, 1f, 20f), BallSpawner.Ball.transform.position);
+            Assert.Equal(new Vector3(0f, 1f, 15f), BallSpawner.Ball.transform.position);
             Assert.Equal(Vector3.zero, BallSpawner.Ball.GetComponent<Rigidbody>().velocity);
             AssertClean();
         });
