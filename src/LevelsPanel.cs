@@ -44,9 +44,9 @@ public class LevelsPanel : MonoBehaviour, IInitializableUI
 
     private void OnSelectButton()
     {
-        int listCount = GetComponentsInChildren<LevelButton>().Length;
+        int listCount = GetComponentsInChildren<LevelButton>(true).Length;
 
-        int index = GetComponentsInChildren<LevelButton>().ToList().IndexOf(GetComponentsInChildren<LevelButton>().First(x => x.IsElemSelected));
+        int index = GetComponentsInChildren<LevelButton>(true).ToList().IndexOf(GetComponentsInChildren<LevelButton>(true).First(x => x.IsElemSelected));
 
         float scrollValue = 0;
         if (index != 0)

@@ -280,10 +280,6 @@ namespace Tests
             {
                 Social.SignInFails = true;
                 Game.Start();
-                // The campaign seen first: a load before that fails in the closed levels panel (issue "Campaign").
-                Game.Call("CampaignWindow.Open");
-                EngineLoop.Frames(5);
-                Game.Call("BackToMenuButton.Back");
                 Game.Call("AchievementsButton.OpenAchievementsUI");
                 Assert.Equal(0, Social.AchievementsUIShown);
                 Assert.Equal("0/27", Play.Count());
@@ -307,9 +303,6 @@ namespace Tests
             Sandbox.Run(() =>
             {
                 Game.Start();
-                Game.Call("CampaignWindow.Open");
-                EngineLoop.Frames(5);
-                Game.Call("BackToMenuButton.Back");
                 int filled = 0;
                 AchievmentManager.fillAchievementsFromSocialEvent += () => filled++;
                 Game.Call("CloudSyncButton.CloudSync");

@@ -197,14 +197,6 @@ namespace Tests
             Assert.Equal(TextAnchor.MiddleLeft, Ui("SettingsWindow/Resolution").GetComponent<Text>().alignment);
         });
 
-        /// <summary>The campaign window opened once and left: LevelsPanel throws on a save load until then (reported).</summary>
-        static void VisitCampaign()
-        {
-            Game.Call("CampaignWindow.Open");
-            EngineLoop.Frame();
-            Game.Call("CampaignWindow.BackToMenu");
-        }
-
         [Fact]
         public void Control_scheme_opens_from_the_settings_and_once_over_the_first_game() => Sandbox.Run(() =>
         {
@@ -256,7 +248,6 @@ namespace Tests
         public void Clear_save_shows_only_with_its_debug_flag_and_puts_the_saved_values_back() => Sandbox.Run(() =>
         {
             Game.Start();
-            VisitCampaign();
             var clear = (ClearSaveButton)Game.Find("ClearSaveButton");
             Assert.False(clear.gameObject.activeSelf);
             ManagerBase<DebugManager>.Instance.CurParams.clearSaveButton = true;
@@ -290,8 +281,7 @@ namespace Tests
             Sandbox.Run(() =>
             {
                 Game.Start();
-                VisitCampaign();
-                Assert.Equal(1f, Settings.curMusicVolume);
+                    Assert.Equal(1f, Settings.curMusicVolume);
 
                 Game.Call("CloudSyncButton.CloudSync");
 
