@@ -111,7 +111,7 @@ namespace Host
             go.AddComponent<BallScreenshotsHelper>();
             BallSkinner skinner = go.AddComponent<BallSkinner>();
             Kit.Set(skinner, "ballShadowPrefab", Skins.Shadow);
-            Kit.Set(skinner, "ballEffectsPrefab", Skins.Effects(go));
+            Kit.Set(skinner, "ballEffectsPrefab", Skins.Effects);
             Skins.Sound.GetType();
         });
 

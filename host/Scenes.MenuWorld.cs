@@ -54,7 +54,7 @@ namespace Host
             shadow.transform.localPosition = new Vector3(0f, -0.5f, 0f);
             shadow.AddComponent<MeshRenderer>().sharedMaterial = Kit.Material("Shadow");
             shadow.AddComponent<MenuBallShadow>();
-            Kit.Set(skinner, "ballPrefab", Prefabs.Ball);
+            Kit.Set(skinner, "ballPrefab", Scenes.LevelBall);
             Kit.Set(skinner, "shadowGO", shadow);
 
             Kit.Obj("MenuParticles", world.transform).AddComponent<ParticleSystemHelper>();

@@ -42,7 +42,7 @@ namespace Host
                     sounds.collisionClips.Add(new AudioClipVolume { clip = Kit.Clip(name + "Hit" + i), volume = 0.8f });
                 }
                 BallSkinTransform skin = go.AddComponent<BallSkinTransform>();
-                Kit.Set(skin, "ballPrefab", Prefabs.Ball);
+                Kit.Set(skin, "ballPrefab", Scenes.LevelBall);
                 Kit.Set(skin, "_soundPack", sounds);
                 Kit.Set(skin, "_trailPrefab", Trail(stem));
                 Special(stem, go, model);
@@ -147,14 +147,13 @@ namespace Host
             }
         }, true);
 
-        /// <summary>The laser burn effect of a ball prefab: its holder and particles, the dissolve material; the shadow part
-        /// rides along.</summary>
-        public static GameObject Effects(GameObject ballPrefab) => Prefabs.Get("BallEffects", false, go =>
+        /// <summary>The laser burn effect: its holder and particles, the dissolve material; the shadow part rides along.</summary>
+        public static GameObject Effects => Prefabs.Get("BallEffects", false, go =>
         {
             go.AddComponent<PhotonView>();
             Kit.Obj("LaserBlow", Kit.Obj("Laser", go.transform).transform);
             BallSkinEffects effects = go.AddComponent<BallSkinEffects>();
-            Kit.Set(effects, "ballPrefab", ballPrefab);
+            Kit.Set(effects, "ballPrefab", Scenes.LevelBall);
             Kit.Set(effects, "particleSystemPrefab", Prefabs.Get("LaserParticles", false, p => p.AddComponent<ParticleSystem>()));
             Material dissolve = Kit.Material("Dissolve");
             dissolve.SetFloat("_DissolveAmount", 0f);
