@@ -34,7 +34,7 @@ namespace Host
             go.AddComponent<LeaderboardsManager>();
             go.AddComponent<SocialPlatformManager>();
             go.AddComponent<SteamManager>();
-            go.AddComponent<IAPManager>();
+            Premium(go.AddComponent<IAPManager>());
             go.AddComponent<AdsManager>();
             go.AddComponent<AdCreator>();
             go.AddComponent<BannerController>();
@@ -73,13 +73,16 @@ namespace Host
             sounds.achievmentSound.achivmentClip = ClipVolume("achievment");
         }
 
+        /// <summary>One product per skin of the data, each with its colour variants; the first variant of the first is owned.</summary>
         static void Workshop(WorkshopManager workshop)
         {
-            foreach (string name in new[] { "classic", "scout", "airborne", "aqueduct", "hydra", "watchmaker", "calibrator", "re-shot" })
+            foreach (var (name, stem, variants) in Skins.Products)
             {
                 var product = new WorkshopManager.WorkshopProduct { name = name, nameTerm = "WorkshopPanel/" + name, descriptionTerm = "WorkshopPanel/" + name + "Description" };
-                product.subProducts.Add(new WorkshopManager.WorkshopProduct.SubProduct { prefab = Skins.Drone("Skin" + name), color = Color.white, isPurchased = name == "classic" });
-                product.subProducts.Add(new WorkshopManager.WorkshopProduct.SubProduct { prefab = Skins.Drone("Skin" + name + "Red"), color = Color.red });
+                foreach (var (suffix, color) in variants)
+                {
+                    product.subProducts.Add(new WorkshopManager.WorkshopProduct.SubProduct { prefab = Skins.Drone(stem, suffix, color), color = color, isPurchased = workshop.drones.Count == 0 && product.subProducts.Count == 0 });
+                }
                 workshop.drones.Add(product);
             }
         }

@@ -44,14 +44,9 @@ public class LevelsPanel : MonoBehaviour, IInitializableUI
 
     private void OnSelectButton()
     {
-        // A level chosen while the panel is hidden (a save loaded, or a level passed in a friends match, before the campaign
-        // was opened) has no shown buttons to scroll to; a choice made while it is shown scrolls.
-        if (!gameObject.activeInHierarchy)
-            return;
+        int listCount = GetComponentsInChildren<LevelButton>(true).Length;
 
-        int listCount = GetComponentsInChildren<LevelButton>().Length;
-
-        int index = GetComponentsInChildren<LevelButton>().ToList().IndexOf(GetComponentsInChildren<LevelButton>().First(x => x.IsElemSelected));
+        int index = GetComponentsInChildren<LevelButton>(true).ToList().IndexOf(GetComponentsInChildren<LevelButton>(true).First(x => x.IsElemSelected));
 
         float scrollValue = 0;
         if (index != 0)

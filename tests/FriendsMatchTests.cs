@@ -91,7 +91,7 @@ namespace Tests
             PlayerNicknamePanel label = Friends.Rows<PlayerNicknamePanel>().Single();
             Assert.Equal("Bob", label.GetComponentInChildren<UnityEngine.UI.Text>(true).text);
             Assert.False(label.transform.GetChild(0).gameObject.activeSelf);
-            bob.Instantiate("Skinclassic", new Vector3(0f, 0f, 5f), Quaternion.identity);
+            bob.Instantiate("SkinClassic", new Vector3(0f, 0f, 5f), Quaternion.identity);
             EngineLoop.Frames(3);
             Assert.True(label.transform.GetChild(0).gameObject.activeSelf);
 

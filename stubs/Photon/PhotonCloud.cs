@@ -118,7 +118,6 @@ public static class PhotonCloud
         internal readonly Hashtable props = new Hashtable();
         internal readonly List<Message> inbox = new List<Message>();
         internal float inactiveSince;
-        internal int lastViewId;
 
         /// <summary>Stand-in only: what this other client received from this client while in the room, oldest first.</summary>
         public IReadOnlyList<Message> Received => inbox;
@@ -177,14 +176,30 @@ public static class PhotonCloud
             }
         }
 
-        /// <summary>Stand-in only: this other client instantiates a networked prefab (PhotonNetwork.Instantiate on its device); the copy, with that client's view IDs, appears here on the next frame.</summary>
-        public void Instantiate(string prefabName, Vector3 position, Quaternion rotation)
+        /// <summary>Stand-in only: this other client instantiates a networked prefab (from Resources); this client makes its copy,
+        /// owned by that client, on the next frame. Returns the copy's view ID.</summary>
+        public int Instantiate(string prefabName, Vector3 position, Quaternion rotation)
+        {
+            int viewId = ActorId * 1000 + lastViewId + 1;
+            lastViewId += Resources.Load<GameObject>(prefabName)?.GetComponentsInChildren<PhotonView>(true).Length ?? 1;
+            if (Acting())
+            {
+                Notify(Room, () => PhotonNetwork.OnRemoteInstantiate(Room, prefabName, viewId, position, rotation));
+            }
+            return viewId;
+        }
+
+        /// <summary>Stand-in only: this other client's view sends what its observed components wrote; this client's copy reads it
+        /// on the next frame.</summary>
+        public void Serialize(int viewId, params object[] data)
         {
             if (Acting())
             {
-                Notify(Room, () => PhotonNetwork.OnRemoteInstantiate(this, prefabName, position, rotation));
+                Notify(Room, () => PhotonNetwork.OnRemoteSerialize(Room, viewId, data));
             }
         }
+
+        int lastViewId;
 
         bool Acting()
         {
@@ -256,6 +271,7 @@ public static class PhotonCloud
         Activated(member);
         if (!thisClient)
         {
+            PhotonNetwork.SendCache(member);
             int master = room.MasterClientId;
             var snapshot = new Hashtable(member.props);
             Notify(room, () => PhotonNetwork.OnPlayerJoined(room, member.ActorId, nickName, snapshot, master));
