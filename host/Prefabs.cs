@@ -54,15 +54,6 @@ namespace Host
             go.AddComponent<StickerButton>();
         });
 
-        /// <summary>The name label over another player's ball, one prefab per premium tier: its first child holds the graphics.</summary>
-        public static GameObject PlayerNickname(PremiumType premium) => Get("PlayerNickname" + premium, true, go =>
-        {
-            GameObject graphic = Kit.Ui("Graphic", go.transform);
-            graphic.AddComponent<Image>();
-            Kit.Ui("Nick", graphic.transform).AddComponent<Text>();
-            go.AddComponent<PlayerNicknamePanel>();
-        });
-
         /// <summary>A chat message: one text for a player's words or, localized, a system message; an image for a sticker.</summary>
         public static GameObject ChatMessage => Get("ChatMessage", true, go =>
         {

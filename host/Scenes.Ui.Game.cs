@@ -35,12 +35,6 @@ namespace Host
             TeleportsOpenButton teleports = Kit.Add<TeleportsOpenButton>(g);
             Kit.Set(Kit.Add<TeleportButton>(g), "tpOpenButton", teleports);
             Chat(ChatView(Kit.Add<NewChat>(ui, "GameChat")), coroutines, true);
-            var nicknames = new System.Collections.Generic.List<PlayerNicknamesPanel.PlayerPanelPrefab>();
-            foreach (PremiumType premium in System.Enum.GetValues(typeof(PremiumType)))
-            {
-                nicknames.Add(new PlayerNicknamesPanel.PlayerPanelPrefab { prefab = Prefabs.PlayerNickname(premium), premiumType = premium });
-            }
-            Kit.Set(ui.GetComponentInChildren<PlayerNicknamesPanel>(), "playerPanelPrefabs", nicknames);
 
         }
     }

@@ -186,7 +186,8 @@ namespace Tests
         {
             PhotonCloud.Member bob = Friends.RoomWithBob();
             PlayerNicknamesPanel panel = Object.FindObjectOfType<PlayerNicknamesPanel>();
-            var lost = Object.Instantiate(Prefabs.PlayerNickname(PremiumType.None), panel.transform).GetComponent<PlayerNicknamePanel>();
+            // A copy of Bob's label: set up with no player.
+            var lost = Object.Instantiate(Object.FindObjectOfType<PlayerNicknamePanel>().gameObject, panel.transform).GetComponent<PlayerNicknamePanel>();
             var labels = (System.Collections.Generic.List<PlayerNicknamePanel>)typeof(PlayerNicknamesPanel)
                 .GetField("playerPanelList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
             labels.Add(lost);
