@@ -12,14 +12,9 @@ namespace Tests
     /// <summary>Issue "Multiplayer rooms, chat and matches with friends": matches with friends, Bob played through PhotonCloud.</summary>
     public class FriendsMatchTests
     {
-        static readonly string[] ours = { "Room", "Chat", "PlayerRow", "PlayersPanel", "PlayerNickname", "PlayerStats", "MatchManager", "LevelLoad", "MoneyManager", "RoleManager", "NetworkManager", "WaitingWindow", "Dropdown", "Kicked" };
-
         static double Now => NetworkTimer.Instance.GetTime();
 
         static State MyState => ManagerBase<MatchManager>.Instance.MyState;
-
-        /// <summary>The errors thrown in this issue's classes (the levels' skins, cameras and notifications belong to other issues).</summary>
-        static string[] OurErrors() => EngineLoop.Errors.Where(e => ours.Any(o => (e.Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith("at ")) ?? "").Contains(o))).ToArray();
 
         /// <summary>Both ready in the room: the master starts the synced load; the test returns once the level is loaded here.</summary>
         static void BothReady(PhotonCloud.Member bob)
@@ -125,7 +120,7 @@ namespace Tests
             Game.Call("PlayersPanel.StopMatch");
             Steps.FramesUntil(() => MyState == State.InMenu && RoomWindow.Instance.IsOpened);
             Assert.Null(bob.Room.CustomProperties["GAME_STARTED"]);
-            Assert.Empty(OurErrors());
+            Assert.Empty(EngineLoop.Errors);
         }
 
         [Fact]
@@ -147,7 +142,7 @@ namespace Tests
             bob.SetRoomProperties(new Hashtable { { "C0", "Menu" }, { "START_LEVEL_LOAD_TIME", null }, { "GAME_STARTED", null } });
             Steps.FramesUntil(() => MyState == State.InMenu && RoomWindow.Instance.IsOpened);
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
-            Assert.Empty(OurErrors());
+            Assert.Empty(EngineLoop.Errors);
         });
 
         [Fact]
@@ -178,7 +173,7 @@ namespace Tests
             // The winner, first at the finish, gets the whole skill: each skipped hole's share counted in full.
             Assert.InRange(ManagerBase<PlayerStatsManager>.Instance.ArenaSkill, 999.9f, 1000.1f);
             Assert.InRange((int)PhotonNetwork.player.CustomProperties["ARENA_SKILL"], 999, 1000);
-            Assert.Empty(OurErrors());
+            Assert.Empty(EngineLoop.Errors);
         });
 
         [Fact]
