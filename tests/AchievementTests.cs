@@ -94,10 +94,11 @@ namespace Tests
             return data;
         }
 
-        /// <summary>No error of this classes was logged.</summary>
+        /// <summary>No error was logged, but the chat's: ArenaMatch plays a friends mode in the offline room, where the chat is
+        /// hidden and cannot show the match's notices.</summary>
         public static void Clean()
         {
-            string[] errors = EngineLoop.Errors.Where(e => new[] { "Achievment", "Notifi", "Leaderboard", "Social" }.Any(e.Contains)).ToArray();
+            string[] errors = EngineLoop.Errors.Where(e => !e.Contains("at NewChat.")).ToArray();
             Assert.True(errors.Length == 0, string.Join("\n", errors));
         }
     }

@@ -30,9 +30,7 @@ namespace Tests
             EngineLoop.Frames(2);
         }
 
-        /// <summary>No error was logged, apart from those of other areas not yet mended on this branch.</summary>
-        internal static void AssertClean() =>
-            Assert.DoesNotContain(EngineLoop.Errors, e => !e.Contains("BallSkinEffects.OnInit") && !e.Contains("NotifiactionPanelsController.Update"));
+        internal static void AssertClean() => Assert.Empty(EngineLoop.Errors);
 
         /// <summary>A private field's value, for the state the player sees only as motion (a route, a clock).</summary>
         internal static T Field<T>(object target, string name) =>

@@ -100,10 +100,6 @@ namespace Tests
             EngineLoop.Frame();
         }
 
-        /// <summary>Errors logged by the skin, workshop and premium code (other areas' errors are theirs).</summary>
-        static string[] SkinErrors => EngineLoop.Errors.Select(e => e.ToString())
-            .Where(e => new[] { "Skin", "Trail", "Workshop", "Premium", "IAPManager", "MenuBall" }.Any(e.Contains)).ToArray();
-
         [Fact]
         public void Workshop_buys_a_drone_for_coins_and_equips_it_on_the_menu_ball_and_after_a_restart()
         {
@@ -135,7 +131,7 @@ namespace Tests
                 EngineLoop.Frames(3);
                 Assert.Equal(MenuWindow.Instance, Window.CurWindow);
                 Assert.Equal("SkinScout(Clone)", MenuDrone);
-                Assert.Empty(SkinErrors);
+                Assert.Empty(EngineLoop.Errors);
             }, data);
             Sandbox.Run(() =>
             {
@@ -253,7 +249,7 @@ namespace Tests
             BallSpawner.Ball.GetComponent<Rigidbody>().velocity = Vector3.forward * 40f;
             HitFloor();
             Assert.Equal("ballHit", sounds.LastOneShotClip.name);
-            Assert.Empty(SkinErrors);
+            Assert.Empty(EngineLoop.Errors);
         });
 
         [Fact]
@@ -280,7 +276,7 @@ namespace Tests
             Assert.False(blow.activeSelf);
             Assert.Equal(own, model.sharedMaterial);
             Assert.Equal(skin.SkinScale, skin.transform.localScale.x);
-            Assert.Empty(SkinErrors);
+            Assert.Empty(EngineLoop.Errors);
         });
 
         [Fact]
@@ -339,7 +335,7 @@ namespace Tests
             Steps.FramesUntil(() => BallSpawner.Ball.GetComponent<BallMovement>().CurMovementState == BallMovement.MovementState.Stopped);
             EngineLoop.Frames(30);
             Assert.False(line.enabled);
-            Assert.Empty(SkinErrors);
+            Assert.Empty(EngineLoop.Errors);
         });
 
         [Fact]
@@ -365,7 +361,7 @@ namespace Tests
             PhotonCloud.Member me = PhotonCloud.FindRoom(PhotonNetwork.room.Name).Members.First(m => m.IsThisClient);
             Assert.Equal(true, me.CustomProperties["TRAIL_VISIBILITY"]);
             Assert.Equal(PremiumType.None, me.CustomProperties["PURCHASED_PREMIUM"]);
-            Assert.Empty(SkinErrors);
+            Assert.Empty(EngineLoop.Errors);
         });
 
         [Fact]
