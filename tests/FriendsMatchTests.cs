@@ -81,7 +81,11 @@ namespace Tests
             Assert.True(ManagerBase<LevelLoadManager>.Instance.IsMasterStartSyncedLoad());
             EngineLoop.Frames(35);
             Assert.Equal(new[] { "Alice", "Bob" }, Friends.Rows<PlayerRow>().Select(r => r.player.NickName).OrderBy(n => n));
-            Assert.Contains("Waiting for players", Friends.Shown("PlayersPanel/info"));
+            Assert.Matches(@"^Waiting for players: \d+ s$", Friends.Shown("PlayersPanel/info"));
+            bob.SetCustomProperties(new Hashtable { { "LEVEL_LOAD_TIME", Now } });
+            Steps.FramesUntil(() => MyState == State.PrePlayWaiting);
+            EngineLoop.Frames(35);
+            Assert.Matches(@"^Get ready: \d$", Friends.Shown("PlayersPanel/info"));
             BobLoaded(bob);
             PlayerNicknamePanel label = Friends.Rows<PlayerNicknamePanel>().Single();
             Assert.Equal("Bob", label.GetComponentInChildren<UnityEngine.UI.Text>(true).text);

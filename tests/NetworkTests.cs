@@ -130,6 +130,7 @@ namespace Tests
             PhotonCloud.Ping = 200;
             EngineLoop.Frames(200);
             Assert.Equal("wifiLowIcon", Icon());
+            Assert.Contains(Game.Show(), line => line.EndsWith("PingWifiPanel/ping: Ping: 200 ms"));
 
             Assert.True(PhotonNetwork.inRoom && PhotonNetwork.time > 0);
             Assert.Equal(PhotonNetwork.time, NetworkTimer.Instance.GetTime());

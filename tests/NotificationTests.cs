@@ -36,9 +36,11 @@ namespace Tests
                 Play.Touch("CheckpointHole");
                 EngineLoop.Frames(40);
                 Assert.Contains(Play.Notes(), t => t.StartsWith("+0:") && t != "+0:0");
-                // The old feed's best hole time.
-                Assert.Contains("notifications/holeTimeShort", Object.FindObjectOfType<NotifiactionPanelsController>()
-                    .GetComponentsInChildren<I2.Loc.Localize>().Select(l => l.Term));
+                // The old feed's best hole time, filled by the global parameters holeTimeM and holeTimeS (the level's best time).
+                I2.Loc.Localize hole = Object.FindObjectOfType<NotifiactionPanelsController>().GetComponentsInChildren<I2.Loc.Localize>()
+                    .Single(l => l.Term == "notifications/holeTimeShort");
+                TimeUtils.SecondsToHMS((long)ManagerBase<GameProgressManager>.Instance.CurLevelPassState.bestLevelPassTime, out _, out int m, out int sec);
+                Assert.EndsWith(m + ":" + sec, hole.GetComponent<UnityEngine.UI.Text>().text);
             });
             Play.ToMenu();
             Play.Level(2, () =>
