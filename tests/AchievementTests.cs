@@ -1,3 +1,4 @@
+using I2.Loc;
 using System;
 using System.IO;
 using System.Linq;
@@ -161,6 +162,23 @@ namespace Tests
             Play.Level(26);
             Assert.True(Play.Steam("dodge") && Play.Steam("ofigenious"));
             Play.Clean();
+        });
+
+        [Fact]
+        public void An_achievement_earned_in_online_play_is_told_in_the_chat() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            // Online play of a campaign level, as SelectedLevelPanel starts it in the online campaign.
+            ManagerBase<MatchSetupManager>.Instance.JoinOnlineCampaignRoom("Level1", false, null, ok => ManagerBase<MatchManager>.Instance.StartMatch("Level1"));
+            Steps.FramesUntil(() => ControlSchemeWindow.Instance.IsOpened);
+            Game.Call("ControlSchemeWindow.OpenPrevWindow");
+
+            ManagerBase<MoneyManager>.Instance.ChangeCoins(1000000);
+            EngineLoop.Frames(3);
+
+            string term = Database.GetAchievmentData("dollars").term;
+            Assert.Contains(Friends.Chat(true).Select(Friends.Plain), m => m.EndsWith("got the achievement " + LocalizationManager.Sources[0].GetTranslation(term)));
+            Assert.Empty(EngineLoop.Errors);
         });
 
         [Fact]
