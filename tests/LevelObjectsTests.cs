@@ -347,8 +347,8 @@ namespace Tests
                 Steps.PlayLevel();
                 Shoot(0.3f, 0f);
                 EngineLoop.Frames(90);
-                EngineLoop.Quit();
-                Assert.True(System.IO.File.Exists(RecordFile));
+                Physics.ReportContact(BallSpawner.Ball.GetComponent<Collider>(), GolfHole.FinishHole.GetComponent<Collider>(), ContactPhase.Enter);
+                Steps.FramesUntil(() => System.IO.File.Exists(RecordFile));
             }, data);
             Sandbox.Run(() =>
             {
