@@ -1,3 +1,4 @@
+using System.Linq;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -73,6 +74,31 @@ namespace Tests
 
             Touch("TrackingZone", ContactPhase.Exit);
             Assert.Equal(CamControllerBase.ActiveController, DirCamController.Instance);
+            AssertClean();
+        });
+
+        [Fact]
+        public void The_observe_panel_switches_between_the_players_balls() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            // Online play of a campaign level, as SelectedLevelPanel starts it in the online campaign, with Bob in the room.
+            ManagerBase<MatchSetupManager>.Instance.JoinOnlineCampaignRoom("Level1", false, null, ok => ManagerBase<MatchManager>.Instance.StartMatch("Level1"));
+            Steps.FramesUntil(() => ControlSchemeWindow.Instance.IsOpened);
+            Game.Call("ControlSchemeWindow.OpenPrevWindow");
+            PhotonCloud.Member bob = PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Bob", Friends.Client());
+            bob.Instantiate("SkinClassic", new Vector3(3f, 0.5f, 5f), Quaternion.identity);
+            EngineLoop.Frames(5);
+
+            Touch("ObserveZone");
+            EngineLoop.Frames(10);
+            BallSkinTransform first = IdleObserveCamController.Instance.Target;
+            Game.Call("ObservePanel.ChangeObserveTarget", "true");
+            EngineLoop.Frames(2);
+
+            BallSkinTransform second = IdleObserveCamController.Instance.Target;
+            Assert.NotEqual(first, second);
+            Assert.Equal(new[] { "Bob", PhotonNetwork.player.NickName }.OrderBy(n => n), new[] { first.photonView.owner.NickName, second.photonView.owner.NickName }.OrderBy(n => n));
+            Assert.Contains(Game.Show(), line => line.Contains("playerNumberText: ") && line.EndsWith("/2"));
             AssertClean();
         });
 
