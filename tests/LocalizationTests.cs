@@ -20,7 +20,8 @@ namespace Tests
             Assert.Equal("Field of view: 60", Text("SettingsWindow/FieldOfViewPanel/sliderText"));
             Assert.Equal("Particles: 100%", Text("SettingsWindow/ParticlesSlider/sliderText"));
 
-            Screen.SetResolution(1280, 720, true);
+            Screen.width = 1280;
+            Screen.height = 720;
             LocalizationManager.LocalizeAll(true);
             Assert.Equal("Resolution: 1280X720", Text("SettingsWindow/Resolution"));
 

@@ -294,12 +294,11 @@ namespace Tests
         [Fact]
         public void Cloud_sync_signs_in_first_and_saves_nothing_when_the_sign_in_fails_or_social_services_are_off() => Sandbox.Run(() =>
         {
+            Social.SignInFails = true;
             Game.Start();
             string cloudSave = Path.Combine(EngineLoop.DataPath, "cloud", "save.json");
             int signIns = 0;
             SocialPlatformManager.authenticateEvent += () => signIns++;
-            Social.ResetStandIn();
-            Social.SignInFails = true;
             Game.Call("CloudSyncButton.CloudSync");
             Social.SignInFails = false;
             ManagerBase<DebugManager>.Instance.CurParams.socialServices = false;

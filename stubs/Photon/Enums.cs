@@ -59,7 +59,6 @@ public enum PhotonTargets
 
 public enum DisconnectCause
 {
-    ExceptionOnConnect,
     DisconnectByServerTimeout,
     DisconnectByClientTimeout,
     DisconnectByServerLogic

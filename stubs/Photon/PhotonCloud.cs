@@ -13,9 +13,6 @@ public static class PhotonCloud
     /// <summary>Stand-in only: the round-trip time in ms that PhotonNetwork.GetPing() reports.</summary>
     public static int Ping { get; set; } = 40;
 
-    /// <summary>Stand-in only: false makes connection attempts fail (OnFailedToConnectToPhoton), as with no network.</summary>
-    public static bool Reachable { get; set; } = true;
-
     /// <summary>Stand-in only: true makes connection attempts fail on the concurrent-user limit (OnPhotonMaxCccuReached).</summary>
     public static bool MaxCcuReached { get; set; }
 
@@ -51,16 +48,6 @@ public static class PhotonCloud
 
     /// <summary>Stand-in only: this client's connection drops; in a room it stays an inactive member for PlayerTtl. OnConnectionFail and OnDisconnectedFromPhoton follow on the next frame.</summary>
     public static void DropConnection(DisconnectCause cause = DisconnectCause.DisconnectByClientTimeout) => PhotonNetwork.Drop(cause);
-
-    /// <summary>Stand-in only: forgets every room and puts this client back to its first state (not connected, not offline).</summary>
-    public static void Reset()
-    {
-        rooms.Clear();
-        Ping = 40;
-        Reachable = true;
-        MaxCcuReached = false;
-        PhotonNetwork.ResetClient();
-    }
 
     /// <summary>Stand-in only: a room on the cloud, as a test inspects it (members include this client and inactive ones).</summary>
     public sealed class CloudRoom(CloudRegionCode region, string name, TypedLobby lobby)
@@ -153,15 +140,6 @@ public static class PhotonCloud
             if (Acting() || IsInactive && !IsThisClient)
             {
                 PhotonCloud.Leave(this, false);
-            }
-        }
-
-        /// <summary>Stand-in only: this other client loses its connection: it stays inactive for the room's PlayerTtl (OnPhotonPlayerActivityChanged here), or leaves if PlayerTtl is 0.</summary>
-        public void Drop()
-        {
-            if (Acting())
-            {
-                PhotonCloud.Leave(this, true);
             }
         }
 

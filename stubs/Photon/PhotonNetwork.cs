@@ -74,8 +74,6 @@ public static class PhotonNetwork
     public static PhotonPlayer[] playerList => currentRoom?.players.ToArray() ?? new PhotonPlayer[0];
     public static PhotonPlayer[] otherPlayers => playerList.Where(p => !p.IsLocal).ToArray();
     public static int countOfPlayersInRooms => linkUp ? PhotonCloud.InRegion(region).Sum(r => r.members.Count(m => !m.IsInactive)) : 0;
-    public static int countOfPlayers => countOfPlayersInRooms + (linkUp && currentRoom == null ? 1 : 0);
-    public static int countOfRooms => linkUp ? PhotonCloud.InRegion(region).Count() : 0;
 
     // The cloud's clock: an unsigned 32-bit millisecond timestamp from a fixed start, the same for every client, in seconds.
     public static double time =>
@@ -112,13 +110,6 @@ public static class PhotonNetwork
         state = best ? ClientState.ConnectingToNameServer : ClientState.ConnectingToMasterserver;
         Later(() =>
         {
-            if (!PhotonCloud.Reachable)
-            {
-                state = ClientState.Disconnected;
-                Send("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect);
-                Send("OnDisconnectedFromPhoton");
-                return;
-            }
             linkUp = everConnected = true;
             Send("OnConnectedToPhoton");
             if (best && PhotonHandler.BestRegionCodeInPreferences == CloudRegionCode.none)
@@ -320,43 +311,6 @@ public static class PhotonNetwork
     public static bool JoinRoom(string roomName) =>
         offline ? EnterOfflineRoom(roomName, new RoomOptions())
         : Operation("JoinRoom", join => Join(PhotonCloud.Find(region, roomName), join, "OnPhotonJoinRoomFailed"));
-
-    public static bool JoinOrCreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
-    {
-        RoomOptions options = Snapshot(roomOptions);
-        TypedLobby target = typedLobby ?? (inLobby ? currentLobby : TypedLobby.Default);
-        return offline ? EnterOfflineRoom(roomName, options) : Operation("JoinOrCreateRoom", join =>
-        {
-            CloudRoom found = PhotonCloud.Find(region, roomName);
-            if (found == null)
-            {
-                Create(roomName, options, target, join);
-            }
-            else
-            {
-                Join(found, join, "OnPhotonJoinRoomFailed");
-            }
-        });
-    }
-
-    // In the lobby this client is in (else the default lobby): the oldest open room whose lobby-listed properties match.
-    public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
-    {
-        TypedLobby target = inLobby ? currentLobby : TypedLobby.Default;
-        Hashtable expected = expectedCustomRoomProperties == null ? null : new Hashtable(expectedCustomRoomProperties);
-        return offline ? EnterOfflineRoom("offline room", new RoomOptions()) : Operation("JoinRandomRoom", join =>
-        {
-            CloudRoom found = PhotonCloud.RandomRoom(region, target, expected, expectedMaxPlayers);
-            if (found == null)
-            {
-                Fail("OnPhotonRandomJoinFailed", 32760, "No match found");
-            }
-            else
-            {
-                Join(found, join, "OnPhotonRandomJoinFailed");
-            }
-        });
-    }
 
     public static bool ReJoinRoom(string roomName) => !offline && Operation("ReJoinRoom", join => Rejoin(roomName, false));
 
@@ -796,21 +750,4 @@ public static class PhotonNetwork
     internal static void Send(string method) => EngineLoop.Broadcast(method);
 
     internal static void Send(string method, object argument) => EngineLoop.Broadcast(method, new[] { argument });
-
-    internal static void ResetClient()
-    {
-        queue.Clear();
-        roomList.Clear();
-        instantiated.Clear();
-        prefabNames.Clear();
-        state = ClientState.PeerCreated;
-        offline = linkUp = everConnected = inLobby = listUpdateQueued = false;
-        region = lastRegion = CloudRegionCode.none;
-        lastRoomName = null;
-        currentRoom = null;
-        LocalMember = null;
-        currentLobby = TypedLobby.Default;
-        autoJoinLobby = isMessageQueueRunning = true;
-        player = new PhotonPlayer(true, -1, "");
-    }
 }

@@ -37,8 +37,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get; }
-    public bool isReading => !isWriting;
-
     public void SendNext(object obj) => data.Enqueue(obj);
     public object ReceiveNext() => data.Count > 0 ? data.Dequeue() : null;
     internal int Count => data.Count;

@@ -24,7 +24,6 @@ namespace Photon
         public virtual void OnLeftRoom() { }
         public virtual void OnPhotonCreateRoomFailed(object[] codeAndMsg) { }
         public virtual void OnPhotonJoinRoomFailed(object[] codeAndMsg) { }
-        public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg) { }
         public virtual void OnPhotonPlayerConnected(PhotonPlayer newPlayer) { }
         public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer) { }
         public virtual void OnPhotonPlayerActivityChanged(PhotonPlayer otherPlayer) { }

@@ -9,8 +9,6 @@ namespace UnityEngine.SocialPlatforms
     {
         bool authenticated { get; }
 
-        string userName { get; }
-
         string id { get; }
 
         void Authenticate(Action<bool> callback);
@@ -36,16 +34,6 @@ namespace UnityEngine
 
         /// <summary>Stand-in only: true makes every sign-in fail, as with no account or no connection.</summary>
         public static bool SignInFails { get; set; }
-
-        /// <summary>Stand-in only: signs the user out and forgets the scores and screen counts (cloud saves stay in their files).</summary>
-        public static void ResetStandIn()
-        {
-            user.authenticated = false;
-            SignInFails = false;
-            ReportedScores.Clear();
-            AchievementsUIShown = 0;
-            LeaderboardUIShown = 0;
-        }
 
         public static ILocalUser localUser => user;
 
@@ -84,8 +72,6 @@ namespace UnityEngine
         sealed class LocalUser : ILocalUser
         {
             public bool authenticated { get; set; }
-
-            public string userName => authenticated ? "Local Player" : "";
 
             public string id => authenticated ? "local" : "0";
 

@@ -12,15 +12,8 @@ namespace Steamworks
     {
         internal static bool initialized;
 
-        /// <summary>Stand-in only: true makes Init fail, as it does when the Steam client is not running.</summary>
-        public static bool InitFails { get; set; }
-
         public static bool Init()
         {
-            if (InitFails)
-            {
-                return false;
-            }
             initialized = true;
             SteamUserStats.ReadStored();
             return true;

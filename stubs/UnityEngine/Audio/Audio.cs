@@ -19,12 +19,10 @@ namespace UnityEngine
 
         public int samples { get; private set; }
 
-        public int channels { get; private set; }
-
         public int frequency { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     public class AudioListener : Behaviour

@@ -25,10 +25,6 @@ namespace UnityEngine
 
         public static bool isPlaying => true;
 
-        public static bool isMobilePlatform => false;
-
-        public static bool isEditor => false;
-
         public static string version => "1.0";
 
         public static void Quit()
@@ -50,15 +46,6 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
 
         public static int height { get; set; } = 1080;
-
-        public static bool fullScreen { get; set; } = true;
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
     }
 
     public enum CursorLockMode

@@ -18,15 +18,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) => this.seconds = seconds;
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-
-        public WaitForSecondsRealtime(float time) => until = Time.realtimeSinceStartup + time;
-
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-
     public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
@@ -57,15 +48,6 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public event Action<AsyncOperation> completed;
@@ -73,8 +55,6 @@ namespace UnityEngine
         public bool isDone { get; private set; }
 
         public float progress => isDone ? 1f : 0f;
-
-        public bool allowSceneActivation { get; set; } = true;
 
         public int priority { get; set; }
 

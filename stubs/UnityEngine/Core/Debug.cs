@@ -9,8 +9,6 @@ namespace UnityEngine
 
         public static void Log(object message, Object context) => Log(message);
 
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
 
         public static void LogWarning(object message, Object context) => LogWarning(message);
@@ -33,8 +31,5 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f)
-        {
-        }
     }
 }

@@ -71,8 +71,6 @@ namespace UnityEngine
         /// <summary>Registers the code that builds a scene, as the scene file would hold it.</summary>
         public static void RegisterScene(string name, Action<Scene> build) => builders[name] = build;
 
-        public static bool HasScene(string name) => builders.ContainsKey(name);
-
         /// <summary>Objects created inside the scope are assets (prefabs): in no scene, they get no messages.</summary>
         public static IDisposable AssetScope()
         {
@@ -177,8 +175,6 @@ namespace UnityEngine
             scenes.Add(scene);
             return scene;
         }
-
-        internal static IEnumerable<SceneData> LoadedScenes => scenes;
 
         internal static IEnumerable<GameObject> SceneRoots() =>
             scenes.Append(DontDestroyScene).SelectMany(s => s.roots).ToArray();

@@ -52,8 +52,6 @@ namespace UnityEngine
 
         public bool activeInHierarchy => IsAlive && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-        public bool isStatic { get; set; }
-
         public string tag
         {
             get => tagValue;
@@ -244,8 +242,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindWithTag(string tag) => EngineLoop.SceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             EngineLoop.SceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();

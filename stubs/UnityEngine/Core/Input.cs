@@ -32,14 +32,6 @@ namespace UnityEngine
 
         public static Vector2 mouseScrollDelta { get; private set; }
 
-        public static Vector3 mousePosition { get; set; }
-
-        public static bool anyKey => held.Count > 0;
-
-        public static bool anyKeyDown => down.Count > 0;
-
-        public static int touchCount => 0;
-
         public static bool GetKey(KeyCode key) => held.Contains(key);
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
@@ -53,8 +45,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
         /// <summary>Host: the key is pressed in the next frame and released in the frame after.</summary>
         public static void Tap(KeyCode key) => queuedTaps.Add(key);

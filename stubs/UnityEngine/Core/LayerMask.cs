@@ -24,8 +24,6 @@ namespace UnityEngine
 
         public static int NameToLayer(string layerName) => System.Array.IndexOf(layers, layerName);
 
-        public static string LayerToName(int layer) => layers[layer] ?? "";
-
         public static int GetMask(params string[] layerNames)
         {
             int result = 0;

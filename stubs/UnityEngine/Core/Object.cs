@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() => instanceId;
-
         internal bool IsAlive => !isDestroyed;
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !IsAlive;

@@ -54,12 +54,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
-
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
     }
 }

@@ -11,13 +11,9 @@ namespace UnityEngine
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-
         public static float time { get; private set; }
 
         public static float fixedTime { get; private set; }
-
-        public static float unscaledTime { get; private set; }
 
         public static float realtimeSinceStartup { get; private set; }
 
@@ -27,12 +23,6 @@ namespace UnityEngine
 
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
 
-        public static float unscaledDeltaTime => EngineLoop.FrameTime;
-
-        public static float smoothDeltaTime => deltaTime;
-
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-
         public static float timeSinceLevelLoad => time - levelLoadTime;
 
         internal static void BeginFrame()
@@ -40,7 +30,6 @@ namespace UnityEngine
             frameCount++;
             frameDelta = EngineLoop.FrameTime * timeScale;
             time += frameDelta;
-            unscaledTime += EngineLoop.FrameTime;
             realtimeSinceStartup += EngineLoop.FrameTime;
         }
 

@@ -105,8 +105,6 @@ namespace UnityEngine
 
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
-        public bool hasChanged { get; set; }
-
         public Transform parent
         {
             get => parentValue;
@@ -196,26 +194,6 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.parentValue)
-            {
-                if (t == other)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray())
-            {
-                child.SetParent(null);
-            }
-        }
-
         List<Transform> Siblings => parentValue != null ? parentValue.children : null;
 
         public int GetSiblingIndex()
@@ -236,8 +214,6 @@ namespace UnityEngine
             Siblings.Remove(this);
             Siblings.Insert(Mathf.Clamp(index, 0, Siblings.Count), this);
         }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
@@ -291,11 +267,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
-
-        public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
     }
 
     public class RectTransform : Transform

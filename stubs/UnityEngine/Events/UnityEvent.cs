@@ -24,8 +24,6 @@ namespace UnityEngine.Events
         [SerializeField] internal List<PersistentCall> persistentCalls = new List<PersistentCall>();
         [NonSerialized] internal List<Delegate> runtimeCalls = new List<Delegate>();
 
-        public int GetPersistentEventCount() => persistentCalls.Count;
-
         public void RemoveAllListeners() => runtimeCalls.Clear();
 
         protected void InvokeAll(object[] args)
@@ -53,8 +51,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => runtimeCalls.Add(call);
 
-        public void RemoveListener(UnityAction call) => runtimeCalls.Remove(call);
-
         public void Invoke() => InvokeAll(Array.Empty<object>());
     }
 
@@ -62,8 +58,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => runtimeCalls.Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => runtimeCalls.Remove(call);
 
         public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 });
     }

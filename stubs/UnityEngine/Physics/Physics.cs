@@ -43,7 +43,6 @@ namespace UnityEngine
             set => directionValue = value.normalized;
         }
 
-        public Vector3 GetPoint(float distance) => originValue + directionValue * distance;
     }
 
     public struct RaycastHit

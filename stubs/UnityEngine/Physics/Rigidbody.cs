@@ -69,12 +69,6 @@ namespace UnityEngine
             set => dragValue = Mathf.Max(value, 0f);
         }
 
-        public float angularDrag
-        {
-            get => angularDragValue;
-            set => angularDragValue = Mathf.Max(value, 0f);
-        }
-
         public bool useGravity
         {
             get => useGravityValue;

@@ -105,7 +105,6 @@ namespace UnityEngine
             positions[index] = position;
         }
 
-        public Vector3 GetPosition(int index) => index >= 0 && index < positions.Length ? positions[index] : Vector3.zero;
     }
 
     // The trail keeps the points its object passed in the last `time` seconds, sampled in each fixed step while it is enabled.

@@ -24,10 +24,6 @@ namespace UnityEngine.SceneManagement
 
         public int handle => data?.handle ?? 0;
 
-        public int rootCount => data?.roots.Count ?? 0;
-
-        public bool IsValid() => data != null;
-
         public GameObject[] GetRootGameObjects() => data?.roots.Where(r => r.IsAlive).ToArray() ?? new GameObject[0];
 
         public static bool operator ==(Scene a, Scene b) => a.data == b.data;
@@ -42,8 +38,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
-        public static int sceneCount => EngineLoop.LoadedScenes.Count();
 
         public static Scene GetActiveScene() => new Scene(EngineLoop.ActiveScene);
 

@@ -105,10 +105,6 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public float normalizedValue => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value);
-
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
         void Set(float input, bool notify)
         {
             float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
@@ -157,7 +153,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
     }
 
     public class InputField : Selectable
@@ -305,7 +300,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public float horizontalNormalizedPosition { get; set; }
     }
 }
 

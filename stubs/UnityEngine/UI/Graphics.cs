@@ -35,7 +35,6 @@ namespace UnityEngine
 
         public bool interactable { get; set; } = true;
 
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public sealed class CanvasRenderer : Component
@@ -44,7 +43,6 @@ namespace UnityEngine
 
         public void SetAlpha(float alpha) => alphaValue = alpha;
 
-        public float GetAlpha() => alphaValue;
     }
 }
 
@@ -59,7 +57,6 @@ namespace UnityEngine.UI
 
         public RectTransform rectTransform => (RectTransform)transform;
 
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -84,7 +81,6 @@ namespace UnityEngine.UI
     {
         public Sprite sprite { get; set; }
 
-        public float fillAmount { get; set; } = 1f;
     }
 
     public abstract class LayoutGroup : Behaviour
@@ -102,7 +98,6 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        public float spacing { get; set; }
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
@@ -115,7 +110,6 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
     }
 
     public class LayoutElement : Behaviour
