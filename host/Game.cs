@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -66,36 +67,47 @@ namespace Host
             }
         }
 
-        /// <summary>Calls a public handler on the active component of a type ("Type.Method", "Type:2.Method").</summary>
+        /// <summary>Calls a public handler on the active component of a type ("Type.Method", "Type:2.Method"), as its button or
+        /// event would: no property accessor, nothing behind a button that is not interactable; a parameter that takes the
+        /// pointer's event data gets one.</summary>
         public static object Call(string target, params string[] args)
         {
             int dot = target.LastIndexOf('.');
             Component component = Find(target.Substring(0, dot));
             string name = target.Substring(dot + 1);
             MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-                .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length)
+                .FirstOrDefault(m => m.Name == name && !m.IsSpecialName && m.GetParameters().Count(p => !IsEventData(p)) == args.Length)
                 ?? throw new ArgumentException($"{component.GetType().Name} has no handler {name} with {args.Length} arguments");
-            object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+            Button button = component.GetComponent<Button>();
+            if (button != null && !button.interactable)
+            {
+                throw new InvalidOperationException($"{target.Substring(0, dot)}'s button is not interactable");
+            }
+            int next = 0;
+            object[] values = method.GetParameters()
+                .Select(p => IsEventData(p) ? new PointerEventData() : Convert(args[next++], p.ParameterType)).ToArray();
             return method.Invoke(component, values);
         }
 
-        /// <summary>Sets what the player changes: a slider's value, an input field's text, a toggle, or a plain value.</summary>
+        static bool IsEventData(ParameterInfo p) => typeof(BaseEventData).IsAssignableFrom(p.ParameterType);
+
+        /// <summary>Sets what the player changes: a slider's value, an input field's text or a toggle, reached from the
+        /// component through its fields ("Type.field[.field]").</summary>
         public static void Set(string path, string value)
         {
             string[] parts = path.Split('.');
             object current = Find(parts[0]);
-            for (int i = 1; i < parts.Length - 1; i++)
+            for (int i = 1; i < parts.Length; i++)
             {
-                current = Member(current, parts[i]).get();
+                current = Field(current, parts[i]);
             }
-            var last = Member(current, parts[^1]);
-            switch (last.get())
+            switch (current)
             {
                 case Slider slider:
-                    slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+                    slider.value = (float)Convert(value, typeof(float));
                     break;
                 case Toggle toggle:
-                    toggle.isOn = bool.Parse(value);
+                    toggle.isOn = (bool)Convert(value, typeof(bool));
                     break;
                 case InputField field:
                     field.ActivateInputField();
@@ -103,8 +115,7 @@ namespace Host
                     field.DeactivateInputField();
                     break;
                 default:
-                    last.set(Convert(value, last.type));
-                    break;
+                    throw new ArgumentException(path + " is no slider, toggle or input field");
             }
         }
 
@@ -147,32 +158,30 @@ namespace Host
                 .FirstOrDefault(t => (t.Name == name || t.FullName == name) && typeof(Component).IsAssignableFrom(t))
             ?? throw new ArgumentException("unknown type " + name);
 
-        static (Func<object> get, Action<object> set, Type type) Member(object target, string name)
+        static object Field(object target, string name)
         {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            for (Type t = target?.GetType(); t != null; t = t.BaseType)
             {
-                FieldInfo field = t.GetField(name, flags | BindingFlags.DeclaredOnly);
+                FieldInfo field = t.GetField(name, flags);
                 if (field != null)
                 {
-                    return (() => field.GetValue(target), v => field.SetValue(target, v), field.FieldType);
-                }
-                PropertyInfo property = t.GetProperty(name, flags | BindingFlags.DeclaredOnly);
-                if (property != null)
-                {
-                    return (() => property.GetValue(target), v => property.SetValue(target, v), property.PropertyType);
+                    return field.GetValue(target);
                 }
             }
-            throw new ArgumentException($"{target.GetType().Name} has no member {name}");
+            throw new ArgumentException($"{target?.GetType().Name} has no field {name}");
         }
 
         static object Convert(string value, Type type)
         {
-            if (type.IsEnum)
+            try
             {
-                return Enum.Parse(type, value, true);
+                return type.IsEnum ? Enum.Parse(type, value, true) : System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
             }
-            return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException || e is ArgumentException)
+            {
+                throw new ArgumentException($"{value} is no {type.Name}");
+            }
         }
 
         static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;

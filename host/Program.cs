@@ -24,8 +24,7 @@ namespace Host
                 {
                     Game.Execute(line);
                 }
-                catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is FormatException ||
-                                          e is System.Reflection.TargetInvocationException)
+                catch (Exception e)
                 {
                     Console.WriteLine("error: " + (e.InnerException ?? e).Message);
                     Console.Error.WriteLine(e.InnerException ?? e);

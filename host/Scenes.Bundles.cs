@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 
 namespace Host
@@ -12,10 +13,11 @@ namespace Host
         /// <summary>The bundle server's folder that the host ships: the manifest, the test scene's bundle and its dependency.</summary>
         public static string BundleServerFolder => System.IO.Path.Combine(AppContext.BaseDirectory, "Bundles");
 
-        /// <summary>The bundle patcher with its panel and the menu's enter button, and the loaders on the UI root (kept with it).</summary>
+        /// <summary>The bundle patcher with its panel and the menu's enter button, and the loaders on the UI root (kept with it);
+        /// their server address is the bundle server's on this machine.</summary>
         static void BuildBundles(GameObject root, Transform menu)
         {
-            BundlePatcher patcher = Kit.Add<BundlePatcher>(root.transform);
+            BundlePatcher patcher = Kit.Set(Kit.Add<BundlePatcher>(root.transform), "bundleServerIP", BundleServer.Address);
             PatchingPanel panel = Kit.Add<PatchingPanel>(root.transform);
             Kit.Set(panel, "bundlePatcher", patcher);
             Kit.Text(panel.transform, "text", "WaitingPanel/OperationLoadingText");
@@ -32,7 +34,7 @@ namespace Host
             var infos = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(infoType));
             infos.Add(info);
             Kit.Set(loader, "scenesInfo", infos);
-            Kit.On<BundleLoader>(root);
+            Kit.Set(Kit.On<BundleLoader>(root), "myIP", BundleServer.Address);
         }
 
         /// <summary>The System scene that the game can start from: it goes on to the menu.</summary>

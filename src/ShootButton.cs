@@ -24,6 +24,7 @@ public class ShootButton : MonoBehaviour, IInitializableUI
         lastTimePowerChange = -showPowerTimer;
         myButton = GetComponent<Button>();
         BallMovement.ChangeMoveStateEvent += OnBallChangeMoveState;
+        LevelRestarter.UpdateHitsCountEvent += UpdateShootState;
         BallSpawner.SpawnBallEvent += OnSpawnBall;
         // Handles a ball spawned before this UI subscribed.
         if (BallSpawner.Ball != null)
@@ -35,6 +36,7 @@ public class ShootButton : MonoBehaviour, IInitializableUI
     private void OnDestroy()
     {
         BallMovement.ChangeMoveStateEvent -= OnBallChangeMoveState;
+        LevelRestarter.UpdateHitsCountEvent -= UpdateShootState;
         BallSpawner.SpawnBallEvent -= OnSpawnBall;
     }
 

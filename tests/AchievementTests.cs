@@ -110,7 +110,7 @@ namespace Tests
         [Fact]
         public void A_level_achievement_is_paid_once_saved_told_to_steam_shown_and_counted()
         {
-            string data = Sandbox.NewDataPath();
+            string data = Steps.PassedLevels(1);
             Sandbox.Run(() =>
             {
                 Game.Start();
@@ -162,7 +162,7 @@ namespace Tests
             Play.Level(26);
             Assert.True(Play.Steam("dodge") && Play.Steam("ofigenious"));
             Play.Clean();
-        });
+        }, Steps.PassedLevels(25));
 
         [Fact]
         public void An_achievement_earned_in_online_play_is_told_in_the_chat() => Sandbox.Run(() =>
@@ -252,10 +252,7 @@ namespace Tests
         [Fact]
         public void Every_level_passed_gives_compleat_and_the_leaderboards_the_best_totals()
         {
-            string data = Sandbox.NewDataPath();
-            string levels = string.Join(",", Enumerable.Range(1, 25).Select(n =>
-                $"{{\"sceneName\":\"Level{n}\",\"levelNumber\":{n},\"bestHoleHitTimes\":[],\"bestHitsMadeCount\":4,\"levelPassedByStars\":[1,0,0],\"bestLevelPassTime\":30.0}}"));
-            Play.Saved(data, "{\"GameProgressManager\":{\"levelsPassState\":[" + levels + "]}}");
+            string data = Steps.PassedLevels(25);
             Sandbox.Run(() =>
             {
                 Game.Start();

@@ -49,6 +49,7 @@ namespace Tests
 
             Assert.False(PatchingShown);
             Assert.Equal(1, PlayerPrefs.GetInt("isPatchCompleted"));
+            Assert.True(System.Net.IPAddress.IsLoopback(System.Net.IPAddress.Parse(Object.FindObjectOfType<BundlePatcher>().BundleServerIP)));
             Assert.Empty(EngineLoop.Errors);
         });
 

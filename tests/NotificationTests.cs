@@ -53,7 +53,7 @@ namespace Tests
                     .GetComponentsInChildren<I2.Loc.Localize>().Select(l => l.Term));
             });
             Play.Clean();
-        });
+        }, Steps.PassedLevels(1));
 
         [Fact]
         public void The_feeds_show_bets_made_and_won_and_places() => Sandbox.Run(() =>
@@ -90,7 +90,7 @@ namespace Tests
             EngineLoop.Frames(40);
             Assert.Contains("+1", Play.Notes());
             Assert.DoesNotContain("1", OldFeed());
-        });
+        }, Steps.PassedLevels(1));
 
         [Fact]
         public void Hits_taken_away_at_the_end_of_play_do_not_stop_the_fading_of_the_others() => Sandbox.Run(() =>
@@ -108,6 +108,6 @@ namespace Tests
             EngineLoop.Frames(240);
             Assert.DoesNotContain("+1", Play.Notes());
             Play.Clean();
-        });
+        }, Steps.PassedLevels(1));
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the asset-bundle server and the network to it (no real network is ever used): a folder on this machine that request URLs map onto by their path, and UnityEngine.Ping, answered only while that server is up.
+// Stand-in for the asset-bundle server and the network to it (no real network is ever used): a folder on this machine that request URLs to this machine's address map onto by their path, and UnityEngine.Ping, answered only by that address while that server is up.
 using System;
 using System.IO;
 using UnityEngine.Networking;
@@ -13,12 +13,15 @@ namespace UnityEngine.Networking
         /// <summary>Stand-in only: the folder serving every URL by its path after the host ("ftp://host/Android/Android" is Folder/Android/Android); unset or missing, no server answers. Starts from GAME_BUNDLE_SERVER.</summary>
         public static string Folder { get; set; } = Environment.GetEnvironmentVariable("GAME_BUNDLE_SERVER");
 
-        internal static bool IsUp => !string.IsNullOrEmpty(Folder) && Directory.Exists(Folder);
+        /// <summary>Stand-in only: the address the server answers on, this machine; any other address is unreachable.</summary>
+        public static string Address { get; set; } = "127.0.0.1";
+
+        internal static bool Answers(string address) => address == Address && !string.IsNullOrEmpty(Folder) && Directory.Exists(Folder);
 
         // The file's text, or null when the server is down or has no such file.
         internal static string Fetch(string url)
         {
-            if (!IsUp || !Uri.TryCreate(url, UriKind.Absolute, out Uri uri))
+            if (!Uri.TryCreate(url, UriKind.Absolute, out Uri uri) || !Answers(uri.Host))
             {
                 return null;
             }
@@ -31,14 +34,15 @@ namespace UnityEngine.Networking
 
 namespace UnityEngine
 {
-    // Every address answers on the next frame while the bundle server is up; otherwise none ever does, as with an unreachable host.
+    // The bundle server's address answers on the next frame while the server is up; otherwise none ever does, as with an unreachable host.
     public sealed class Ping
     {
         readonly int sentFrame = Time.frameCount;
-        readonly bool reachable = BundleServer.IsUp;
+        readonly bool reachable;
 
         public Ping(string address)
         {
+            reachable = BundleServer.Answers(address);
         }
 
         public bool isDone => reachable && Time.frameCount > sentFrame;
