@@ -48,8 +48,8 @@ namespace Host
             Kit.Set(panel, "playerPanelPrefabs", prefabs);
         }
 
-        /// <summary>The workshop: the browsed product's panels, a colour panel per variant (buttons wired to the window's
-        /// handler) and the quality colours and terms.</summary>
+        /// <summary>The workshop: the browsed product's panels (the description in the open product's panel), a colour
+        /// panel per variant (buttons wired to the window's handler) and the quality colours and terms.</summary>
         static void BuildWorkshop(Transform ui)
         {
             GameObject go = Kit.Ui("WorkshopWindow", ui, false);
@@ -62,6 +62,9 @@ namespace Host
             Text closed = Kit.Text(Kit.Ui("productClosedPanel", w).transform, "ClosedText", "WorkshopPanel/ProductClosedCount");
             Kit.Set(workshop, "productClosedPanel", closed.transform.parent.gameObject);
             Kit.Set(workshop, "productClosedParamManager", closed.GetComponent<LocalizationParamsManager>());
+            Text description = Kit.Text(Kit.Ui("productOpenPanel", w).transform, "DescriptionText", "");
+            Kit.Set(workshop, "productOpenPanel", description.transform.parent.gameObject);
+            Kit.Set(workshop, "productDesctiptionText", description.GetComponent<Localize>());
             Kit.Wire(workshop);
 
             var panels = new List<WorkshopWindow.ColorPanel>();

@@ -173,8 +173,10 @@ namespace Host
             Kit.Set(shadow, "shadowSurfaceTags", new List<string> { "Floor" });
         }, true);
 
-        /// <summary>The ball's local sound object, with the collision clips a skin without its own plays.</summary>
+        /// <summary>The ball's local sound object, with the collision clips a skin without its own plays; a hit at the
+        /// strongest shot's speed (BallManager's maxPower) sounds at full volume.</summary>
         public static GameObject Sound => Prefabs.Get("BallSound", false, go =>
-            Kit.Set(go.AddComponent<BallSkinSound>(), "collisionClips", new List<AudioClipVolume> { new AudioClipVolume { clip = Kit.Clip("ballHit"), volume = 0.8f } }), true);
+            Kit.Set(Kit.Set(go.AddComponent<BallSkinSound>(), "collisionClips", new List<AudioClipVolume> { new AudioClipVolume { clip = Kit.Clip("ballHit"), volume = 0.8f } }),
+                "maxImpulse", 25f), true);
     }
 }

@@ -43,7 +43,7 @@ public class BannerWindow : Window
     private void UpdateCoinsUI()
     {
         coinsText.text = MoneyManager.Instance.CurCoins.ToString();
-        skipByCoinsButton.interactable = MoneyManager.Instance.CurCoins >
+        skipByCoinsButton.interactable = MoneyManager.Instance.CurCoins >=
             AdsManager.Instance.SkipAdPrice;
         if (skipByCoinsButton.interactable)
             skipByCoinsCanvasGroup.alpha = 1;

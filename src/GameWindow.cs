@@ -173,7 +173,7 @@ public class GameWindow : Window {
         cameraRelDisplacement = new Vector2( invertValue * cameraRelDisplacement.x, (SettingsManager.Instance.invertVertRotation ? -1 : 1) * cameraRelDisplacement.y );
 
         // Moving the mouse closes the player list if it is still showing.
-        if ( playersPanel.gameObject.activeSelf ) {
+        if ( playersPanel.gameObject.activeSelf && cameraRelDisplacement != Vector2.zero ) {
             playersPanel.ChangeActiveState();
         }
         

@@ -50,7 +50,7 @@ public class NewChat : MonoBehaviour, IInitializableUI
     [SerializeField] private float timeDisplayMessage = 1f;
     [SerializeField] private int maxMessageLengthForOneLine = 72;
     [SerializeField] private int countMessagesInChatPanel = 3;
-    [SerializeField] private int maxMessageCountSymbols = 5;
+    [SerializeField] private int maxMessageCountSymbols = 72;
     [Header("Текстовые сообщения")]
     [SerializeField] private InputField messageInputField;
     [SerializeField] private GameObject messagePanel;
@@ -771,8 +771,7 @@ public class NewChat : MonoBehaviour, IInitializableUI
             }
 
             // Text that held only tags is not sent, but the field is still cleared. Text longer
-            // than maxMessageCountSymbols is cut to that many characters. With the default of 5,
-            // "hello world" becomes "hello".
+            // than maxMessageCountSymbols (one line, as maxMessageLengthForOneLine) is cut to that many characters.
             if (!string.IsNullOrEmpty(resultMessage))
             {
                 if (resultMessage.Length > maxMessageCountSymbols)

@@ -479,6 +479,7 @@ public class WorkshopWindow : Window, IInitializableUI
             randomSwitcherImg.sprite = randomSwitchOnSprite;
             WorkshopManager.Instance.isRandomDrone = true;
         }
+        SaveManager.Instance.SaveLocal();
     }
 
     private void UpdateBoostTextValues()

@@ -144,11 +144,12 @@ namespace Tests
             EngineLoop.Frames(2);
             Assert.Equal(BannerWindow.Instance, Window.CurWindow);
 
-            MoneyManager.Instance.ChangeCoins(5000);
+            MoneyManager.Instance.ChangeCoins(3500);
             Assert.Equal(3500, AdsManager.Instance.SkipAdPrice);
+            Assert.True(BannerWindow.Instance.transform.Find("skipByCoinsButton").GetComponent<Button>().interactable);
             Game.Call("BannerWindow.SkipAdByCoins");
 
-            Assert.Equal(1500, Coins);
+            Assert.Equal(0, Coins);
             Assert.Equal(5250, AdsManager.Instance.SkipAdPrice);
             Assert.Equal(0f, AdsManager.Instance.BannerCooldownSec);
             Assert.NotEqual(MatchManager.State.InMenu, MatchManager.Instance.MyState);

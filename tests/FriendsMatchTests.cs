@@ -181,6 +181,21 @@ namespace Tests
         });
 
         [Fact]
+        public void The_players_panel_opened_in_a_match_closes_when_the_mouse_moves() => Sandbox.Run(() =>
+        {
+            PhotonCloud.Member bob = Friends.RoomWithBob();
+            BothReady(bob);
+            BobLoaded(bob);
+
+            Game.Call("OpenPlayersPanelButton.OpenPlayersPanel");
+            EngineLoop.Frames(3);
+            Assert.NotNull(Object.FindObjectOfType<PlayersPanel>());
+            UnityEngine.Input.SetAxis("Mouse X", 1f);
+            EngineLoop.Frame();
+            Assert.Null(Object.FindObjectOfType<PlayersPanel>());
+        });
+
+        [Fact]
         public void A_nickname_label_that_lost_its_player_is_dropped_on_the_next_update() => Sandbox.Run(() =>
         {
             PhotonCloud.Member bob = Friends.RoomWithBob();

@@ -414,12 +414,17 @@ namespace Tests
             bob.SendRpc(1, "ReceiveChatSystemMessage", PhotonTargets.All, new Dictionary<string, string> { { "t", "ChatSystemMessage/ConnectPlayer" }, { "playerName", "<color=#FFFFFF>Bob</color>" } });
             EngineLoop.Frames(2);
 
-            Game.Set(Friends.ChatSpec(false) + ".messageInputField", "hello");
+            Game.Set(Friends.ChatSpec(false) + ".messageInputField", "good game all");
             Game.Call(Friends.ChatSpec(false) + ".SendInputFieldText");
             bob.SendRpc(1, "ReceiveChatTextMessage", PhotonTargets.All, "hi");
             EngineLoop.Frames(5);
-            Assert.Equal(new[] { "Bob joined the room", "[Alice] hello", "[Bob] hi" }, Friends.Chat(false).Select(Friends.Plain));
-            Assert.Equal("hello", Friends.Got(bob, "ReceiveChatTextMessage").Single()[0]);
+            Assert.Equal(new[] { "Bob joined the room", "[Alice] good game all", "[Bob] hi" }, Friends.Chat(false).Select(Friends.Plain));
+            Assert.Equal("good game all", Friends.Got(bob, "ReceiveChatTextMessage").Single()[0]);
+            // A message longer than a line is cut to one line's 72 characters.
+            Game.Set(Friends.ChatSpec(false) + ".messageInputField", new string('a', 80));
+            Game.Call(Friends.ChatSpec(false) + ".SendInputFieldText");
+            Assert.Equal(new string('a', 72), Friends.Got(bob, "ReceiveChatTextMessage").Last()[0]);
+            EngineLoop.Frames(5);
 
             Friends.Rows<StickerButton>().First(b => b.sticker.name == "sticker1").SendSticker();
             bob.SendRpc(1, "ReceiveChatStickerMessage", PhotonTargets.All, 2);

@@ -150,9 +150,11 @@ namespace Tests
         {
             Game.Start();
             Game.Call("WorkshopWindow.Open");
-            // Previous from the first wraps to the last: the re-shot needs six owned drones.
+            Assert.Contains(Game.Show(), s => s.Contains("Desc"));
+            // Previous from the first wraps to the last: the re-shot needs six owned drones, and shows no description.
             Game.Call("WorkshopWindow.BrowseOtherProduct", "false");
             Assert.Equal("Re-shot", Shown("browsedProductNameText"));
+            Assert.DoesNotContain(Game.Show(), s => s.Contains("Desc"));
             Assert.Equal("8/8", Shown("browsedProductIndexText"));
             Assert.Equal("Own 5 more drones to unlock", Shown("productClosedPanel/ClosedText"));
             Assert.False(Workshop.transform.Find("buyProductButton").gameObject.activeSelf);
@@ -178,6 +180,24 @@ namespace Tests
             Steps.PlayLevel();
             Assert.Contains(Local<BallSkinTransform>().name, new[] { "SkinClassic(Clone)", "SkinScout(Clone)" });
         });
+
+        [Fact]
+        public void The_random_drone_choice_is_kept_after_a_restart()
+        {
+            string data = Sandbox.NewDataPath();
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                Game.Call("WorkshopWindow.Open");
+                Game.Call("WorkshopWindow.SwitchRandomDrone");
+                Game.Call("WorkshopWindow.BackToMenu");
+            }, data);
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                Assert.True(ManagerBase<WorkshopManager>.Instance.isRandomDrone);
+            }, data);
+        }
 
         [Fact]
         public void Buying_a_drone_whose_sound_pack_is_empty_still_runs_the_purchase_achievements() => Sandbox.Run(() =>
@@ -244,11 +264,17 @@ namespace Tests
             Shoot();
             Assert.False(line.enabled);
 
-            // A hard hit on the floor plays the scout's sound (the ball sound's own clip: the scout has none).
+            // The floor hit of a soft shot is quiet; a full-power one plays the scout's sound (the ball sound's own clip: the
+            // scout has none).
             AudioSource sounds = Camera.main.GetComponent<AudioSource>();
-            BallSpawner.Ball.GetComponent<Rigidbody>().velocity = Vector3.forward * 40f;
-            HitFloor();
-            Assert.Equal("ballHit", sounds.LastOneShotClip.name);
+            foreach (string power in new[] { "0", "1" })
+            {
+                Steps.FramesUntil(() => BallSpawner.Ball.GetComponent<BallMovement>().CurMovementState == BallMovement.MovementState.Stopped);
+                Game.Call("ShootButton.SetPower", power);
+                Shoot();
+                HitFloor();
+                Assert.Equal(power == "1", sounds.LastOneShotClip?.name == "ballHit");
+            }
             Assert.Empty(EngineLoop.Errors);
         });
 
