@@ -50,6 +50,7 @@ namespace Host
             ClearSaveButton clear = Kit.Add<ClearSaveButton>(s);
             OnClick(clear, clear.ClearSave);
             Kit.Add<SettingsBackButton>(s);
+            Kit.Add<BackToMenuButton>(s);
 
             Text title = Kit.Text(s, "Title");
             title.alignment = TextAnchor.MiddleCenter;

@@ -54,8 +54,8 @@ namespace Host
             Kit.Add<ConnectionLostWindow>(ui, active: false);
             Kit.Add<WaitingWindow>(ui, active: false);
             Kit.Add<UpdateWindow>(ui, active: false);
-            Kit.Add<ServersOverloadWindow>(ui, active: false);
-            Kit.Add<AuthorsWindow>(ui, active: false);
+            Kit.Add<BackToMenuButton>(Kit.Add<ServersOverloadWindow>(ui, active: false).transform);
+            Kit.Add<BackToMenuButton>(Kit.Add<AuthorsWindow>(ui, active: false).transform);
             Kit.Add<ControlSchemeWindow>(ui, active: false);
             Kit.Set(Kit.Add<DropdownWindow>(ui, active: false), "optionRowPrefab", Prefabs.DropdownOption);
             BuildShop(ui, getPremium);

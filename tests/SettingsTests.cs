@@ -46,14 +46,16 @@ namespace Tests
         }
 
         [Fact]
-        public void Every_setting_is_saved_on_leaving_the_settings_and_is_back_after_a_restart()
+        public void Every_setting_is_saved_on_leaving_the_settings_by_escape_and_is_back_after_a_restart()
         {
             string data = Sandbox.NewDataPath();
             Sandbox.Run(() =>
             {
                 Game.Start();
                 ChangeEverySetting();
-                Game.Call("SettingsWindow.OpenPrevWindow");
+                UnityEngine.Input.Tap(KeyCode.Escape);
+                EngineLoop.Frame();
+                Assert.Equal(MenuWindow.Instance, Window.CurWindow);
             }, data);
             Sandbox.Run(() =>
             {
@@ -234,7 +236,7 @@ namespace Tests
         });
 
         [Fact]
-        public void A_full_server_opens_the_servers_overload_window() => Sandbox.Run(() =>
+        public void A_full_server_opens_the_servers_overload_window_and_escape_leaves_it() => Sandbox.Run(() =>
         {
             Game.Start();
             PhotonCloud.MaxCcuReached = true;
@@ -242,6 +244,8 @@ namespace Tests
             Game.Call("JoinLobbyButton.JoinLobby");
 
             Steps.FramesUntil(() => Window.CurWindow == ServersOverloadWindow.Instance);
+            UnityEngine.Input.Tap(KeyCode.Escape);
+            Steps.FramesUntil(() => Window.CurWindow == MenuWindow.Instance);
         });
 
         [Fact]

@@ -79,7 +79,7 @@ namespace Tests
         });
 
         [Fact]
-        public void Authors_window_opens_and_back_returns_to_the_menu() => Sandbox.Run(() =>
+        public void Authors_window_opens_and_escape_returns_to_the_menu() => Sandbox.Run(() =>
         {
             Game.Start();
 
@@ -87,7 +87,8 @@ namespace Tests
             Assert.Equal(AuthorsWindow.Instance, Window.CurWindow);
             Assert.False(MenuWindow.Instance.gameObject.activeSelf);
 
-            Game.Call("BackToMenuButton.Back");
+            UnityEngine.Input.Tap(KeyCode.Escape);
+            EngineLoop.Frame();
             Assert.Equal(MenuWindow.Instance, Window.CurWindow);
         });
 
