@@ -107,6 +107,7 @@ public class LevelRestarter : MonoBehaviour
         BallMovement.ChangeMoveStateEvent += OnBallChangeMoveState;
         BallHoleBeh.UsingControlPointEvent += OnBallUseCP;
         GolfHole.changeSaveStateEvent += OnChangeCPSaveState;
+        lastHitDoneEvent += OnLastHitDone;
     }
 
     void OnDestroy()
@@ -116,6 +117,7 @@ public class LevelRestarter : MonoBehaviour
         BallMovement.ChangeMoveStateEvent -= OnBallChangeMoveState;
         BallHoleBeh.UsingControlPointEvent -= OnBallUseCP;
         GolfHole.changeSaveStateEvent -= OnChangeCPSaveState;
+        lastHitDoneEvent -= OnLastHitDone;
     }
 
 
@@ -208,6 +210,21 @@ public class LevelRestarter : MonoBehaviour
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// Out of shots with an ad ready: a watched ad adds shots, one not watched sends the ball back to
+    /// the control point.
+    /// </summary>
+    void OnLastHitDone()
+    {
+        AdCreator.Instance.ShowAd(success =>
+        {
+            if (success)
+                AddHitsFromAd();
+            else
+                ResetAllToCP();
+        });
     }
 
     void IncBallHits()

@@ -245,7 +245,7 @@ namespace Tests
         });
 
         [Fact]
-        public void Out_of_hits_at_a_stop_resets_to_the_checkpoint_or_offers_the_last_position() => Sandbox.Run(() =>
+        public void Out_of_hits_at_a_stop_resets_to_the_checkpoint_or_shows_an_ad_for_more_shots() => Sandbox.Run(() =>
         {
             Game.Start();
             Steps.PlayLevel();
@@ -257,16 +257,22 @@ namespace Tests
             Assert.Equal(BallSpot(0), BallSpawner.Ball.transform.position);
             Assert.Equal((0, 7), (Hits.curHits, Hits.HitsLeft));
 
+            // An ad not watched sends the ball back as without an ad; a watched one adds half the hole's shots.
             Advertisement.AdsAvailable = true;
-            for (int i = 0; i < 7; i++)
+            foreach ((ShowResult result, int shots) in new[] { (ShowResult.Skipped, 7), (ShowResult.Finished, 8) })
             {
-                ShootUntilStopped();
+                Advertisement.NextResult = result;
+                for (int i = 0; i < shots; i++)
+                {
+                    ShootUntilStopped();
+                }
+                EngineLoop.Frames(2);
+                Assert.Equal(result == ShowResult.Skipped, BallSpot(0) == BallSpawner.Ball.transform.position);
             }
-            Assert.NotEqual(BallSpot(0), BallSpawner.Ball.transform.position);
-            Assert.Equal(0, Hits.HitsLeft);
+            Assert.Equal(2, Advertisement.ShownPlacements.Count);
+            Assert.Equal("3", Shown("HitCounterPanel/hitsLeftText"));
 
             IAPManager.Instance.PurchasedPremium = PremiumType.Standart;
-            Hits.AddHitsFromAd();
             ShootUntilStopped();
             ShootUntilStopped();
             ShootUntilStopped();
