@@ -22,6 +22,7 @@ namespace Host
             Kit.Add<FreezeButton>(g);
             Kit.Add<ResetToPosButton>(g);
             Kit.Add<HitCounterPanel>(g);
+            Kit.Set(Kit.Add<HitCounterPanel>(g, "OnlineHitCounterPanel"), "isOfflinePanel", false);
             Kit.Add<LevelTimerPanel>(g);
             Kit.Set(Kit.Add<OpenPlayersPanelButton>(g), "playersPanel", players);
             Kit.Add<ObservePanel>(g);

@@ -231,6 +231,22 @@ namespace Tests
         });
 
         [Fact]
+        public void An_online_campaign_game_shows_its_hit_counter() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Game.Call("CampaignWindow.Open");
+            Game.Call("CampaignWindow.SwitchCampaignMode");
+            Steps.FramesUntil(() => PhotonNetwork.insideLobby);
+            Steps.PlayLevel();
+            Game.Call("ShootButton.Shoot");
+            EngineLoop.Frame();
+
+            Assert.False(PhotonNetwork.offlineMode);
+            Assert.Equal("5", Shown("OnlineHitCounterPanel/hitsLeftText"));
+            Assert.DoesNotContain(Game.Show(), line => line.Contains("/HitCounterPanel/"));
+        });
+
+        [Fact]
         public void A_level_scene_started_directly_starts_an_offline_match() => Sandbox.Run(() =>
         {
             Game.Start(firstScene: "Level3");
