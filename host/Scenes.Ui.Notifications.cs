@@ -11,7 +11,6 @@ namespace Host
             NotificationsPanelController notifications = Kit.Add<NotificationsPanelController>(ui);
             Kit.Set(notifications, "coroutineHelper", coroutines);
             NotificationPrefabs(notifications);
-            NotificationPrefabs(Kit.Add<NotifiactionPanelsController>(ui));
         }
 
         static void NotificationPrefabs(Component controller)

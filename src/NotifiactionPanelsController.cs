@@ -75,7 +75,6 @@ public class NotifiactionPanelsController : MonoBehaviour, IInitializableUI
 	{
 		GameProgressManager.RewardEvent += OnReward;
 		LevelRestarter.AddHoleHitsEvent += OnAddHoleHits;
-		GameProgressManager.HoleHitTimeEvent += OnHoleHitTime;
 		
 		MoneyManager.MakeBetEvent += OnMakeBet;
 		MoneyManager.FinishBetEvent += OnFinishBet;
@@ -89,7 +88,6 @@ public class NotifiactionPanelsController : MonoBehaviour, IInitializableUI
 	{
 		GameProgressManager.RewardEvent -= OnReward;
 		LevelRestarter.AddHoleHitsEvent -= OnAddHoleHits;
-		GameProgressManager.HoleHitTimeEvent -= OnHoleHitTime;
 		
 		MoneyManager.MakeBetEvent -= OnMakeBet;
 		MoneyManager.FinishBetEvent -= OnFinishBet;
@@ -109,17 +107,6 @@ public class NotifiactionPanelsController : MonoBehaviour, IInitializableUI
 	{	
 		Notification notification = new Notification() { id = NotificationId.HitsFromHole, hits = hits };
 		notificationsQueue.Enqueue(notification);
-	}
-
-	/// <summary>
-	/// A split better than the hole's best is shown by how much.
-	/// </summary>
-	private void OnHoleHitTime(float time, bool isBetter)
-	{
-		if (isBetter)
-		{
-			notificationsQueue.Enqueue(new Notification() { id = NotificationId.BestHoleTime, time = (int)time });
-		}
 	}
 
 	private void OnMakeBet(int coins)
