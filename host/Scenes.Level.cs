@@ -127,6 +127,8 @@ namespace Host
                 DirCamera dirCamera = go.AddComponent<DirCamera>();
                 Kit.Set(dirCamera, "cutoffMask", (LayerMask)LayerMask.GetMask("Collider"));
                 Kit.Set(dirCamera, "curoffTags", new System.Collections.Generic.List<string> { "CamCutoff" });
+                Kit.Set(dirCamera, "minAngleScale", new DirCamera.CamScale { scale = 0.2f, xAngle = 10f });
+                Kit.Set(dirCamera, "maxAngleScale", new DirCamera.CamScale { scale = 0.8f, xAngle = 40f });
                 go.AddComponent<TrackingCamera>();
                 Kit.Set(go.AddComponent<TranspMaker>(), "transpMask", (LayerMask)LayerMask.GetMask("TransparentFX"));
                 CameraSettingsHelper settings = Kit.On<CameraSettingsHelper>(go);

@@ -16,28 +16,29 @@ namespace Tests
         static Vector3 Ball => BallSpawner.Ball.transform.position;
 
         [Fact]
-        public void Follow_camera_zooms_stays_before_the_back_wall_and_turns_up_with_a_vertical_drag() => Sandbox.Run(() =>
+        public void Follow_camera_tilts_with_the_zoom_turns_with_a_vertical_drag_and_stays_before_the_back_wall() => Sandbox.Run(() =>
         {
             Game.Start();
             Steps.PlayLevel();
             EngineLoop.Frames(60);
             Assert.Equal(CamControllerBase.ActiveController, DirCamController.Instance);
-            // Fully zoomed out the camera would stand 48 m away, behind the wall at z = -20: it is pulled in front of it.
-            Assert.InRange(Cam.position.z, -19.6f, -19f);
-            Assert.InRange(Vector3.Angle(Cam.position - Ball, CameraSettingsHelper.Instance.CamLocalPos), 0f, 1f);
+            // Fully zoomed out the camera is turned 40° up around the ball.
+            Assert.InRange(Cam.eulerAngles.x, 39.9f, 40.1f);
 
-            // 5 scale units a second (zoomSpeed) for 0.1 s.
+            // 5 scale units a second (zoomSpeed) for 0.1 s: halfway, the zoom's angle is 25°.
             Game.Call("ZoomButton.ButtonDownAddZoom");
             EngineLoop.Frames(6);
             Game.Call("ZoomButton.ButtonUpAddZoom");
             EngineLoop.Frames(90);
             Assert.InRange(CameraSettingsHelper.Instance.scale, 0.49f, 0.51f);
             Assert.InRange((Cam.position - Ball).magnitude, 0.99f * 1.6f * 16.09f, 1.01f * 1.6f * 16.09f);
+            Assert.InRange(Cam.eulerAngles.x, 24.5f, 25.5f);
 
-            Telranex.Input.FireTouchRotateBall(new Vector2(0f, 2f));
+            // Dragged 40° down it would stand behind the wall at z = -20: it is pulled in front of it.
+            Telranex.Input.FireTouchRotateBall(new Vector2(0f, -8f));
             EngineLoop.Frames(90);
-            Assert.InRange(Vector3.Angle(Cam.position - Ball, CameraSettingsHelper.Instance.CamLocalPos), 9.9f, 10.1f);
-            Assert.InRange(Cam.eulerAngles.x, 9.9f, 10.1f);
+            Assert.InRange(Cam.position.z, -19.6f, -19f);
+            Assert.InRange(Vector3.Angle(Cam.position - Ball, CameraSettingsHelper.Instance.CamLocalPos), 14.5f, 15.5f);
             AssertClean();
         });
 
@@ -47,6 +48,8 @@ namespace Tests
             Game.Start();
             Steps.PlayLevel();
             Renderer tree = GameObject.Find("TreeMesh").GetComponent<Renderer>();
+            // Dragged down from the zoom's 40° to stand behind the ball.
+            Telranex.Input.FireTouchRotateBall(new Vector2(0f, -8f));
             EngineLoop.Frames(30);
             Assert.Equal("TreeSeeThrough", tree.sharedMaterial.name);
 
