@@ -408,8 +408,8 @@ public class BallMovement : MonoBehaviour, IInitializable, IRestartable
         // when grounded, under max speed, in play and not in a hole.
         bool isReshotReady = isCampaign && isReshot && isTimeCool && isSpeedLow && isGrounded && !myReseter.IsBallOut && !myHoleBeh.IsHoleUsing;
 
-        // Every shot still needs a remaining hit.
-        return LevelRestarter.Instance.HitsLeft > 0 && (CurMovementState == MovementState.Stopped || isReshotReady);
+        // Every shot still needs a remaining hit, and a frozen ball is held for its screenshot.
+        return !IsBallFreezed && LevelRestarter.Instance.HitsLeft > 0 && (CurMovementState == MovementState.Stopped || isReshotReady);
     }
 
     public enum MovementState

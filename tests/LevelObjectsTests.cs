@@ -307,7 +307,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Screenshot_freeze_by_key_and_unfreeze_by_button_switch_only_this_players_skin() => Sandbox.Run(() =>
+        public void Screenshot_freeze_by_key_holds_the_ball_unshot_and_unfreeze_by_button_switches_only_this_players_skin() => Sandbox.Run(() =>
         {
             Game.Start();
             Steps.PlayLevel();
@@ -323,6 +323,12 @@ namespace Tests
             Assert.True(PhotonNetwork.player.CustomProperties.ContainsKey("IS_DRONE_FREEZED"));
             Assert.True(mine.frozen);
             Assert.False(others.frozen);
+            // A frozen ball is not shot: the shoot button is off and a click does nothing.
+            int hits = LevelRestarter.Instance.HitsLeft;
+            Input.Tap(KeyCode.Mouse0);
+            EngineLoop.Frames(10);
+            Assert.False(Game.Find("ShootButton").GetComponent<UnityEngine.UI.Button>().interactable);
+            Assert.Equal((hits, Vector3.zero), (LevelRestarter.Instance.HitsLeft, body.velocity));
 
             Game.Call("FreezeButton.Freeze");
             EngineLoop.Frames(5);
@@ -330,6 +336,8 @@ namespace Tests
             Assert.Equal(RigidbodyConstraints.None, body.constraints);
             Assert.False(PhotonNetwork.player.CustomProperties.ContainsKey("IS_DRONE_FREEZED"));
             Assert.False(mine.frozen);
+            Shoot(0.3f, 0f);
+            Assert.Equal(hits - 1, LevelRestarter.Instance.HitsLeft);
             AssertClean();
         });
 
