@@ -44,8 +44,8 @@ namespace Host
             BuildLevelObjects(level);
         }
 
-        /// <summary>A golf hole: its trigger, flags, ball spot, platform, animator (with the animation events the hole's
-        /// code waits for) and sound.</summary>
+        /// <summary>A golf hole: its trigger, flags, ball spot, platform, the checkpoint's trigger around it (but the
+        /// finish's), animator (with the animation events the hole's code waits for) and sound.</summary>
         static GolfHole Hole(string name, int id, Vector3 position, bool checkpoint, bool finish)
         {
             GameObject go = Kit.Obj(name);
@@ -70,6 +70,10 @@ namespace Host
             ballPos.transform.localPosition = new Vector3(0f, 0.5f, 0f);
             GameObject platform = Kit.Obj("Platform", go.transform);
             platform.AddComponent<MeshRenderer>();
+            if (!finish)
+            {
+                Box("CPTrigger", position, new Vector3(4f, 2f, 4f), go.transform, "Trigger", trigger: true).AddComponent<DisableControlPointTrigger>();
+            }
             GolfHole hole = go.AddComponent<GolfHole>();
             Kit.Set(hole, "holePlatform", platform);
             Kit.Set(hole, "holeId", id);

@@ -147,11 +147,14 @@ namespace Host
             });
         }
 
-        /// <summary>The floor, the ice zone that turns it slippery, a pad that flashes when hit, the speed limiter and the
-        /// repulse wall.</summary>
+        /// <summary>The floor with its collision sound, the ice zone that turns it slippery, a pad that flashes when hit,
+        /// the speed limiter and the repulse wall.</summary>
         static void Surfaces()
         {
-            Box("Floor", new Vector3(0f, -0.5f, 10f), new Vector3(30f, 1f, 40f), tag: "Floor").GetComponent<Collider>().sharedMaterial = new PhysicMaterial("Grass");
+            GameObject floor = Box("Floor", new Vector3(0f, -0.5f, 10f), new Vector3(30f, 1f, 40f), tag: "Floor");
+            floor.GetComponent<Collider>().sharedMaterial = new PhysicMaterial("Grass");
+            floor.AddComponent<AudioSource>();
+            Kit.Set(floor.AddComponent<SurfaceSound>(), "clips", new List<AudioClipVolume> { new AudioClipVolume { clip = Kit.Clip("grassHit"), volume = 0.8f } });
             GameObject ice = Box("IceZone", new Vector3(8f, 0.5f, 14f), new Vector3(4f, 2f, 4f), layer: "Trigger", trigger: true);
             ice.GetComponent<Collider>().sharedMaterial = new PhysicMaterial("Ice") { dynamicFriction = 0.02f, staticFriction = 0.02f };
             ice.AddComponent<PhysicMatTrigger>();
@@ -199,8 +202,9 @@ namespace Host
         }
 
         /// <summary>What the cameras see and where they go: a tree that turns see-through between the follow camera and the
-        /// ball, a wall behind the start that the follow camera stays in front of, the zones of the tracking camera, of
-        /// the orbiting observe camera (with obstacles it avoids) and of the idle observe camera with its poses.</summary>
+        /// ball, a wall behind the start that the follow camera stays in front of, snow falling from the start around the
+        /// follow camera, the zones of the tracking camera, of the orbiting observe camera (with obstacles it avoids) and
+        /// of the idle observe camera with its poses.</summary>
         static void CameraViews()
         {
             GameObject tree = Box("Tree", new Vector3(0f, 5f, -6f), new Vector3(2f, 12f, 2f), layer: "TransparentFX");
@@ -208,6 +212,10 @@ namespace Host
             crown.sharedMaterial = Kit.Material("TreeOpaque");
             tree.AddComponent<TranspMakerTag>().transpRendererMaterials.Add(new RendererMaterials { renderer = crown, materials = new List<Material> { Kit.Material("TreeSeeThrough") } });
             Box("BackWall", new Vector3(0f, 0f, -20f), new Vector3(30f, 80f, 1f), layer: "Collider", tag: "CamCutoff");
+            GameObject snow = Kit.Obj("Snow");
+            Kit.Set(snow.AddComponent<ParticleSystemScroller>(), "scrollTime", 10f);
+            snow.AddComponent<MoveObjToCam>();
+            Kit.Obj("Flakes", snow.transform).AddComponent<ParticleSystem>();
 
             GameObject tracking = Box("TrackingZone", new Vector3(-8f, 0.5f, 16f), new Vector3(3f, 2f, 3f), trigger: true);
             GameObject camPos = Kit.Obj("CamPos", tracking.transform);

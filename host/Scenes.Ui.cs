@@ -21,6 +21,7 @@ namespace Host
             MainStatsPanels stats = Kit.Add<MainStatsPanels>(ui);
             Nicknames(Kit.Add<PlayerNicknamesPanel>(ui));
             Kit.Add<AchievmentNotification>(ui);
+            Kit.Text(Kit.Add<SyncCount>(ui).transform, "text");
             BuildNotifications(ui, coroutines);
             MenuWindow menu = Kit.Add<MenuWindow>(ui, active: false);
             Transform m = menu.transform;

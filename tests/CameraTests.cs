@@ -43,6 +43,17 @@ namespace Tests
         });
 
         [Fact]
+        public void Snow_falls_from_the_start_and_follows_the_level_camera() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+
+            Transform snow = GameObject.Find("Snow").transform;
+            Assert.Equal(Cam, snow.parent);
+            Assert.True(snow.GetComponentInChildren<ParticleSystem>().isPlaying);
+        });
+
+        [Fact]
         public void Tree_between_camera_and_ball_turns_see_through_and_back() => Sandbox.Run(() =>
         {
             Game.Start();

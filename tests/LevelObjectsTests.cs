@@ -291,6 +291,38 @@ namespace Tests
             AssertClean();
         });
 
+        [Fact]
+        public void A_used_checkpoint_closes_once_the_ball_leaves_its_trigger() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Shoot(0.3f, 0f);
+            Touch("StartHole/CPTrigger", ContactPhase.Exit);
+
+            Assert.True(GameObject.Find("StartHole").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("CloseCP"));
+            AssertClean();
+        });
+
+        [Fact]
+        public void The_floor_sounds_by_the_impulse_at_the_pitch_of_the_time_scale() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Game.Call("PauseMenuWindow.Open");
+            Game.Call("SettingsButton.OpenSettings");
+            EngineLoop.Frame();
+            Game.Set("TimeScaleSlider.slider", "0.5");
+            Game.Call("SettingsWindow.OpenPrevWindow");
+            Game.Call("GameWindow.Open");
+            Shoot(0.3f, 0f);
+            Touch("Floor");
+
+            AudioSource floor = GameObject.Find("Floor").GetComponent<AudioSource>();
+            Assert.Equal(0.5f, floor.pitch);
+            Assert.Equal(0.8f * Movement.CurSpeed / 100f, floor.LastOneShotVolume, 3);
+            AssertClean();
+        });
+
         class SkinPart : MonoBehaviour, IFreezableSkinPart
         {
             public bool frozen;

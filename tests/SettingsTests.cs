@@ -158,7 +158,7 @@ namespace Tests
         });
 
         [Fact]
-        public void Level_music_waits_for_the_room() => Sandbox.Run(() =>
+        public void Level_music_waits_for_the_room_and_its_syncs_are_counted() => Sandbox.Run(() =>
         {
             Game.Start();
             Game.Call("CampaignWindow.Open");
@@ -169,9 +169,12 @@ namespace Tests
 
             Assert.False(PhotonNetwork.inRoom);
             Assert.False(Music.isPlaying);
+            Text syncs = Ui("SyncCount/text").GetComponent<Text>();
+            Assert.Equal("", syncs.text);
 
             ManagerBase<MatchSetupManager>.Instance.JoinOfflineCampaignRoom(_ => { });
             Steps.FramesUntil(() => Music.isPlaying);
+            Assert.Equal("1", syncs.text);
         });
 
         [Fact]
