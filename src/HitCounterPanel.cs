@@ -50,7 +50,9 @@ public class HitCounterPanel : MonoBehaviour, IInitializableUI {
 
     private void OnSceneLoaded( Scene arg0, LoadSceneMode arg1 ) {
         isAllLevelsPassed = GameProgressManager.Instance.IsAllLevelsPassed;
-        OnRestarterUpdate();
+        if ( LevelRestarter.Instance != null ) {
+            OnRestarterUpdate();
+        }
     }
 
     private void OnRestartLevel() {

@@ -41,7 +41,7 @@ public class LevelBackground : MonoBehaviour, IInitializableUI
 
     private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
     {
-        if (!arg0.name.ToLower().Contains("menu"))
+        if (!arg0.name.ToLower().Contains("menu") && Database.GetLevelData(arg0.name) != null)
             OnSelectLevel(arg0.name);
     }
 

@@ -95,8 +95,7 @@ namespace Tests
 
             var loaded = (System.Collections.IList)Field(Object.FindObjectOfType<SceneLoader>(), "loadedBundles");
             Assert.Equal(new[] { "test", "shared" }, loaded.Cast<AssetBundle>().Select(b => b.name));
-            // LevelBackground takes every scene not named like the menu for a level: a level-less scene throws there.
-            Assert.All(EngineLoop.Errors, e => Assert.Contains("LevelBackground.OnSceneLoaded", e));
+            Assert.Empty(EngineLoop.Errors);
         });
 
         [Fact]
