@@ -44,8 +44,8 @@ namespace Host
             BuildLevelObjects(level);
         }
 
-        /// <summary>A golf hole: its trigger, flags, ball spot, platform, the checkpoint's trigger around it (but the
-        /// finish's), animator (with the animation events the hole's code waits for) and sound.</summary>
+        /// <summary>A golf hole: its trigger, flags, ball spot, platform, the wider trigger that closes its checkpoint
+        /// (all but the finish), animator (with the animation events the hole's code waits for) and sound.</summary>
         static GolfHole Hole(string name, int id, Vector3 position, bool checkpoint, bool finish)
         {
             GameObject go = Kit.Obj(name);
