@@ -21,6 +21,7 @@ namespace Host
             MainStatsPanels stats = Kit.Add<MainStatsPanels>(ui);
             Nicknames(Kit.Add<PlayerNicknamesPanel>(ui));
             Kit.Add<AchievmentNotification>(ui);
+            Kit.Text(Kit.Add<SyncCount>(ui).transform, "text");
             BuildNotifications(ui, coroutines);
             MenuWindow menu = Kit.Add<MenuWindow>(ui, active: false);
             Transform m = menu.transform;
@@ -54,8 +55,8 @@ namespace Host
             Kit.Add<ConnectionLostWindow>(ui, active: false);
             Kit.Add<WaitingWindow>(ui, active: false);
             Kit.Add<UpdateWindow>(ui, active: false);
-            Kit.Add<ServersOverloadWindow>(ui, active: false);
-            Kit.Add<AuthorsWindow>(ui, active: false);
+            Kit.Add<BackToMenuButton>(Kit.Add<ServersOverloadWindow>(ui, active: false).transform);
+            Kit.Add<BackToMenuButton>(Kit.Add<AuthorsWindow>(ui, active: false).transform);
             Kit.Add<ControlSchemeWindow>(ui, active: false);
             Kit.Set(Kit.Add<DropdownWindow>(ui, active: false), "optionRowPrefab", Prefabs.DropdownOption);
             BuildShop(ui, getPremium);

@@ -291,6 +291,38 @@ namespace Tests
             AssertClean();
         });
 
+        [Fact]
+        public void A_used_checkpoint_closes_once_the_ball_leaves_its_trigger() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Shoot(0.3f, 0f);
+            Touch("StartHole/CPTrigger", ContactPhase.Exit);
+
+            Assert.True(GameObject.Find("StartHole").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("CloseCP"));
+            AssertClean();
+        });
+
+        [Fact]
+        public void The_floor_sounds_by_the_impulse_at_the_pitch_of_the_time_scale() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Game.Call("PauseMenuWindow.Open");
+            Game.Call("SettingsButton.OpenSettings");
+            EngineLoop.Frame();
+            Game.Set("TimeScaleSlider.slider", "0.5");
+            Game.Call("SettingsWindow.OpenPrevWindow");
+            Game.Call("GameWindow.Open");
+            Shoot(0.3f, 0f);
+            Touch("Floor");
+
+            AudioSource floor = GameObject.Find("Floor").GetComponent<AudioSource>();
+            Assert.Equal(0.5f, floor.pitch);
+            Assert.Equal(0.8f * Movement.CurSpeed / 100f, floor.LastOneShotVolume, 3);
+            AssertClean();
+        });
+
         class SkinPart : MonoBehaviour, IFreezableSkinPart
         {
             public bool frozen;
@@ -307,7 +339,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Screenshot_freeze_by_key_and_unfreeze_by_button_switch_only_this_players_skin() => Sandbox.Run(() =>
+        public void Screenshot_freeze_by_key_holds_the_ball_unshot_and_unfreeze_by_button_switches_only_this_players_skin() => Sandbox.Run(() =>
         {
             Game.Start();
             Steps.PlayLevel();
@@ -323,6 +355,12 @@ namespace Tests
             Assert.True(PhotonNetwork.player.CustomProperties.ContainsKey("IS_DRONE_FREEZED"));
             Assert.True(mine.frozen);
             Assert.False(others.frozen);
+            // A frozen ball is not shot: the shoot button is off and a click does nothing.
+            int hits = LevelRestarter.Instance.HitsLeft;
+            Input.Tap(KeyCode.Mouse0);
+            EngineLoop.Frames(10);
+            Assert.False(Game.Find("ShootButton").GetComponent<UnityEngine.UI.Button>().interactable);
+            Assert.Equal((hits, Vector3.zero), (LevelRestarter.Instance.HitsLeft, body.velocity));
 
             Game.Call("FreezeButton.Freeze");
             EngineLoop.Frames(5);
@@ -330,6 +368,8 @@ namespace Tests
             Assert.Equal(RigidbodyConstraints.None, body.constraints);
             Assert.False(PhotonNetwork.player.CustomProperties.ContainsKey("IS_DRONE_FREEZED"));
             Assert.False(mine.frozen);
+            Shoot(0.3f, 0f);
+            Assert.Equal(hits - 1, LevelRestarter.Instance.HitsLeft);
             AssertClean();
         });
 

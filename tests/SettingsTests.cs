@@ -46,14 +46,16 @@ namespace Tests
         }
 
         [Fact]
-        public void Every_setting_is_saved_on_leaving_the_settings_and_is_back_after_a_restart()
+        public void Every_setting_is_saved_on_leaving_the_settings_by_escape_and_is_back_after_a_restart()
         {
             string data = Sandbox.NewDataPath();
             Sandbox.Run(() =>
             {
                 Game.Start();
                 ChangeEverySetting();
-                Game.Call("SettingsWindow.OpenPrevWindow");
+                UnityEngine.Input.Tap(KeyCode.Escape);
+                EngineLoop.Frame();
+                Assert.Equal(MenuWindow.Instance, Window.CurWindow);
             }, data);
             Sandbox.Run(() =>
             {
@@ -156,7 +158,7 @@ namespace Tests
         });
 
         [Fact]
-        public void Level_music_waits_for_the_room() => Sandbox.Run(() =>
+        public void Level_music_waits_for_the_room_and_its_syncs_are_counted() => Sandbox.Run(() =>
         {
             Game.Start();
             Game.Call("CampaignWindow.Open");
@@ -167,9 +169,12 @@ namespace Tests
 
             Assert.False(PhotonNetwork.inRoom);
             Assert.False(Music.isPlaying);
+            Text syncs = Ui("SyncCount/text").GetComponent<Text>();
+            Assert.Equal("", syncs.text);
 
             ManagerBase<MatchSetupManager>.Instance.JoinOfflineCampaignRoom(_ => { });
             Steps.FramesUntil(() => Music.isPlaying);
+            Assert.Equal("1", syncs.text);
         });
 
         [Fact]
@@ -234,7 +239,7 @@ namespace Tests
         });
 
         [Fact]
-        public void A_full_server_opens_the_servers_overload_window() => Sandbox.Run(() =>
+        public void A_full_server_opens_the_servers_overload_window_and_escape_leaves_it() => Sandbox.Run(() =>
         {
             Game.Start();
             PhotonCloud.MaxCcuReached = true;
@@ -242,6 +247,8 @@ namespace Tests
             Game.Call("JoinLobbyButton.JoinLobby");
 
             Steps.FramesUntil(() => Window.CurWindow == ServersOverloadWindow.Instance);
+            UnityEngine.Input.Tap(KeyCode.Escape);
+            Steps.FramesUntil(() => Window.CurWindow == MenuWindow.Instance);
         });
 
         [Fact]
