@@ -135,7 +135,9 @@ namespace Host
                 Kit.Set(dirCamera, "maxAngleScale", new DirCamera.CamScale { scale = 0.8f, xAngle = 40f });
                 go.AddComponent<TrackingCamera>();
                 Kit.Set(go.AddComponent<TranspMaker>(), "transpMask", (LayerMask)LayerMask.GetMask("TransparentFX"));
-                CameraSettingsHelper settings = Kit.On<CameraSettingsHelper>(go);
+                // The follow offset straight behind the ball, at the code's default distance: the camera, shared with the
+                // tracking view, looks along it, and the zoom's angle tilts it down onto the ball.
+                CameraSettingsHelper settings = Kit.Set(Kit.On<CameraSettingsHelper>(go), "position", new Vector3(0f, 0f, -16.09f));
                 AddEntry(settings, "cameraSettingsList", ("levelNumberList", new System.Collections.Generic.List<int> { 1, 5 }),
                     ("clearFlags", CameraClearFlags.SolidColor), ("background", new Color(0.1f, 0.1f, 0.2f)));
             });

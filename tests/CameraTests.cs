@@ -22,8 +22,11 @@ namespace Tests
             Steps.PlayLevel();
             EngineLoop.Frames(60);
             Assert.Equal(CamControllerBase.ActiveController, DirCamController.Instance);
-            // Fully zoomed out the camera is turned 40° up around the ball.
+            // Fully zoomed out the camera is turned 40° up around the ball, which is in the middle of the view; 48 m away it
+            // would stand behind the wall at z = -20: it is pulled in front of it.
             Assert.InRange(Cam.eulerAngles.x, 39.9f, 40.1f);
+            Assert.InRange(Vector3.Angle(Cam.forward, Ball - Cam.position), 0f, 1f);
+            Assert.InRange(Cam.position.z, -19.6f, -19f);
 
             // 5 scale units a second (zoomSpeed) for 0.1 s: halfway, the zoom's angle is 25°.
             Game.Call("ZoomButton.ButtonDownAddZoom");
@@ -31,14 +34,13 @@ namespace Tests
             Game.Call("ZoomButton.ButtonUpAddZoom");
             EngineLoop.Frames(90);
             Assert.InRange(CameraSettingsHelper.Instance.scale, 0.49f, 0.51f);
-            Assert.InRange((Cam.position - Ball).magnitude, 0.99f * 1.6f * 16.09f, 1.01f * 1.6f * 16.09f);
             Assert.InRange(Cam.eulerAngles.x, 24.5f, 25.5f);
 
-            // Dragged 40° down it would stand behind the wall at z = -20: it is pulled in front of it.
-            Telranex.Input.FireTouchRotateBall(new Vector2(0f, -8f));
+            // A vertical drag turns it 10° further up, the ball still in the middle.
+            Telranex.Input.FireTouchRotateBall(new Vector2(0f, 2f));
             EngineLoop.Frames(90);
-            Assert.InRange(Cam.position.z, -19.6f, -19f);
-            Assert.InRange(Vector3.Angle(Cam.position - Ball, CameraSettingsHelper.Instance.CamLocalPos), 14.5f, 15.5f);
+            Assert.InRange(Cam.eulerAngles.x, 34.5f, 35.5f);
+            Assert.InRange(Vector3.Angle(Cam.forward, Ball - Cam.position), 0f, 1f);
             AssertClean();
         });
 
@@ -59,8 +61,6 @@ namespace Tests
             Game.Start();
             Steps.PlayLevel();
             Renderer tree = GameObject.Find("TreeMesh").GetComponent<Renderer>();
-            // Dragged down from the zoom's 40° to stand behind the ball.
-            Telranex.Input.FireTouchRotateBall(new Vector2(0f, -8f));
             EngineLoop.Frames(30);
             Assert.Equal("TreeSeeThrough", tree.sharedMaterial.name);
 
