@@ -68,8 +68,9 @@ namespace Host
         }
 
         /// <summary>Calls a public handler on the active component of a type ("Type.Method", "Type:2.Method"), as its button or
-        /// event would: no property accessor, nothing behind a button that is not interactable; a parameter that takes the
-        /// pointer's event data gets one.</summary>
+        /// event would: no property accessor, no method of the game's managers (services no control is wired to), nothing
+        /// behind a button that is not interactable, no level that its level button keeps locked and no selecting of a
+        /// product the player does not own; a parameter that takes the pointer's event data gets one.</summary>
         public static object Call(string target, params string[] args)
         {
             int dot = target.LastIndexOf('.');
@@ -78,16 +79,33 @@ namespace Host
             MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
                 .FirstOrDefault(m => m.Name == name && !m.IsSpecialName && m.GetParameters().Count(p => !IsEventData(p)) == args.Length)
                 ?? throw new ArgumentException($"{component.GetType().Name} has no handler {name} with {args.Length} arguments");
+            if (component is IManager)
+            {
+                throw new InvalidOperationException($"{component.GetType().Name} is a service of the game, not a control");
+            }
             Button button = component.GetComponent<Button>();
             if (button != null && !button.interactable)
             {
                 throw new InvalidOperationException($"{target.Substring(0, dot)}'s button is not interactable");
+            }
+            string locked = args.FirstOrDefault(a => All(typeof(LevelButton)).Cast<LevelButton>()
+                .Any(b => b.SceneName == a && !b.GetComponent<Button>().interactable));
+            if (locked != null)
+            {
+                throw new InvalidOperationException($"{locked}'s level button is locked");
+            }
+            if (component is WorkshopWindow && name == nameof(WorkshopWindow.SelectProduct) && !Owned(component))
+            {
+                throw new InvalidOperationException("the browsed product is not owned");
             }
             int next = 0;
             object[] values = method.GetParameters()
                 .Select(p => IsEventData(p) ? new PointerEventData() : Convert(args[next++], p.ParameterType)).ToArray();
             return method.Invoke(component, values);
         }
+
+        static bool Owned(Component shop) => WorkshopManager.Instance.drones[(int)Field(shop, "browsedProductIndex")]
+            .subProducts[(int)Field(shop, "browsedSubProductIndex")].GetPurchaseState();
 
         static bool IsEventData(ParameterInfo p) => typeof(BaseEventData).IsAssignableFrom(p.ParameterType);
 
@@ -146,11 +164,14 @@ namespace Host
             Component[] found = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().ToArray();
             if (found.Length == 0)
             {
-                found = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.root).Distinct()
-                    .SelectMany(r => r.GetComponentsInChildren(type, true)).ToArray();
+                found = All(type);
             }
             return index < found.Length ? found[index] : throw new ArgumentException($"no {spec} in the scene");
         }
+
+        /// <summary>Every component of a type in the scene, the inactive ones too.</summary>
+        static Component[] All(Type type) => UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.root).Distinct()
+            .SelectMany(r => r.GetComponentsInChildren(type, true)).ToArray();
 
         static Type TypeByName(string name) =>
             new[] { typeof(Window).Assembly, typeof(GameObject).Assembly }

@@ -7,8 +7,9 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue "The host: nothing past premium or a locked level; an error line instead of a crash; the bundle
-    /// server a setting": the rules of the host's commands.</summary>
+    /// <summary>Issues "The host: nothing past premium or a locked level; an error line instead of a crash; the bundle
+    /// server a setting" and "The host's `call`: no way to coins, skins or locked levels through the game's services and
+    /// inner steps": the rules of the host's commands.</summary>
     public class HostTests
     {
         static string Save => File.Exists(SavePath) ? File.ReadAllText(SavePath) : "";
@@ -16,10 +17,13 @@ namespace Tests
         static string SavePath => Path.Combine(Application.persistentDataPath, "save.json");
 
         [Fact]
-        public void Set_changes_only_a_widget_and_call_takes_no_accessor() => Sandbox.Run(() =>
+        public void Set_changes_only_a_widget_and_call_takes_no_accessor_nor_a_manager() => Sandbox.Run(() =>
         {
             Game.Start();
             string save = Save;
+
+            Assert.Throws<InvalidOperationException>(() => Game.Execute("call MoneyManager.ChangeCoins 77777"));
+            Assert.Throws<InvalidOperationException>(() => Game.Execute("call WorkshopManager.ChangeDrone 2 0"));
 
             Assert.Throws<ArgumentException>(() => Game.Execute("set IAPManager.purchasedPremium Legendary"));
             Assert.Throws<ArgumentException>(() => Game.Execute("set IAPManager.HaveUnlockProduct true"));
@@ -43,12 +47,32 @@ namespace Tests
 
             Assert.Throws<InvalidOperationException>(() => Game.Call("LevelButton:5.SelectLevel"));
             Assert.Throws<InvalidOperationException>(() => Game.Call("LevelButton:2.SelectLevel"));
+            Assert.Throws<InvalidOperationException>(() => Game.Call("CampaignWindow.OnSelectLevel", "Level9"));
+            Assert.Throws<InvalidOperationException>(() => Game.Call("SelectedLevelPanel.OpenPanel", "Level9"));
+            Assert.Equal("Level1", SelectedLevelPanel.SelectedLevel);
             Game.Call("BackToMenuButton.Back");
 
             Play.Level(1);
             Play.ToMenu();
             Steps.PlayLevel(2);
             Assert.Equal("Level2", SceneManager.GetActiveScene().name);
+        });
+
+        [Fact]
+        public void Call_selects_no_product_the_player_does_not_own() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Game.Call("WorkshopWindow.Open");
+            Game.Call("WorkshopWindow.BrowseOtherProduct", "true");
+            Game.Call("WorkshopWindow.BrowseOtherProduct", "true");
+
+            Assert.Throws<InvalidOperationException>(() => Game.Call("WorkshopWindow.SelectProduct"));
+            Assert.Equal(0, ManagerBase<WorkshopManager>.Instance.curDroneIndex);
+            Assert.DoesNotContain("\"curDroneIndex\":2", Save);
+
+            Game.Call("WorkshopWindow.BrowseOtherProduct", "false");
+            Game.Call("WorkshopWindow.BrowseOtherProduct", "false");
+            Game.Call("WorkshopWindow.SelectProduct");
         });
 
         [Fact]

@@ -51,7 +51,7 @@ namespace Tests
             Assert.Equal(new[] { "Bet", "500", "1st place", "+500" }, Play.Notes());
             EngineLoop.Frames(180);
             ManagerBase<MatchSetupManager>.Instance.Mode = MatchSetupManager.GameMode.FriendsCampaign;
-            Game.Call("MatchManager.RestartMatch");
+            ManagerBase<MatchManager>.Instance.RestartMatch();
             EngineLoop.Frames(5);
             Play.Touch("FinishHole");
             EngineLoop.Frames(90);
