@@ -205,7 +205,7 @@ public class LevelLoadManager : ManagerBase<LevelLoadManager>
                 var isSomeoneFailToLoadInTime = NetworkTimer.Instance.GetTime() > startLoadWait + maxLoadWait && !isAllPlayersLoadedInSyncTime ||
                     ManagerBase<RoleManager>.Instance.Players.Where(player => player.CustomProperties.ContainsKey("LEVEL_LOAD_TIME")).Any(player => (double)player.CustomProperties["LEVEL_LOAD_TIME"] > maxLoadTime);
 
-                if (isAllPlayersLoadedInSyncTime)
+                if (isAllPlayersLoadedInSyncTime && !isSomeoneFailToLoadInTime)
                 {
                     // Report the latest player's stamp, so callers can time the start from the
                     // moment the slowest player finished.

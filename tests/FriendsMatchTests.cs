@@ -150,6 +150,19 @@ namespace Tests
         });
 
         [Fact]
+        public void A_player_who_loads_after_the_cutoff_fails_the_synced_load() => Sandbox.Run(() =>
+        {
+            PhotonCloud.Member bob = Friends.RoomWithBob();
+            BothReady(bob);
+
+            // Bob finishes 8 s after the start: before the 10 s limit, but after its 3 s buffer.
+            bob.SetCustomProperties(new Hashtable { { "LEVEL_LOAD_TIME", (double)bob.Room.CustomProperties["START_LEVEL_LOAD_TIME"] + 8 } });
+            Steps.FramesUntil(() => MyState != State.PrePlayWaiting);
+
+            Assert.NotEqual(State.Playing, MyState);
+        });
+
+        [Fact]
         public void An_arena_bet_is_staked_at_the_start_and_paid_to_the_winner_whose_arena_skill_is_kept() => Sandbox.Run(() =>
         {
             Game.Start();
