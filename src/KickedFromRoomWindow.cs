@@ -16,6 +16,11 @@ public class KickedFromRoomWindow : Window
         NetworkManager.KickPlayerEvent += OnKickPlayer;
     }
 
+    private void OnDestroy()
+    {
+        NetworkManager.KickPlayerEvent -= OnKickPlayer;
+    }
+
     private void OnKickPlayer(PhotonPlayer kickedPlayer)
     {
         if (PhotonNetwork.player == kickedPlayer)

@@ -21,6 +21,8 @@ public class NetworkConnectionHelper : MonoBehaviour {
     //--------------------------------------------------------------------
     private void Start() {
         Window.WindowOpenedEvent += OnWindowOpened;
+        // следим за событием запуска игры из уровня и редактора, когда не нужно менять окно для этого
+        GameStarterFromLevel.startFromLevelEvent += OnStartFromLevel;
 
         // проверяем ситуацию, когда игра стартует из редактора или из миссии
         // тогда окно вообще не сменится и просто подключаемся в ворлд интересов, по той же логике, что и при смене окон
@@ -29,8 +31,6 @@ public class NetworkConnectionHelper : MonoBehaviour {
             OnStartFromLevel(gsfl);
             return;
         }
-        // следим за событием запуска игры из уровня и редактора, когда не нужно менять окно для этого
-        GameStarterFromLevel.startFromLevelEvent += OnStartFromLevel;
     }
 
     //--------------------------------------------------------------------

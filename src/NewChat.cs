@@ -469,6 +469,8 @@ public class NewChat : MonoBehaviour, IInitializableUI
         var addingTranspSpeed = 1f / timeTransparency;
         while (opaqueMsgBlocks.Count > 0)
         {
+            // Blocks that RemoveMessages destroyed meanwhile drop out of the fade.
+            opaqueMsgBlocks.RemoveAll(msgBlock => msgBlock == null);
             var slowly = Time.deltaTime * addingTranspSpeed;
             // The index moves forward only when nothing is removed, so RemoveAt never skips the
             // element that shifts into slot i.
@@ -732,6 +734,8 @@ public class NewChat : MonoBehaviour, IInitializableUI
 
             MakeStickerPanelOpaqueInstantly();
 
+            if (stickerPanelCoroutine != null)
+                coroutineHelper.StopCoroutine(stickerPanelCoroutine);
             stickerPanelCoroutine = coroutineHelper.StartCoroutine(StickerWaiting());
         }
     }
