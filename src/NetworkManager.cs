@@ -446,6 +446,18 @@ public class NetworkManager : Photon.PunBehaviour
         SetCustomProperty(PhotonNetwork.room, "ROOM_NAME", roomName);
     }
 
+    /// <summary>
+    /// The room password as the lobby sees it in "ROOM_PASS": a PBKDF2 hash salted with the room's id,
+    /// never the text, which only the room's own "ROOM_PASS_TEXT" holds.
+    /// </summary>
+    public string HashRoomPass(int roomId, string pass)
+    {
+        using (var kdf = new System.Security.Cryptography.Rfc2898DeriveBytes(pass, System.Text.Encoding.UTF8.GetBytes("ROOM_PASS" + roomId), 10000, System.Security.Cryptography.HashAlgorithmName.SHA256))
+        {
+            return Convert.ToBase64String(kdf.GetBytes(32));
+        }
+    }
+
     #endregion
 
     #region PUN callbacks

@@ -147,9 +147,10 @@ public class PlayerRow : MonoBehaviour {
         playerOwnerCell.SetActive(ManagerBase<MatchManager>.Instance.MyState == MatchManager.State.InMenu && player.IsMasterClient);
 
         nickNameText.text = ManagerBase<IAPManager>.Instance.GetPlayerColoredNick(player);
-        // Assumes COINS is always set on the player; a missing key throws here, unlike the keys
-        // checked below.
-        coinsText.text = ManagerBase<MoneyManager>.Instance.GetCoinsAsString(4, (int)player.CustomProperties["COINS"], 3);
+        // COINS may not be set yet on a player who just joined, like the keys checked below.
+        if (player.CustomProperties.ContainsKey("COINS")) {
+            coinsText.text = ManagerBase<MoneyManager>.Instance.GetCoinsAsString(4, (int)player.CustomProperties["COINS"], 3);
+        }
 
         if (player.CustomProperties.ContainsKey("STARS")) {
             starsText.text = ((object)player.CustomProperties["STARS"]).ToString();

@@ -72,7 +72,7 @@ public class RoomPassWindow : Window
     public void TryEnterRoom()
     {
         //если пароль правильный - вход в комнату
-        if (NetworkManager.Instance.GetCustomProperty<string>(roomInfo, "ROOM_PASS") == passInputField.text)
+        if (NetworkManager.Instance.GetCustomProperty<string>(roomInfo, "ROOM_PASS") == NetworkManager.Instance.HashRoomPass(NetworkManager.Instance.GetCustomProperty<int>(roomInfo, "ROOM_ID"), passInputField.text))
         {
             if(EndCallback != null)
                 EndCallback(true);

@@ -317,7 +317,7 @@ public class RoomWindow : Window
         bool canBet = Managers.Role.Clients.All(player => player.CustomProperties.ContainsKey("COINS"))
             && (roomGameMode & MatchSetupManager.GameMode.ArenaMask) != 0;
 
-        bool cancelBet = NetworkManager.Instance.ContainsCustomProperty(PhotonNetwork.room, "Bet") &&
+        bool cancelBet = canBet && NetworkManager.Instance.ContainsCustomProperty(PhotonNetwork.room, "Bet") &&
             Managers.Role.Clients.Any(x => (int)x.CustomProperties["COINS"] < NetworkManager.Instance.GetCustomProperty<int>(PhotonNetwork.room, "Bet"));
         
         if (!canBet || cancelBet)
@@ -353,7 +353,7 @@ public class RoomWindow : Window
         {
             if (NetworkManager.Instance.ContainsCustomProperty(PhotonNetwork.room, "ROOM_PASS"))
             {
-                roomPassInputField.text = NetworkManager.Instance.GetCustomProperty<string>(PhotonNetwork.room, "ROOM_PASS");
+                roomPassInputField.text = NetworkManager.Instance.GetCustomProperty<string>(PhotonNetwork.room, "ROOM_PASS_TEXT");
             }
             else
             {
@@ -506,6 +506,7 @@ public class RoomWindow : Window
             {
                 roomPassInputField.text = null;
                 NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "ROOM_PASS", null);
+                NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "ROOM_PASS_TEXT", null);
             }
         }
 
@@ -633,7 +634,7 @@ public class RoomWindow : Window
         int newBet = 0;
         if (!string.IsNullOrEmpty(betInputField.text))
         {
-            newBet = Convert.ToInt32(betInputField.text);
+            int.TryParse(betInputField.text, out newBet);
         }
 
         int roomMinAvailableBet = Managers.Role.Players.Min(x => (int)x.CustomProperties["COINS"]);
@@ -718,7 +719,8 @@ public class RoomWindow : Window
         {
             if (PhotonNetwork.isMasterClient)
             {
-                NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "ROOM_PASS", roomPassInputField.text);
+                NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "ROOM_PASS", NetworkManager.Instance.HashRoomPass(NetworkManager.Instance.GetCustomProperty<int>(PhotonNetwork.room, "ROOM_ID"), roomPassInputField.text));
+                NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "ROOM_PASS_TEXT", roomPassInputField.text);
             }
 
             if (vipRoom)
@@ -732,6 +734,7 @@ public class RoomWindow : Window
             //clearing pass
             roomPassInputField.text = null;
             NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "ROOM_PASS", null);
+            NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "ROOM_PASS_TEXT", null);
         }
 
         UpdateRoomUI();

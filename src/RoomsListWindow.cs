@@ -118,19 +118,21 @@ public class RoomsListWindow : Window
 		if (success)
 		{
 			UpdateRoomsList();
+			NetworkManager.ReceiveRoomListUpdateEvent -= OnReceiveRoomListUpdate;
 			NetworkManager.ReceiveRoomListUpdateEvent += OnReceiveRoomListUpdate;
+			NetworkManager.MasterSwitchedEvent -= OnMasterSwitched;
 			NetworkManager.MasterSwitchedEvent += OnMasterSwitched;
 		}
 	}
 
 	void OnDisable()
 	{
-		roomRowList.ForEach(x => x.gameObject.SetActive(false));
 		if (!string.IsNullOrEmpty(roomSearchInputField.text))
 		{
 			SwitchSearching(false);
 			roomSearchInputField.text = null;
 		}
+		roomRowList.ForEach(x => x.gameObject.SetActive(false));
 		NetworkManager.ReceiveRoomListUpdateEvent -= OnReceiveRoomListUpdate;
 		NetworkManager.MasterSwitchedEvent -= OnMasterSwitched;
 	}
@@ -329,7 +331,10 @@ public class RoomsListWindow : Window
 					"VIP_ROOM"
 				};
 				if (!string.IsNullOrEmpty(roomPassInputField.text))
-					roomOptions.CustomRoomProperties.Add("ROOM_PASS", roomPassInputField.text);
+				{
+					roomOptions.CustomRoomProperties.Add("ROOM_PASS", NetworkManager.Instance.HashRoomPass(roomId, roomPassInputField.text));
+					roomOptions.CustomRoomProperties.Add("ROOM_PASS_TEXT", roomPassInputField.text);
+				}
 				roomOptions.CustomRoomPropertiesForLobby = list.ToArray();
 				NetworkManager.Instance.CreateRoom(null, roomOptions, new TypedLobby("Friends", LobbyType.SqlLobby), OnRoomCreated);
 			}

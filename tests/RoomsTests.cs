@@ -206,7 +206,10 @@ namespace Tests
             PhotonCloud.CloudRoom room = PhotonCloud.FindRoom(PhotonNetwork.room.Name);
             string name = (string)room.CustomProperties["ROOM_NAME"];
             Assert.Matches(@"^Golf \(ID \d{4}\)$", name);
-            Assert.Equal("pw", room.CustomProperties["ROOM_PASS"]);
+            // The lobby lists only the password's hash; the text stays inside the room.
+            Assert.Equal(NetworkManager.Instance.HashRoomPass((int)room.CustomProperties["ROOM_ID"], "pw"), room.CustomProperties["ROOM_PASS"]);
+            Assert.DoesNotContain("pw", room.PropertiesListedInLobby.Select(key => room.CustomProperties[key]));
+            Assert.Equal("pw", room.CustomProperties["ROOM_PASS_TEXT"]);
             Assert.Equal((byte)8, room.MaxPlayers);
             Assert.Equal("Friends", room.Lobby.Name);
             Assert.Equal(true, room.CustomProperties["NEED_LEVEL_SYNC"]);
@@ -219,7 +222,7 @@ namespace Tests
         public void A_locked_room_asks_for_its_password_and_a_retry_after_a_failed_join_works() => Sandbox.Run(() =>
         {
             Friends.OpenList();
-            PhotonCloud.Member bob = Friends.Room("Locked", ("max", 2), ("ROOM_PASS", "pw"));
+            PhotonCloud.Member bob = Friends.Room("Locked", ("max", 2), ("ROOM_PASS", NetworkManager.Instance.HashRoomPass(1000 + "Locked".Length, "pw")));
             Steps.FramesUntil(() => Friends.RoomNames().Count == 1, 300);
 
             Game.Call("RoomRow.EnterRoom");
@@ -320,7 +323,8 @@ namespace Tests
             Assert.Equal("Level3", room.CustomProperties["LEVEL_DROPDOWN_OPTION"]);
             Assert.Equal((byte)4, room.MaxPlayers);
             Assert.Matches(@"^Putt \(ID \d{4}\)$", (string)room.CustomProperties["ROOM_NAME"]);
-            Assert.Equal("pw", room.CustomProperties["ROOM_PASS"]);
+            Assert.Equal(NetworkManager.Instance.HashRoomPass((int)room.CustomProperties["ROOM_ID"], "pw"), room.CustomProperties["ROOM_PASS"]);
+            Assert.Equal("pw", Friends.Shown("RoomWindow/roomPassInputField/Text"));
             Assert.Equal(3, room.CustomProperties["NUMBER_OF_MATCHES"]);
             Assert.Equal(2, room.CustomProperties["GUEST_FILTER"]);
 
@@ -332,6 +336,7 @@ namespace Tests
             Game.Call("RoomWindow.SwitchVIPRoomMode");
             Assert.Equal(true, room.CustomProperties["VIP_ROOM"]);
             Assert.Null(room.CustomProperties["ROOM_PASS"]);
+            Assert.Null(room.CustomProperties["ROOM_PASS_TEXT"]);
 
             Choose("RoomWindow.ChangeGameMode", 1);
             Assert.Equal(Mode.FriendsArena, room.CustomProperties["GAME_MODE"]);
@@ -343,6 +348,25 @@ namespace Tests
             Assert.Equal("RandomLevel", room.CustomProperties["LEVEL_DROPDOWN_OPTION"]);
             Assert.Equal("200", Friends.Shown("RoomWindow/betInputField/Text"));
             Assert.Equal(new[] { "ChatSystemMessage/LevelChange", "ChatSystemMessage/GameModeChange", "ChatSystemMessage/MakeIncreasedBet" }, Friends.SentTerms(bob).Distinct());
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
+        public void A_bet_is_cancelled_when_a_client_without_coins_joins() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Kit.Set(ManagerBase<MoneyManager>.Instance, "curCoins", 1000);
+            PhotonCloud.Member bob = Friends.RoomWithBob(start: false);
+            Choose("RoomWindow.ChangeGameMode", 1);
+            Enter("betInputField", "200", "EnterBet");
+            Assert.Equal(200, bob.Room.CustomProperties["Bet"]);
+
+            Hashtable carol = Friends.Client();
+            carol.Remove("COINS");
+            PhotonCloud.JoinRoom(PhotonNetwork.room.Name, "Carol", carol);
+            EngineLoop.Frames(70);
+
+            Assert.Null(bob.Room.CustomProperties["Bet"]);
             Assert.Empty(EngineLoop.Errors);
         });
 
