@@ -209,6 +209,9 @@ public class DirCamera : MonoBehaviour
         
         if(hits != null)
         {
+            // The hits come in no order; nearest first, so the camera stops at the first obstacle.
+            Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+
             RaycastHit hit;
 
             for (int i = 0; i < hits.Length; i++)

@@ -45,6 +45,17 @@ namespace Tests
         });
 
         [Fact]
+        public void Follow_camera_stays_before_the_nearer_of_two_walls_behind_the_ball() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Object.Instantiate(GameObject.Find("BackWall"), new Vector3(0f, 0f, -10f), Quaternion.identity);
+            EngineLoop.Frames(60);
+            Assert.InRange(Cam.position.z, -9.6f, -9f);
+            AssertClean();
+        });
+
+        [Fact]
         public void Snow_falls_from_the_start_and_follows_the_level_camera() => Sandbox.Run(() =>
         {
             Game.Start();
