@@ -55,7 +55,8 @@ public class TranspMaker : MonoBehaviour
                 foreach (var hit in hits)
                 {
                     TranspMakerTag tag = hit.collider.GetComponent<TranspMakerTag>();
-                    curHittedObjs.Add(tag);
+                    if (tag != null)
+                        curHittedObjs.Add(tag);
                 }
             }
         }

@@ -83,6 +83,19 @@ namespace Tests
         });
 
         [Fact]
+        public void A_see_through_layer_object_with_nothing_to_turn_see_through_is_passed_over() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            var post = new GameObject("Post") { layer = LayerMask.NameToLayer("TransparentFX") };
+            post.transform.position = new Vector3(0f, 1f, -3f);
+            post.AddComponent<BoxCollider>().size = new Vector3(1f, 8f, 1f);
+            EngineLoop.Frames(30);
+            Assert.Equal("TreeSeeThrough", GameObject.Find("TreeMesh").GetComponent<Renderer>().sharedMaterial.name);
+            AssertClean();
+        });
+
+        [Fact]
         public void Tracking_zone_hands_the_view_to_the_tracking_camera_and_back() => Sandbox.Run(() =>
         {
             Game.Start();
