@@ -116,9 +116,9 @@ public class MovableObserveCamController : CamControllerBase
 
                     var direction = Vector3.ProjectOnPlane(Target.transform.position - newPos, Vector3.up);
 
-                    // Vector3.Angle is unsigned (0 to 180), so positions on either side map to the
-                    // same yaw.
-                    horizontalRotAngle = Vector3.Angle(Vector3.forward, direction);
+                    // The yaw of the look from the free spot to the ball, as BallAimer.SetDir takes
+                    // it, so a spot on either side keeps its side.
+                    horizontalRotAngle = Quaternion.LookRotation(direction).eulerAngles.y;
 
                     dirCam.UpdateCamPos(1, 1, Target.transform.position, horizontalRotAngle);
                 }

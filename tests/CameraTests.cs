@@ -168,6 +168,24 @@ namespace Tests
         });
 
         [Fact]
+        public void Orbit_camera_blocked_on_the_left_of_the_ball_swings_to_the_free_right() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Touch("OrbitZone");
+            Touch("OrbitObstacles");
+            // The orbit controller takes its own point for the camera's; an obstacle holds it, left of and behind the ball.
+            Vector3 blocked = MovableObserveCamController.Instance.transform.position;
+            var rock = new GameObject("Rock") { layer = LayerMask.NameToLayer("CamObstacle") };
+            rock.transform.position = blocked;
+            rock.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+            BallSpawner.Ball.transform.position = blocked + new Vector3(4f, 0.5f, 12f);
+            EngineLoop.Frames(30);
+            Assert.True(Cam.position.x > Ball.x + 1f);
+            AssertClean();
+        });
+
+        [Fact]
         public void Idle_observe_camera_runs_in_a_level_without_observe_poses() => Sandbox.Run(() =>
         {
             Game.Start();
