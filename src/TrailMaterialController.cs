@@ -106,6 +106,13 @@ public class TrailMaterialController : MonoBehaviour, IFreezableSkinPart
             index = 0;
         }
 
+        // Reading material gave the renderer its own copy of the current one; that copy goes with the swap (before the
+        // first swap the renderer may still show its prefab's material, which is kept).
+        if (curMaterial != null)
+        {
+            Destroy(trailRenderer.material);
+        }
+
         curMaterial = materials[index];
         trailRenderer.sharedMaterial = curMaterial;
     }

@@ -365,6 +365,23 @@ namespace Tests
         });
 
         [Fact]
+        public void The_calibrator_trail_keeps_one_copy_of_its_material_as_it_changes() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Equip(6);
+            Steps.PlayLevel();
+            EngineLoop.Frames(40);
+            TrailRenderer line = Local<BallSkinTrail>().trails[0].trailRenderer;
+            Material first = line.sharedMaterial;
+            object index = PhotonNetwork.player.CustomProperties["SKIN_CALIBRATOR_MATERIAL_INDEX"];
+            Steps.FramesUntil(() => !PhotonNetwork.player.CustomProperties["SKIN_CALIBRATOR_MATERIAL_INDEX"].Equals(index), 60);
+            EngineLoop.Frames(2);
+            // The copy of the material swapped out is gone.
+            Assert.True(first == null);
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
         public void A_second_client_in_the_room_gets_the_skin_its_moves_the_trail_and_the_players_properties() => Sandbox.Run(() =>
         {
             Game.Start();
