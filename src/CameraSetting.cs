@@ -37,7 +37,9 @@ public class CameraSetting : MonoBehaviour
         }
         else
         {
-            // The scene has no main camera yet, so wait for BallCameraSpawner to spawn one.
+            // The scene has no main camera yet, so wait for BallCameraSpawner to spawn one, with one
+            // handler however many such scenes load.
+            BallCameraSpawner.spawnCameraEvent -= OnSpawnCamera;
             BallCameraSpawner.spawnCameraEvent += OnSpawnCamera;
         }
         
