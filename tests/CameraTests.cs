@@ -45,6 +45,17 @@ namespace Tests
         });
 
         [Fact]
+        public void Follow_camera_stays_before_the_nearer_of_two_walls_behind_the_ball() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Object.Instantiate(GameObject.Find("BackWall"), new Vector3(0f, 0f, -10f), Quaternion.identity);
+            EngineLoop.Frames(60);
+            Assert.InRange(Cam.position.z, -9.6f, -9f);
+            AssertClean();
+        });
+
+        [Fact]
         public void Snow_falls_from_the_start_and_follows_the_level_camera() => Sandbox.Run(() =>
         {
             Game.Start();
@@ -68,6 +79,19 @@ namespace Tests
             UntilStopped();
             EngineLoop.Frames(30);
             Assert.Equal("TreeOpaque", tree.sharedMaterial.name);
+            AssertClean();
+        });
+
+        [Fact]
+        public void A_see_through_layer_object_with_nothing_to_turn_see_through_is_passed_over() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            var post = new GameObject("Post") { layer = LayerMask.NameToLayer("TransparentFX") };
+            post.transform.position = new Vector3(0f, 1f, -3f);
+            post.AddComponent<BoxCollider>().size = new Vector3(1f, 8f, 1f);
+            EngineLoop.Frames(30);
+            Assert.Equal("TreeSeeThrough", GameObject.Find("TreeMesh").GetComponent<Renderer>().sharedMaterial.name);
             AssertClean();
         });
 
@@ -140,6 +164,24 @@ namespace Tests
             Assert.True(MovableObserveCamController.Instance.avoidObstacleEnabled);
             Touch("OrbitObstacles", ContactPhase.Exit);
             Assert.False(MovableObserveCamController.Instance.avoidObstacleEnabled);
+            AssertClean();
+        });
+
+        [Fact]
+        public void Orbit_camera_blocked_on_the_left_of_the_ball_swings_to_the_free_right() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Steps.PlayLevel();
+            Touch("OrbitZone");
+            Touch("OrbitObstacles");
+            // The orbit controller takes its own point for the camera's; an obstacle holds it, left of and behind the ball.
+            Vector3 blocked = MovableObserveCamController.Instance.transform.position;
+            var rock = new GameObject("Rock") { layer = LayerMask.NameToLayer("CamObstacle") };
+            rock.transform.position = blocked;
+            rock.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+            BallSpawner.Ball.transform.position = blocked + new Vector3(4f, 0.5f, 12f);
+            EngineLoop.Frames(30);
+            Assert.True(Cam.position.x > Ball.x + 1f);
             AssertClean();
         });
 
