@@ -127,8 +127,10 @@ public class BundlePatcher : MonoBehaviour
             if (request.error != null)
                 yield break;
 
+            // Null when a loader holds this bundle already; the download is cached all the same.
             AssetBundle bundle = DownloadHandlerAssetBundle.GetContent(request);
-            bundle.Unload(true);
+            if (bundle != null)
+                bundle.Unload(true);
         }
 
         manifestAB.Unload(true);

@@ -54,6 +54,12 @@ public class SceneLoader : MonoBehaviour
             curSceneBundle = DownloadHandlerAssetBundle.GetContent(request);
             loadedBundles.Add(curSceneBundle);
         }
+        else
+        {
+            // A failed download loads no scene: the shown one stays.
+            Debug.LogError(request.url + ": " + request.error);
+            yield break;
+        }
 
         foreach (var item in curSceneInfo.sceneBundleDependencies)
         {
@@ -63,6 +69,11 @@ public class SceneLoader : MonoBehaviour
             {
                 var bundle = DownloadHandlerAssetBundle.GetContent(request);
                 loadedBundles.Add(bundle);
+            }
+            else
+            {
+                Debug.LogError(request.url + ": " + request.error);
+                yield break;
             }
         }
 
@@ -82,7 +93,8 @@ public class SceneLoader : MonoBehaviour
     {
         foreach (var bundle in loadedBundles)
         {
-            bundle.Unload(true);
+            // The shown scene keeps its assets until the next scene replaces it.
+            bundle.Unload(false);
         }
         curSceneBundle = null;
         loadedBundles.Clear();

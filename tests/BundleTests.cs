@@ -35,6 +35,17 @@ namespace Tests
             return folder;
         }
 
+        /// <summary>Starts with the host's bundle server, lets the patch end and loads the test scene with the P key; the scene loader's bundles.</summary>
+        static System.Collections.IList TestSceneLoaded()
+        {
+            BundleServer.Folder = Scenes.BundleServerFolder;
+            Game.Start();
+            Steps.FramesUntil(() => Patched, 10);
+            Game.Execute("key P");
+            Steps.FramesUntil(() => SceneManager.GetActiveScene().name == "test", 10);
+            return (System.Collections.IList)Field(Object.FindObjectOfType<SceneLoader>(), "loadedBundles");
+        }
+
         [Fact]
         public void Patching_at_start_downloads_the_bundles_behind_the_panel_then_the_enter_button_works() => Sandbox.Run(() =>
         {
@@ -87,14 +98,7 @@ namespace Tests
         [Fact]
         public void The_P_key_loads_the_test_scene_from_its_bundle_and_dependency() => Sandbox.Run(() =>
         {
-            BundleServer.Folder = Scenes.BundleServerFolder;
-            Game.Start();
-            Steps.FramesUntil(() => Patched, 10);
-
-            Game.Execute("key P");
-            Steps.FramesUntil(() => SceneManager.GetActiveScene().name == "test", 10);
-
-            var loaded = (System.Collections.IList)Field(Object.FindObjectOfType<SceneLoader>(), "loadedBundles");
+            var loaded = TestSceneLoaded();
             Assert.Equal(new[] { "test", "shared" }, loaded.Cast<AssetBundle>().Select(b => b.name));
             Assert.Empty(EngineLoop.Errors);
         });
@@ -112,6 +116,35 @@ namespace Tests
             var loaded = (System.Collections.IList)Field(Object.FindObjectOfType<SceneLoader>(), "loadedBundles");
             Assert.Equal(new[] { "test" }, loaded.Cast<AssetBundle>().Select(b => b.name));
             Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+        });
+
+        [Fact]
+        public void The_P_key_during_the_patch_lets_the_patch_finish() => Sandbox.Run(() =>
+        {
+            BundleServer.Folder = Scenes.BundleServerFolder;
+            Game.Start();
+            Game.Execute("key P");
+            Steps.FramesUntil(() => Patched, 10);
+
+            Assert.True(EnterUsable);
+            Assert.Equal(1, PlayerPrefs.GetInt("isPatchCompleted"));
+        });
+
+        [Fact]
+        public void A_failed_scene_download_keeps_the_shown_scene_and_its_assets_and_downloads_no_dependency() => Sandbox.Run(() =>
+        {
+            var loaded = TestSceneLoaded();
+            TextAsset readme = loaded.Cast<AssetBundle>().Single(b => b.name == "shared").LoadAsset<TextAsset>("readme");
+            Scene shown = SceneManager.GetActiveScene();
+
+            BundleServer.Folder = ServerWithout("test");
+            Game.Execute("key P");
+            EngineLoop.Frames(10);
+
+            Assert.Equal(shown, SceneManager.GetActiveScene());
+            Assert.True(readme != null);
+            Assert.Empty(loaded);
+            Assert.Contains(EngineLoop.Errors, e => e.Contains("/Android/test"));
         });
 
         [Fact]
