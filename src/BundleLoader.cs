@@ -46,6 +46,8 @@ public class BundleLoader : MonoBehaviour
 
             yield return null;
         }
+
+        ping.DestroyPing();
     }
 
     private void GotConnection()

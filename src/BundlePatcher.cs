@@ -87,7 +87,7 @@ public class BundlePatcher : MonoBehaviour
         string assetName = "Android";
         string pathAndUrl = "ftp://" + bundleServerIP + "/Android/" + assetName;
 
-        UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(pathAndUrl, 0, 0);
+        using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(pathAndUrl, 0, 0);
         yield return request.SendWebRequest();
 
         if (request.error == null)
@@ -115,7 +115,7 @@ public class BundlePatcher : MonoBehaviour
 
             Caching.ClearOtherCachedVersions(bundleName, serverBundleHash);
 
-            UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(path + bundleName, serverBundleHash, 0);
+            using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(path + bundleName, serverBundleHash, 0);
             request.SendWebRequest();
 
             while (!request.isDone)

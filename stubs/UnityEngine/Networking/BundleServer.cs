@@ -48,5 +48,10 @@ namespace UnityEngine
         public bool isDone => reachable && Time.frameCount > sentFrame;
 
         public int time => isDone ? Mathf.RoundToInt(EngineLoop.FrameTime * 1000f) : -1;
+
+        // The stand-in holds no native resource to release.
+        public void DestroyPing()
+        {
+        }
     }
 }

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         readonly Hash128? version;
         UnityWebRequestAsyncOperation operation;
@@ -32,6 +32,11 @@ namespace UnityEngine.Networking
             operation = new UnityWebRequestAsyncOperation();
             NextFrame.Run(Finish);
             return operation;
+        }
+
+        // The stand-in holds no native resource to release; a bundle got from the request stays loaded.
+        public void Dispose()
+        {
         }
 
         // A request with a version (or hash) is served from the cache when that version is there, and caches what it downloads.
