@@ -87,7 +87,7 @@ public class BundlePatcher : MonoBehaviour
         string assetName = "Android";
         string pathAndUrl = "ftp://" + bundleServerIP + "/Android/" + assetName;
 
-        UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(pathAndUrl, 0, 0);
+        using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(pathAndUrl, 0, 0);
         yield return request.SendWebRequest();
 
         if (request.error == null)
@@ -115,7 +115,7 @@ public class BundlePatcher : MonoBehaviour
 
             Caching.ClearOtherCachedVersions(bundleName, serverBundleHash);
 
-            UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(path + bundleName, serverBundleHash, 0);
+            using UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(path + bundleName, serverBundleHash, 0);
             request.SendWebRequest();
 
             while (!request.isDone)
@@ -127,8 +127,10 @@ public class BundlePatcher : MonoBehaviour
             if (request.error != null)
                 yield break;
 
+            // Null when a loader holds this bundle already; the download is cached all the same.
             AssetBundle bundle = DownloadHandlerAssetBundle.GetContent(request);
-            bundle.Unload(true);
+            if (bundle != null)
+                bundle.Unload(true);
         }
 
         manifestAB.Unload(true);
