@@ -54,8 +54,10 @@ public class AdsManager : ManagerBase<AdsManager>, ISaveable
         set
         {
             rewardedAdShowedTime = value;
-            // The value is stored as a float in prefs, so large tick values lose precision.
-            ManagerBase<SaveManager>.Instance.SaveToPrefs("rewardedAdShowedTime", (float)rewardedAdShowedTime);
+            // A float would round the seconds, so the long is stored as two ints, as BannerBlockStart is.
+            rewardedAdShowedTime.ToInts(out int left, out int right);
+            ManagerBase<SaveManager>.Instance.SaveToPrefs("rewardedAdShowedTimeLeft", left);
+            ManagerBase<SaveManager>.Instance.SaveToPrefs("rewardedAdShowedTimeRight", right);
         }
     }
 
@@ -135,8 +137,8 @@ public class AdsManager : ManagerBase<AdsManager>, ISaveable
 
     private void LoadFromPrefs()
     {
-        if (ManagerBase<SaveManager>.Instance.NeedToLoadPrefs() && PlayerPrefs.HasKey("rewardedAdShowedTime"))
-            rewardedAdShowedTime = (long)PlayerPrefs.GetFloat("rewardedAdShowedTime");
+        if (ManagerBase<SaveManager>.Instance.NeedToLoadPrefs() && PlayerPrefs.HasKey("rewardedAdShowedTimeLeft"))
+            rewardedAdShowedTime = ConvertUtils.ToLong(PlayerPrefs.GetInt("rewardedAdShowedTimeLeft"), PlayerPrefs.GetInt("rewardedAdShowedTimeRight"));
         // All banner prefs values are loaded together or none are. The right half is not checked
         // before it is read.
         if (ManagerBase<SaveManager>.Instance.NeedToLoadPrefs() &&

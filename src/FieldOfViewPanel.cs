@@ -21,6 +21,11 @@ public class FieldOfViewPanel : MonoBehaviour, IInitializableUI
         slider.value = ManagerBase<SettingsManager>.Instance.curFieldOfView;
         sliderTextLoc.OnLocalize(true);
 	}
+
+	void OnDestroy()
+    {
+        SaveManager.LoadEndEvent -= UpdateSlider;
+	}
 	
 	public void SetSlider()
     {

@@ -123,6 +123,7 @@ public class LevelButton : MonoBehaviour
     private void OnDestroy()
     {
         SelectedLevelPanel.SelectLevelEvent -= OnSelectLevel;
+        SaveManager.LoadEndEvent -= UpdateButton;
     }
     private void OnEnable()
     {

@@ -72,11 +72,13 @@ public class SoundManager : ManagerBase<SoundManager>, ISaveable
 
         audioSource.clip = countdownClip.clip;
         audioSource.volume = countdownClip.volume;
-        audioSource.PlayScheduled(playbackStartTime);
+        // PlayScheduled takes a time of the audio clock, so the delay is added to its current time.
+        audioSource.PlayScheduled(AudioSettings.dspTime + playbackStartTime);
 
         var time = NetworkTimer.Instance.GetTime();
-        // The stop time is measured on the network timer: for 3.4 − 0.6 the clip runs for 2.8 s.
-        var endTime = time + playbackEndTime - playbackStartTime;
+        // The stop time is measured on the network timer: the clip plays from 0.6 s to 3.4 s, for
+        // 3.4 − 0.6 = 2.8 s.
+        var endTime = time + playbackEndTime;
         while (NetworkTimer.Instance.GetTime() < endTime)
         {
             yield return null;

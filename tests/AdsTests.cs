@@ -99,6 +99,24 @@ namespace Tests
         }
 
         [Fact]
+        public void The_rewarded_ad_showed_time_is_read_back_from_prefs_to_the_second()
+        {
+            string data = Sandbox.NewDataPath();
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                AdsManager.Instance.RewardedAdShowedTime = 1700000001;
+            }, data);
+            File.Delete(Path.Combine(data, "save.json"));
+
+            Sandbox.Run(() =>
+            {
+                Game.Start();
+                Assert.Equal(1700000001, AdsManager.Instance.RewardedAdShowedTime);
+            }, data);
+        }
+
+        [Fact]
         public void Show_ad_button_shows_an_ad() => Sandbox.Run(() =>
         {
             Game.Start();

@@ -93,6 +93,20 @@ namespace Tests
         });
 
         [Fact]
+        public void The_countdown_waits_out_the_part_of_a_second_before_it_plays() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            AudioSource source = Camera.main.GetComponentInChildren<AudioSource>(true);
+            EngineLoop.Frames(60);
+
+            ManagerBase<SoundManager>.Instance.PlayCountdown(2.5f);
+            EngineLoop.Frames(25);
+            Assert.False(source.isPlaying);
+            EngineLoop.Frames(10);
+            Assert.True(source.isPlaying);
+        });
+
+        [Fact]
         public void Shooting_turns_the_aim_sets_the_power_launches_the_ball_and_counts_the_hit() => Sandbox.Run(() =>
         {
             Game.Start();

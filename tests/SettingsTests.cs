@@ -273,6 +273,26 @@ namespace Tests
         });
 
         [Fact]
+        public void A_load_after_the_field_of_view_panel_and_a_level_button_are_destroyed_leaves_them_alone() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            Game.Call("CampaignWindow.Open");
+            LevelButton level = Object.FindObjectsOfType<LevelButton>().First();
+            Game.Call("SettingsButton.OpenSettings");
+            Game.Set("FieldOfViewPanel.slider", "75");
+            Slider fov = Of<Slider>("FieldOfViewPanel");
+            Object.Destroy(fov.GetComponentInParent<FieldOfViewPanel>().gameObject);
+            Object.Destroy(level.gameObject);
+            EngineLoop.Frame();
+
+            ManagerBase<SaveManager>.Instance.ClearSave();
+
+            Assert.Equal(60f, Settings.curFieldOfView);
+            Assert.Equal(75f, fov.value);
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
         public void Save_to_cloud_then_cloud_sync_brings_the_save_to_a_fresh_install()
         {
             string data = Sandbox.NewDataPath();
