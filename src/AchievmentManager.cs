@@ -333,15 +333,12 @@ public class AchievmentManager : ManagerBase<AchievmentManager>, ISaveable
     /// </summary>
     private void OnLoadEnd()
     {
-        if(receivedAchievments.Count < Database.AchievmentsData.Count)
+        foreach (var achiev in Database.AchievmentsData)
         {
-            foreach (var achiev in Database.AchievmentsData)
+            if (!receivedAchievments.Exists(x => x.achievmentId == achiev.id))
             {
-                if (!receivedAchievments.Exists(x => x.achievmentId == achiev.id))
-                {
-                    var additAchiev = new ReceivedAchievment(achiev.id, false, achiev.platformId);
-                    receivedAchievments.Add(additAchiev);
-                }
+                var additAchiev = new ReceivedAchievment(achiev.id, false, achiev.platformId);
+                receivedAchievments.Add(additAchiev);
             }
         }
         fillAchievementsFromSocialEvent?.Invoke();

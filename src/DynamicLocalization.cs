@@ -102,7 +102,8 @@ public class DynamicLocalization : RegisterGlobalParameters
         }
         else if (paramName == "TimeToDischarge")
         {
-            return ManagerBase<AdsManager>.Instance.BannerFrequencyMin.ToString();
+            // The minutes of charge left, rounded up: BannerCooldownSec counts the seconds used.
+            return Mathf.CeilToInt(ManagerBase<AdsManager>.Instance.BannerFrequencyMin - ManagerBase<AdsManager>.Instance.BannerCooldownSec / 60f).ToString();
         }
 
         return null;

@@ -164,5 +164,7 @@ public class MusicController : Photon.PunBehaviour
         }
 
         startPlayCor = null;
+        // A slider lowered below the volume already reached ends the fade above it.
+        UpdateVolume();
     }
 }

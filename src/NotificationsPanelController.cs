@@ -596,7 +596,11 @@ public class NotificationsPanelController : MonoBehaviour, IInitializableUI
         // After show notifications for a moment start hiding it.
         if (dontUseCoroutine == false)
         {
-            // Each spawn starts another fade chain without stopping the previous one.
+            // One fade chain at a time: the previous one stops, so the slider stops the only one.
+            if (notifyCoroutine != null)
+            {
+                coroutineHelper.StopCoroutine(notifyCoroutine);
+            }
             notifyCoroutine = coroutineHelper.StartCoroutine(ShowNotificationWaiting());
         }
     }
@@ -637,8 +641,7 @@ public class NotificationsPanelController : MonoBehaviour, IInitializableUI
     {
         if (notificationScrollbar.interactable == true)
         {
-            // Only the most recently started coroutine is stopped; others still running on
-            // coroutineHelper are not.
+            // Spawns and the slider keep a single fade chain, so stopping it stops the fading.
             if (notifyCoroutine != null)
             {
                 coroutineHelper.StopCoroutine(notifyCoroutine);
