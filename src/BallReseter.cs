@@ -261,6 +261,11 @@ public class BallReseter : MonoBehaviour, IInitializable, IRestartable
 			transform.position = startPos;
 			transform.rotation = startRot;
 			ballAimer.SetDir(startDir);
+			ballMovement.CurMovementState = BallMovement.MovementState.Stopped;
+			if (ballMovement.IsBallFreezed)
+			{
+				ballMovement.FreezeBallState(false);
+			}
 
 			if (ResetToPosEvent != null)
 			{

@@ -53,7 +53,7 @@ public class BallSkinSound : MonoBehaviour
 	private SkinCalibrator calibratorSkin;
 
 	/// <summary>
-	/// With no AudioSource on the main camera, collision sounds are skipped.
+	/// With no AudioSource on the main camera, the ball's sounds are skipped.
 	/// </summary>
 	private bool IsEnabled => audioSource != null;
 
@@ -205,6 +205,10 @@ public class BallSkinSound : MonoBehaviour
 
 	private void PlayClip(AudioClipVolume clip, float volumeMulty = 1f)
 	{
+		if (!IsEnabled)
+		{
+			return;
+		}
 		// The final volume multiplies the clip volume, the impact factor and the sound setting.
 		audioSource.PlayOneShot(clip.clip, clip.volume * volumeMulty * ManagerBase<SettingsManager>.Instance.curSoundsVolume);
 	}

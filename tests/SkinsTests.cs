@@ -279,6 +279,18 @@ namespace Tests
         });
 
         [Fact]
+        public void A_level_camera_without_an_audio_source_leaves_the_ball_sounds_out() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            BallCameraSpawner.spawnCameraEvent += () => Object.DestroyImmediate(Camera.main.GetComponent<AudioSource>());
+            Steps.PlayLevel();
+
+            Shoot();
+            Assert.Equal(BallMovement.MovementState.Moving, BallSpawner.Ball.GetComponent<BallMovement>().CurMovementState);
+            Assert.Empty(EngineLoop.Errors);
+        });
+
+        [Fact]
         public void The_laser_burns_the_skin_and_hides_the_trail_until_the_blow_ends() => Sandbox.Run(() =>
         {
             Game.Start();
