@@ -85,8 +85,11 @@ public class FlyingPlatform : MonoBehaviour
                 {
                     Sync();
                 }
+                else
+                {
+                    waitForSync += Time.fixedDeltaTime;
+                }
             }
-            waitForSync += Time.fixedDeltaTime;
 
             transform.localPosition = routeSolver.GetLocalPositionByTime(timer);
         }

@@ -109,6 +109,36 @@ namespace Tests
         });
 
         [Fact]
+        public void Flying_platform_due_for_a_resync_while_moving_waits_for_its_stop() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            // Moves of 3 s between stops of 1 s: a resync due in a move waits less than syncTimeLimit for the stop.
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                var flying = Object.FindObjectOfType<FlyingPlatform>();
+                if (flying != null)
+                {
+                    Field<System.Collections.Generic.List<Telranex.Waypoint>>(flying, "waypoints").ForEach(w => { w.moveSpeed = 2f; w.waitTime = 1f; });
+                }
+            };
+            Steps.PlayLevel();
+            var platform = Object.FindObjectOfType<FlyingPlatform>();
+            var route = Field<Telranex.RouteSolver>(platform, "routeSolver");
+            double due = Field<double>(platform, "syncTimer");
+            int syncs = 0;
+            for (int i = 0; i < 1500; i++)
+            {
+                EngineLoop.Frame();
+                if (Field<double>(platform, "syncTimer") == due) continue;
+                due = Field<double>(platform, "syncTimer");
+                syncs++;
+                // The sync is scheduled syncTime after the local time it was made at.
+                Assert.Equal(0f, route.GetSpeedByTime(due - platform.syncTime).magnitude);
+            }
+            Assert.True(syncs >= 2);
+        });
+
+        [Fact]
         public void Route_speed_is_the_rate_of_its_position_on_the_ramps_too() => Sandbox.Run(() =>
         {
             Game.Start();

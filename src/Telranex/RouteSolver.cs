@@ -95,7 +95,7 @@ namespace Telranex
                     route[curpoint].localPosition = Vector3.Lerp(route[curpoint - 1].localPosition, CalcUserLocalPos(waypoints[endpoint]), routeParamA);
                     route[curpoint].globalPosition = Vector3.Lerp(route[curpoint - 1].globalPosition, waypoints[endpoint].Position, routeParamA);
                     route[curpoint].time = route[curpoint - 1].time + Vector3.Distance(route[curpoint].globalPosition, route[curpoint - 1].globalPosition) / waypoints[endpoint].MoveSpeed;
-                    route[curpoint].rotAngle = startRotAngle + (int)Mathf.Lerp(0, waypoints[endpoint].MoveRotAngle, routeParamA);
+                    route[curpoint].rotAngle = startRotAngle + (int)Mathf.Lerp(0, waypoints[endpoint].MoveRotAngle, 1 - accDist / Vector3.Distance(route[startpoint - 1].globalPosition, waypoints[endpoint].Position));
                     route[curpoint].type = RouteSolverPoint.RoutePointType.UniformMotion;
                     route[curpoint].value = waypoints[endpoint].MoveSpeed;
                     route[curpoint].waypoint = waypoints[endpoint];
