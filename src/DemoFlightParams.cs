@@ -100,7 +100,8 @@ public class DemoFlightParams : MonoBehaviour
 
 		var idx = distanceLerps.IndexOf(find);
 
-		var findPrev = distanceLerps[--idx];
+		// Before the first entry the path's start, distance 0 at parameter 0, is the previous pair.
+		var findPrev = idx > 0 ? distanceLerps[--idx] : new DistanceLerp();
 
 		// For example, entries (10, 0.2) and (20, 0.6) with a distance of 15 give a fraction of
 		// 0.5 and a result of 0.4.

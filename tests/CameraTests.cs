@@ -182,6 +182,29 @@ namespace Tests
         });
 
         [Fact]
+        public void Level_4_flight_whose_table_starts_past_the_path_start_still_flies_to_its_end() => Sandbox.Run(() =>
+        {
+            Game.Start();
+            ManagerBase<DebugManager>.Instance.CurParams.unlockAllLevels = true;
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                var table = Object.FindObjectOfType<DemoFlightParams>();
+                if (table != null)
+                {
+                    Field<System.Collections.IList>(table, "distanceLerps").RemoveAt(0);
+                }
+            };
+            Steps.PlayLevel(4);
+            var flight = Object.FindObjectOfType<DemoFlightCamera>();
+
+            Touch("CheckpointHole");
+            Steps.FramesUntil(() => CamControllerBase.ActiveController == flight, 300);
+            Steps.FramesUntil(() => CamControllerBase.ActiveController == DirCamController.Instance, 600);
+            Assert.InRange((flight.transform.position - new Vector3(0f, 6f, 26f)).magnitude, 0f, 0.5f);
+            AssertClean();
+        });
+
+        [Fact]
         public void Level_camera_takes_its_level_settings_and_the_field_of_view() => Sandbox.Run(() =>
         {
             Game.Start();
