@@ -331,7 +331,7 @@ public class NewChat : MonoBehaviour, IInitializableUI
         }
     }
 
-    private void OnFinishSync(bool obj)
+    private void OnFinishSync(bool success)
     {
         if (MatchManager.Instance.MyState != MatchManager.State.InMenu && needHideMessage)
         {
@@ -601,12 +601,12 @@ public class NewChat : MonoBehaviour, IInitializableUI
     }
     #endregion
 
-    private void OnSceneChenged(Scene arg0, LoadSceneMode arg1)
+    private void OnSceneChenged(Scene scene, LoadSceneMode loadSceneMode)
     {
         dontUseCoroutine = false;
         // Any scene whose name contains "level", in any letter case, resets the scrollbar size on
         // the next Update. Every scene load clears the history.
-        if (arg0.name.ToLower().Contains("level"))
+        if (scene.name.ToLower().Contains("level"))
         {
             levelLoaded = true;
         }

@@ -378,7 +378,7 @@ public class PlayerStatsManager : ManagerBase<PlayerStatsManager>, ISaveable {
 
     private void TryEndGameSync() {
         var players = RoleManager.Instance.Players;
-        var isRoleManager = RoleManager.Instance.IsPlayer(PhotonNetwork.player);
+        var isLocalPlayerPlaying = RoleManager.Instance.IsPlayer(PhotonNetwork.player);
 
         if (RoleManager.Instance.Clients.Count > 0 &&
             (MatchSetupManager.Instance.Mode & (MatchSetupManager.GameMode.Arena1x1 |
@@ -418,7 +418,7 @@ public class PlayerStatsManager : ManagerBase<PlayerStatsManager>, ISaveable {
                     return;
                 }
 
-                if (isRoleManager && !PhotonNetwork.player.CustomProperties.ContainsKey(FinishCPKey)) {
+                if (isLocalPlayerPlaying && !PhotonNetwork.player.CustomProperties.ContainsKey(FinishCPKey)) {
                     playerStats.finishTime = NOT_FINISHED_TIME;
                     NetworkManager.Instance.SetCustomProperty(PhotonNetwork.player, FinishCPKey,
                         playerStats.finishTime);
@@ -438,7 +438,7 @@ public class PlayerStatsManager : ManagerBase<PlayerStatsManager>, ISaveable {
                         playersStats.Where(x => x.finishTime == NOT_FINISHED_TIME).ToList().ForEach(x => x.place = lastPlace);
                     }
                 }
-                else if (isArena && isRoleManager) {
+                else if (isArena && isLocalPlayerPlaying) {
                     if (IsPlayerFinished(PhotonNetwork.player)) {
                         playerStats.finishTime = (double) PhotonNetwork.player.CustomProperties[FinishCPKey];
                     }
@@ -449,7 +449,7 @@ public class PlayerStatsManager : ManagerBase<PlayerStatsManager>, ISaveable {
                     playerStats.place = 1;
                 }
 
-                if (isRoleManager) {
+                if (isLocalPlayerPlaying) {
                     curRoomSkillList.Enqueue((int) playerStats.CurrentSkill);
                     if (curRoomSkillList.Count > curRoomSkillListLength) {
                         curRoomSkillList.Dequeue();

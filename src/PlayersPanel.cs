@@ -75,7 +75,7 @@ public class PlayersPanel : MonoBehaviour, IInitializableUI {
     }
 
     //--------------------------------------------------------------------
-    private void OnSceneLoaded(UnityEngine.SceneManagement.Scene arg0, UnityEngine.SceneManagement.LoadSceneMode arg1) {
+    private void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode loadSceneMode) {
         PanelOffset(false);
     }
 
@@ -192,17 +192,17 @@ public class PlayersPanel : MonoBehaviour, IInitializableUI {
     //--------------------------------------------------------------------
     private void OnUpdateClientsList() {
 
-        PlayerRow existingPeer = null;
+        PlayerRow staleRow = null;
         // Removes rows, one per pass, until every remaining row belongs to a current client.
         do {
-            existingPeer = playerRowList.Find(playerRow =>
+            staleRow = playerRowList.Find(playerRow =>
                 !ManagerBase<RoleManager>.Instance.Clients.Any(client => client == playerRow.player));
 
-            if (existingPeer != null) {
-                Destroy(existingPeer.gameObject);
-                playerRowList.Remove(existingPeer);
+            if (staleRow != null) {
+                Destroy(staleRow.gameObject);
+                playerRowList.Remove(staleRow);
             }
-        } while (existingPeer != null);
+        } while (staleRow != null);
 
         UpdatePlayersTableData();
     }

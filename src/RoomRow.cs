@@ -167,8 +167,8 @@ public class RoomRow : MonoBehaviour
                 //запись типа игры
                 ManagerBase<MatchSetupManager>.Instance.Mode = gameMode;
                 //запись уровня для загрузки
-                string levelIndex = NetworkManager.Instance.GetCustomProperty<string>(PhotonNetwork.room, "C0");
-                ManagerBase<MatchManager>.Instance.StartMatch(levelIndex);
+                string levelName = NetworkManager.Instance.GetCustomProperty<string>(PhotonNetwork.room, "C0");
+                ManagerBase<MatchManager>.Instance.StartMatch(levelName);
             }
             else
             {

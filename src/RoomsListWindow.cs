@@ -318,7 +318,7 @@ public class RoomsListWindow : Window
 					{ "C1", GameConfigManager.Instance.GameConnectVersion},
 					{ "NEED_LEVEL_SYNC", true },
                 } };
-				List<string> list = new List<string>(3)
+				List<string> propertiesForLobby = new List<string>(3)
 				{
 					"GAME_MODE",
 					"ROOM_NAME",
@@ -335,7 +335,7 @@ public class RoomsListWindow : Window
 					roomOptions.CustomRoomProperties.Add("ROOM_PASS", NetworkManager.Instance.HashRoomPass(roomId, roomPassInputField.text));
 					roomOptions.CustomRoomProperties.Add("ROOM_PASS_TEXT", roomPassInputField.text);
 				}
-				roomOptions.CustomRoomPropertiesForLobby = list.ToArray();
+				roomOptions.CustomRoomPropertiesForLobby = propertiesForLobby.ToArray();
 				NetworkManager.Instance.CreateRoom(null, roomOptions, new TypedLobby("Friends", LobbyType.SqlLobby), OnRoomCreated);
 			}
 		});
