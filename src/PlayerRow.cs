@@ -132,7 +132,7 @@ public class PlayerRow : MonoBehaviour {
             }
         } else {
             if (player.CustomProperties.ContainsKey("CURRENT_ROOM_SKILL")) {
-                currentSkillText.text = ((object)player.CustomProperties["CURRENT_ROOM_SKILL"]).ToString();
+                currentSkillText.text = player.CustomProperties["CURRENT_ROOM_SKILL"].ToString();
             } else {
                 currentSkillText.text = "0";
             }
@@ -153,7 +153,7 @@ public class PlayerRow : MonoBehaviour {
         }
 
         if (player.CustomProperties.ContainsKey("STARS")) {
-            starsText.text = ((object)player.CustomProperties["STARS"]).ToString();
+            starsText.text = player.CustomProperties["STARS"].ToString();
         }
 
         if (player.CustomProperties.ContainsKey("COUNT_COMPLETED_LEVELS") &&
@@ -163,11 +163,11 @@ public class PlayerRow : MonoBehaviour {
             if ((int)player.CustomProperties["COUNT_COMPLETED_LEVELS"] >= Database.LevelsData.Count) {
                 achievsIcon.SetActive(true);
                 levelIcon.SetActive(false);
-                levelOrAchievsText.text = ((object)player.CustomProperties["COUNT_RECEIVED_ACHIEVMENTS"]).ToString();
+                levelOrAchievsText.text = player.CustomProperties["COUNT_RECEIVED_ACHIEVMENTS"].ToString();
             } else {
                 achievsIcon.SetActive(false);
                 levelIcon.SetActive(true);
-                levelOrAchievsText.text = ((object)player.CustomProperties["COUNT_COMPLETED_LEVELS"]).ToString();
+                levelOrAchievsText.text = player.CustomProperties["COUNT_COMPLETED_LEVELS"].ToString();
             }
         }
     }
