@@ -255,9 +255,7 @@ public class LevelLoadManager : ManagerBase<LevelLoadManager>
             var isMenuLoading = sceneName == "Menu";
             NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "C0", sceneName);
 
-            // These modes are the same as syncedLoadMask.
-            if ((ManagerBase<MatchSetupManager>.Instance.Mode &
-                    (MatchSetupManager.GameMode.Arena1x1 | MatchSetupManager.GameMode.FriendsCampaign | MatchSetupManager.GameMode.FriendsArena | MatchSetupManager.GameMode.FriendsArenaBet)) != 0 &&
+            if ((ManagerBase<MatchSetupManager>.Instance.Mode & syncedLoadMask) != 0 &&
                         !isMenuLoading)
                 NetworkManager.Instance.SetCustomProperty(PhotonNetwork.room, "START_LEVEL_LOAD_TIME", NetworkTimer.Instance.GetTime());
             else

@@ -381,10 +381,7 @@ public class PlayerStatsManager : ManagerBase<PlayerStatsManager>, ISaveable {
         var isLocalPlayerPlaying = RoleManager.Instance.IsPlayer(PhotonNetwork.player);
 
         if (RoleManager.Instance.Clients.Count > 0 &&
-            (MatchSetupManager.Instance.Mode & (MatchSetupManager.GameMode.Arena1x1 |
-                                                MatchSetupManager.GameMode.FriendsCampaign |
-                                                MatchSetupManager.GameMode.FriendsArena |
-                                                MatchSetupManager.GameMode.FriendsArenaBet)) != 0 &&
+            (MatchSetupManager.Instance.Mode & gameEndSyncMask) != 0 &&
             MatchManager.Instance.MyState == MatchManager.State.Playing &&
             !endGameProcessing) {
             endGameProcessing = true;
