@@ -11,22 +11,22 @@ public class ControlSchemeWindow : Window
     protected override void OnInit()
     {
         Instance = this;
-        var levelDatas = ManagerBase<GameProgressManager>.Instance.levelsPassState;
+        var passStates = ManagerBase<GameProgressManager>.Instance.levelsPassState;
         // Missing or empty progress counts as level 1 not yet passed.
-        if (levelDatas == null || levelDatas.Count == 0)
+        if (passStates == null || passStates.Count == 0)
         {
             Window.WindowOpenedEvent += OnWindowOpened;
             return;
         }
 
-        var firstLevelData = levelDatas.Find(x => x.levelNumber == 1);
+        var firstLevelPassState = passStates.Find(x => x.levelNumber == 1);
         // With progress present but no record for level 1, the scheme is never shown.
-        if (firstLevelData == null)
+        if (firstLevelPassState == null)
         {
             return;
         }
 
-        if (!firstLevelData.IsLevelPassed)
+        if (!firstLevelPassState.IsLevelPassed)
         {
             Window.WindowOpenedEvent += OnWindowOpened;
         }

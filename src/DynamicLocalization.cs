@@ -47,10 +47,10 @@ public class DynamicLocalization : RegisterGlobalParameters
             var levelPassState = ManagerBase<GameProgressManager>.Instance.GetLevelPassState(SelectedLevelPanel.SelectedLevel);
             if (levelPassState != null && levelPassState.IsLevelPassed)
             {
-                TimeUtils.SecondsToMS(Convert.ToInt64(levelPassState.bestLevelPassTime), out int ms, out int sec);
+                TimeUtils.SecondsToMS(Convert.ToInt64(levelPassState.bestLevelPassTime), out int min, out int sec);
                 if (paramName.EndsWith("M"))
                 {
-                    return ms.ToString();
+                    return min.ToString();
                 }
                 else if (paramName.EndsWith("S"))
                 {
