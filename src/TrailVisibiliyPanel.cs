@@ -28,6 +28,6 @@ public class TrailVisibiliyPanel : MonoBehaviour, IInitializableUI
 
         // Publishes the flag as a Photon player custom property so it reaches other clients. This
         // also runs on every init, which republishes the value even when it has not changed.
-        NetworkManager.Instance.SetCustomProperty(PhotonNetwork.player, "TRAIL_VISIBILITY", ManagerBase<WorkshopManager>.Instance.localPlayerTrailEnabled);
+        NetworkManager.Instance.SetCustomProperty(PhotonNetwork.player, PlayerCustomProperty.TRAIL_VISIBILITY, ManagerBase<WorkshopManager>.Instance.localPlayerTrailEnabled);
     }
 }
