@@ -229,13 +229,13 @@ public class AchievmentManager : ManagerBase<AchievmentManager>, ISaveable
                 }
                 else if (achievmentId == "original")
                 {
-                    var holesCount = GolfHole.Instances;
+                    var holes = GolfHole.Instances;
                     // This needs more than three holes. A control point must be saved at hole 2
                     // while hole 1 has none.
-                    if (holesCount.Count > 3)
+                    if (holes.Count > 3)
                     {
-                        var oneHoleId = holesCount.Find(x => x.HoleId == 1);
-                        if (holesCount.Find(x => x.HoleId == 2).IsCPSaved && !oneHoleId.IsCPSaved)
+                        var firstHole = holes.Find(x => x.HoleId == 1);
+                        if (holes.Find(x => x.HoleId == 2).IsCPSaved && !firstHole.IsCPSaved)
                         {
                             ReportAchievment("original");
                         }
@@ -344,7 +344,7 @@ public class AchievmentManager : ManagerBase<AchievmentManager>, ISaveable
         fillAchievementsFromSocialEvent?.Invoke();
     }
 
-    private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         dontHaveOuts = true;
         dontFiredByLaser = true;
@@ -363,7 +363,7 @@ public class AchievmentManager : ManagerBase<AchievmentManager>, ISaveable
         dontFiredByLaser = false;
     }
 
-    private void OnSetControlPoint(GolfHole obj)
+    private void OnSetControlPoint(GolfHole golfHole)
     {
         TryGetAchievments("original");
     }

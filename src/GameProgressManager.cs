@@ -39,15 +39,15 @@ public class GameProgressManager : ManagerBase<GameProgressManager>, ISaveable
     {
         get
         {
-            var curSceneName = SceneManager.GetActiveScene();
+            var curScene = SceneManager.GetActiveScene();
             // Re-resolves whenever the active scene changes. A scene with no saved entry gets a
             // new one that is added to the saved list.
-            if (_curLevelPassState == null || _curLevelPassState.sceneName != curSceneName.name)
+            if (_curLevelPassState == null || _curLevelPassState.sceneName != curScene.name)
             {
-                _curLevelPassState = GetLevelPassState(curSceneName.name);
+                _curLevelPassState = GetLevelPassState(curScene.name);
                 if (_curLevelPassState == null)
                 {
-                    _curLevelPassState = new LevelPassState(curSceneName.name, CurLevelData.levelNumber);
+                    _curLevelPassState = new LevelPassState(curScene.name, CurLevelData.levelNumber);
                     levelsPassState.Add(CurLevelPassState);
                 }
             }
@@ -103,12 +103,12 @@ public class GameProgressManager : ManagerBase<GameProgressManager>, ISaveable
         get
         {
             int stars = 0;
-            foreach (var levelData in ManagerBase<GameProgressManager>.Instance.levelsPassState)
+            foreach (var levelPassState in ManagerBase<GameProgressManager>.Instance.levelsPassState)
             {
                 // Each level contributes only its highest earned tier, not the sum of every pass.
-                if (levelData.levelPassedByStars[2] > 0) stars += 3;
-                else if (levelData.levelPassedByStars[1] > 0) stars += 2;
-                else if (levelData.levelPassedByStars[0] > 0) stars += 1;
+                if (levelPassState.levelPassedByStars[2] > 0) stars += 3;
+                else if (levelPassState.levelPassedByStars[1] > 0) stars += 2;
+                else if (levelPassState.levelPassedByStars[0] > 0) stars += 1;
             }
             return stars;
         }
@@ -223,7 +223,7 @@ public class GameProgressManager : ManagerBase<GameProgressManager>, ISaveable
     }
     private void OnFinish()
     {
-        var curSceneName = SceneManager.GetActiveScene();
+        var curScene = SceneManager.GetActiveScene();
         var curLevelData = CurLevelData;
         lastPassedLevelIndex = LevelsData.IndexOf(curLevelData);
         RewardData baseReward = curLevelData.rewards[0];
@@ -286,27 +286,27 @@ public class GameProgressManager : ManagerBase<GameProgressManager>, ISaveable
     }
     private void CheckSubAchievments()
     {
-        int curLevelIndex = CurLevelData.levelNumber;
-        string sniper = "sniperLvl" + curLevelIndex;
+        int curLevelNumber = CurLevelData.levelNumber;
+        string sniper = "sniperLvl" + curLevelNumber;
         if (Database.GetAchievmentData(sniper) != null)
         {
             ManagerBase<AchievmentManager>.Instance.TryGetAchievments(sniper);
         }
-        string racer = "racerLvl" + curLevelIndex;
+        string racer = "racerLvl" + curLevelNumber;
         if (Database.GetAchievmentData(racer) != null)
         {
             ManagerBase<AchievmentManager>.Instance.TryGetAchievments(racer);
         }
-        string immortal = "immortalLvl" + curLevelIndex;
+        string immortal = "immortalLvl" + curLevelNumber;
         if (Database.GetAchievmentData(immortal) != null)
         {
             ManagerBase<AchievmentManager>.Instance.TryGetAchievments(immortal);
         }
-        if (curLevelIndex == 20)
+        if (curLevelNumber == 20)
         {
             ManagerBase<AchievmentManager>.Instance.TryGetAchievments("dodge");
         }
-        if (curLevelIndex == 26)
+        if (curLevelNumber == 26)
         {
             ManagerBase<AchievmentManager>.Instance.TryGetAchievments("ofigenious");
         }
@@ -395,9 +395,9 @@ public class GameProgressManager : ManagerBase<GameProgressManager>, ISaveable
     }
     public LevelData GetMaxAllowedLevelForArena()
     {
-        var levelData = GetAllPassedLevels();
+        var passedLevels = GetAllPassedLevels();
         // With no passed levels, falls back to the lowest level number.
-        int levelNumber = levelData.Count > 0 ? levelData.Max(x => x.levelNumber) : LevelsData.Min(levelData => levelData.levelNumber);
+        int levelNumber = passedLevels.Count > 0 ? passedLevels.Max(x => x.levelNumber) : LevelsData.Min(levelData => levelData.levelNumber);
         return LevelsData.Find(levelData => levelData.levelNumber == levelNumber);
     }
 }

@@ -218,9 +218,9 @@ public class NotifiactionPanelsController : MonoBehaviour, IInitializableUI
 				else if (notification.id == NotificationId.Stars)
 				{
 					notificationGO = GameObject.Instantiate(startsNotificationPrefab, transform);
-					StarsNotificationPanel doubleNotification = notificationGO.GetComponent<StarsNotificationPanel>();
-					doubleNotification.SetStars(notification.stars);
-					doubleNotification.coinsText.text = notification.coins.ToString();
+					StarsNotificationPanel starsNotification = notificationGO.GetComponent<StarsNotificationPanel>();
+					starsNotification.SetStars(notification.stars);
+					starsNotification.coinsText.text = notification.coins.ToString();
 				}
 				else if (notification.id == NotificationId.Place)
 				{

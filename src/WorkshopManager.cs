@@ -49,8 +49,8 @@ public class WorkshopManager : ManagerBase<WorkshopManager>, ISaveable
             // At least one variant must count as purchased. With none, indexing the empty list
             // throws.
             var purchasedProducts = CollectPurchasedProducts();
-            int randomDroneIndex = Random.Range(0, purchasedProducts.Count);
-            return drones[purchasedProducts[randomDroneIndex].productId].subProducts[purchasedProducts[randomDroneIndex].subProductId].prefab;
+            int randomProductIndex = Random.Range(0, purchasedProducts.Count);
+            return drones[purchasedProducts[randomProductIndex].productId].subProducts[purchasedProducts[randomProductIndex].subProductId].prefab;
         }
     }
 
