@@ -282,7 +282,7 @@ public class AchievmentManager : ManagerBase<AchievmentManager>, ISaveable
         var isReported = false;
 
 
-        double steamProgress = (double)(((double)currentValue * 100) / data.param);
+        double steamProgress = (currentValue * 100) / data.param;
         if (steamProgress >= 100)
             isReported = true;
 

@@ -547,7 +547,7 @@ public class NotificationsPanelController : MonoBehaviour, IInitializableUI
                 SimpleNotificationPanel simpleNotificationPanel = notificationPrefabGO.GetComponent<SimpleNotificationPanel>();
                 int holeTimeMinutes;
                 int holeTimeSeconds;
-                TimeUtils.SecondsToMS((long)notif.time, out holeTimeMinutes, out holeTimeSeconds);
+                TimeUtils.SecondsToMS(notif.time, out holeTimeMinutes, out holeTimeSeconds);
                 simpleNotificationPanel.notificationLoc.SetTerm("notifications/holeTimeShort");
                 if (simpleNotificationPanel.notificationLocParams != null)
                 {
