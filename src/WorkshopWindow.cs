@@ -232,10 +232,7 @@ public class WorkshopWindow : Window, IInitializableUI
             browsedProductIndex--;
         }
 
-        List<WorkshopManager.WorkshopProduct> browsedProductsArray = null;
-
-
-        browsedProductsArray = WorkshopManager.Instance.drones;
+        List<WorkshopManager.WorkshopProduct> browsedProductsArray = WorkshopManager.Instance.drones;
 
         if (browsedProductIndex < 0)
         {
