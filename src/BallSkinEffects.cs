@@ -261,10 +261,10 @@ public class BallSkinEffects : SkinBase<BallSkinEffects>, IFreezableSkinPart
 		{
 			skinReshotCrown.MeshRenderer.enabled = false;
 		}
-		SkinReshot component = ballSkinTransform.GetComponent<SkinReshot>();
-		if (component != null)
+		SkinReshot skinReshot = ballSkinTransform.GetComponent<SkinReshot>();
+		if (skinReshot != null)
 		{
-			component.SwitchTextureScrollState(enabled: false);
+			skinReshot.SwitchTextureScrollState(enabled: false);
 		}
 		ballSkinTransform.textureScrolls.ForEach(delegate(TextureScroll x)
 		{
@@ -292,23 +292,23 @@ public class BallSkinEffects : SkinBase<BallSkinEffects>, IFreezableSkinPart
 		{
 			// Checked before time advances, so particles stop one frame after passing
 			// particlesTime.
-			bool flag = effectTime > particlesTime && laserBlowParticleSystem.isPlaying;
+			bool stopParticles = effectTime > particlesTime && laserBlowParticleSystem.isPlaying;
 			effectTime += Time.deltaTime;
-			float t = Mathf.Clamp(effectTime / dissolveTime, 0f, 1f);
-			float dissolveAmount = Mathf.Lerp(dissolveAmountStart, dissolveAmountEnd, t);
+			float dissolveT = Mathf.Clamp(effectTime / dissolveTime, 0f, 1f);
+			float dissolveAmount = Mathf.Lerp(dissolveAmountStart, dissolveAmountEnd, dissolveT);
 			ballSkinTransform.meshRenderers.ForEach(delegate(Renderer x)
 			{
 				x.sharedMaterial.SetFloat("_DissolveAmount", dissolveAmount);
 			});
-			if (flag)
+			if (stopParticles)
 			{
 				laserBlowParticleSystem.Stop();
 			}
-			float t2 = Mathf.Clamp(effectTime / scaleTime, 0f, 1f);
+			float scaleT = Mathf.Clamp(effectTime / scaleTime, 0f, 1f);
 			// With SkinScale 1 and endBallScalePart 0.2, halfway through scaleTime the scale is
 			// 0.6.
-			ballSkinTransform.transform.localScale = Vector3.one * Mathf.Lerp(ballSkinTransform.SkinScale, ballSkinTransform.SkinScale * endBallScalePart, t2);
-			laserBlowParticleSystem.transform.localScale = Vector3.one * Mathf.Lerp(startParticlesScale, startParticlesScale * endBallScalePart, t2);
+			ballSkinTransform.transform.localScale = Vector3.one * Mathf.Lerp(ballSkinTransform.SkinScale, ballSkinTransform.SkinScale * endBallScalePart, scaleT);
+			laserBlowParticleSystem.transform.localScale = Vector3.one * Mathf.Lerp(startParticlesScale, startParticlesScale * endBallScalePart, scaleT);
 			if (rotateParticles)
 			{
 				laserBlowParticleSystem.transform.rotation = ballSkinTransform.transform.rotation;
@@ -355,10 +355,10 @@ public class BallSkinEffects : SkinBase<BallSkinEffects>, IFreezableSkinPart
 		{
 			skinReshotCrown.Initialize();
 		}
-		SkinReshot component = ballSkinTransform.GetComponent<SkinReshot>();
-		if (component != null)
+		SkinReshot skinReshot = ballSkinTransform.GetComponent<SkinReshot>();
+		if (skinReshot != null)
 		{
-			component.SwitchTextureScrollState(enabled: true);
+			skinReshot.SwitchTextureScrollState(enabled: true);
 		}
 		ballSkinTransform.textureScrolls.ForEach(delegate(TextureScroll x)
 		{

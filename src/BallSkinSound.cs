@@ -150,25 +150,25 @@ public class BallSkinSound : MonoBehaviour
 		{
 			return;
 		}
-		DelayedMaterial item = new DelayedMaterial
+		DelayedMaterial newDelayedMaterial = new DelayedMaterial
 		{
 			delayTimer = delayInterval,
 			physicMaterial = collisionPhysMat
 		};
-		delayedMaterials.Add(item);
+		delayedMaterials.Add(newDelayedMaterial);
 		if (ballLaserBeh.IsLaserBlowProcessing)
 		{
 			// With maxImpulse 100, a speed of 50 gives volume 0.5; at or below minVolume nothing
 			// plays.
-			float num = Mathf.Clamp(collision.relativeVelocity.magnitude / maxImpulse, 0f, 1f);
-			if (num > minVolume)
+			float burningHitVolume = Mathf.Clamp(collision.relativeVelocity.magnitude / maxImpulse, 0f, 1f);
+			if (burningHitVolume > minVolume)
 			{
-				PlayRandomClip(ManagerBase<SoundManager>.Instance.burningWallHitClips, num);
+				PlayRandomClip(ManagerBase<SoundManager>.Instance.burningWallHitClips, burningHitVolume);
 			}
 			return;
 		}
-		float num2 = Mathf.Clamp(collision.relativeVelocity.magnitude / maxImpulse, 0f, 1f);
-		if (!(num2 > minVolume))
+		float hitVolume = Mathf.Clamp(collision.relativeVelocity.magnitude / maxImpulse, 0f, 1f);
+		if (!(hitVolume > minVolume))
 		{
 			return;
 		}
@@ -176,7 +176,7 @@ public class BallSkinSound : MonoBehaviour
 		SoundManager.PhysMatClips physMatClips = ManagerBase<SoundManager>.Instance.physMatClipsList.Find((SoundManager.PhysMatClips x) => x.physicMaterials.Contains(collision.collider.sharedMaterial));
 		if (physMatClips != null)
 		{
-			PlayRandomClip(physMatClips.audioClips, num2);
+			PlayRandomClip(physMatClips.audioClips, hitVolume);
 		}
 		else if (collisionClips != null)
 		{
@@ -188,7 +188,7 @@ public class BallSkinSound : MonoBehaviour
 			}
 			else
 			{
-				PlayRandomClip(collisionClips, num2);
+				PlayRandomClip(collisionClips, hitVolume);
 			}
 		}
 	}

@@ -138,7 +138,7 @@ public class BallSkinTrail : SkinBase<BallSkinTrail>, IRestartable
         RPC("UpdateTrailStateRPC", PhotonTargets.All, IsEnabled, 0f);
     }
 
-    private void OnSetControlPoint(GolfHole obj)
+    private void OnSetControlPoint(GolfHole golfHole)
     {
         bool wasEnabled = IsEnabled;
         resetingPos = true;

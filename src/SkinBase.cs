@@ -345,13 +345,13 @@ public class SkinReshot : PunBehaviour, IFreezableSkinPart
 
         if (SceneManager.GetActiveScene().name != "Menu")
         {
-            double diff2 = NetworkTimer.Instance.GetTime() - dissolveChangeStartTime;
-            if (diff2 > dissolveChangeTime)
+            double dissolveDiff = NetworkTimer.Instance.GetTime() - dissolveChangeStartTime;
+            if (dissolveDiff > dissolveChangeTime)
             {
-                diff2 = dissolveChangeTime;
+                dissolveDiff = dissolveChangeTime;
             }
 
-            factorOfTime = Convert.ToSingle(diff2 / dissolveChangeTime);
+            factorOfTime = Convert.ToSingle(dissolveDiff / dissolveChangeTime);
             float dissolveAmount = Mathf.Lerp(maxDissolveAmount, 0, factorOfTime);
             meshRenderer.material.SetFloat("_DissolveAmount", dissolveAmount);
         }
@@ -505,7 +505,7 @@ public class SkinReshotCrown : SkinBase<SkinReshotCrown>, IFreezableSkinPart
         }
     }
 
-    void OnSetControlPoint(GolfHole obj)
+    void OnSetControlPoint(GolfHole golfHole)
     {
         if (IsSyncController)
         {
@@ -521,7 +521,7 @@ public class SkinReshotCrown : SkinBase<SkinReshotCrown>, IFreezableSkinPart
     {
     }
 
-    void OnSpawnBall(GameObject obj)
+    void OnSpawnBall(GameObject ballGO)
     {
         if (BallSpawner.BallAim != null && IsSyncController)
         {
