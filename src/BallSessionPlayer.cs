@@ -62,35 +62,35 @@ public class BallSessionPlayer : MonoBehaviour
     private void LoadSessionRecord()
     {
         Scene curScene = SceneManager.GetActiveScene();
-        var curSceneName = curScene.name + "SessionRecord";
-        var pathToRecordFile = Path.Combine(Application.persistentDataPath, curSceneName);
+        var recordFileName = curScene.name + "SessionRecord";
+        var pathToRecordFile = Path.Combine(Application.persistentDataPath, recordFileName);
 
         if (File.Exists(pathToRecordFile))
         {
             var fs = File.Open(pathToRecordFile, FileMode.Open);
-            byte[] countBytes = new byte[4];
-            fs.Read(countBytes, 0, 4);
-            PrevSessionRecords = new List<Record>(BitConverter.ToInt32(countBytes, 0));
+            byte[] bytes = new byte[4];
+            fs.Read(bytes, 0, 4);
+            PrevSessionRecords = new List<Record>(BitConverter.ToInt32(bytes, 0));
 
             // Capacity equals the count read from the header. A count of 0 reads nothing more.
             for (int i = 0; i < PrevSessionRecords.Capacity; ++i)
             {
                 var curRecord = new Record();
-                countBytes = new byte[4];
-                fs.Read(countBytes, 0, 4);
-                curRecord.time = BitConverter.ToSingle(countBytes, 0);
+                bytes = new byte[4];
+                fs.Read(bytes, 0, 4);
+                curRecord.time = BitConverter.ToSingle(bytes, 0);
 
-                countBytes = new byte[4];
-                fs.Read(countBytes, 0, 4);
-                curRecord.positionX = BitConverter.ToSingle(countBytes, 0);
+                bytes = new byte[4];
+                fs.Read(bytes, 0, 4);
+                curRecord.positionX = BitConverter.ToSingle(bytes, 0);
 
-                countBytes = new byte[4];
-                fs.Read(countBytes, 0, 4);
-                curRecord.positionY = BitConverter.ToSingle(countBytes, 0);
+                bytes = new byte[4];
+                fs.Read(bytes, 0, 4);
+                curRecord.positionY = BitConverter.ToSingle(bytes, 0);
 
-                countBytes = new byte[4];
-                fs.Read(countBytes, 0, 4);
-                curRecord.positionZ = BitConverter.ToSingle(countBytes, 0);
+                bytes = new byte[4];
+                fs.Read(bytes, 0, 4);
+                curRecord.positionZ = BitConverter.ToSingle(bytes, 0);
 
                 PrevSessionRecords.Add(curRecord);
             }

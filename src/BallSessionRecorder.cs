@@ -103,25 +103,25 @@ public class BallSessionRecorder : MonoBehaviour
 		if (!isCurSessionRecordSaved && curSessionRecords != null)
 		{
 			Scene curScene = SceneManager.GetActiveScene();
-			var curSceneName = curScene.name + "SessionRecord";
-			var fs = File.Open(Path.Combine(Application.persistentDataPath, curSceneName), FileMode.Create);
-			byte[] countBytes = BitConverter.GetBytes(curSessionRecords.Count);
+			var recordFileName = curScene.name + "SessionRecord";
+			var fs = File.Open(Path.Combine(Application.persistentDataPath, recordFileName), FileMode.Create);
+			byte[] bytes = BitConverter.GetBytes(curSessionRecords.Count);
 
-			fs.Write(countBytes, 0, 4);
-			var mc = 4;
+			fs.Write(bytes, 0, 4);
+			var valueSize = 4;
 			foreach (var record in curSessionRecords)
 			{
 
-				countBytes = BitConverter.GetBytes(record.time);
-				fs.Write(countBytes, 0, mc);
-				countBytes = BitConverter.GetBytes(record.positionX);
-				fs.Write(countBytes, 0, mc);
+				bytes = BitConverter.GetBytes(record.time);
+				fs.Write(bytes, 0, valueSize);
+				bytes = BitConverter.GetBytes(record.positionX);
+				fs.Write(bytes, 0, valueSize);
 
-				countBytes = BitConverter.GetBytes(record.positionY);
-				fs.Write(countBytes, 0, mc);
+				bytes = BitConverter.GetBytes(record.positionY);
+				fs.Write(bytes, 0, valueSize);
 
-				countBytes = BitConverter.GetBytes(record.positionZ);
-				fs.Write(countBytes, 0, mc);
+				bytes = BitConverter.GetBytes(record.positionZ);
+				fs.Write(bytes, 0, valueSize);
 			}
 			fs.Close();
 			isCurSessionRecordSaved = true;
@@ -142,26 +142,26 @@ public class BallSessionRecorder : MonoBehaviour
 
 	void WriteRecord()
 	{
-		Record nextFrameRecord = null;
+		Record lastRecord = null;
 		if (curSessionRecords.Count > 0)
 		{
-			nextFrameRecord = curSessionRecords[curSessionRecords.Count - 1];
+			lastRecord = curSessionRecords[curSessionRecords.Count - 1];
 		}
 
 		var curTime = Time.timeSinceLevelLoad - startTime;
 		// Unchanged positions are not stored; havePassedRecords marks a stationary stretch. When
 		// the ball moves again, the last position is first repeated with the previous sample time,
 		// so the ghost holds still until then.
-		if (nextFrameRecord == null || (nextFrameRecord.positionX != ballGO.transform.position.x || 
-			nextFrameRecord.positionY != ballGO.transform.position.y || nextFrameRecord.positionZ != ballGO.transform.position.z))
+		if (lastRecord == null || (lastRecord.positionX != ballGO.transform.position.x || 
+			lastRecord.positionY != ballGO.transform.position.y || lastRecord.positionZ != ballGO.transform.position.z))
         {
 			if (havePassedRecords)
 			{
 				var newRecord = new Record();
 				newRecord.time = prevTime;
-				newRecord.positionX = nextFrameRecord.positionX;
-				newRecord.positionY = nextFrameRecord.positionY;
-				newRecord.positionZ = nextFrameRecord.positionZ;
+				newRecord.positionX = lastRecord.positionX;
+				newRecord.positionY = lastRecord.positionY;
+				newRecord.positionZ = lastRecord.positionZ;
 				havePassedRecords = false;
 				curSessionRecords.Add(newRecord);
 			}
