@@ -253,11 +253,11 @@ public class DirCamera : MonoBehaviour
 		verticalRot = Mathf.Clamp(verticalRot + angle, -90f, 90f);
 	}
 
-	public void AddCamZoom(float val)
+	public void AddCamZoom(float delta)
 	{
 		// Scale is the CurZoom lerp parameter, so it stays within 0 to 1. Listeners are notified
 		// even when clamping leaves it unchanged.
-		CurScale = Mathf.Clamp(CurScale + val, 0f, 1f);
+		CurScale = Mathf.Clamp(CurScale + delta, 0f, 1f);
 
 		if(UpdateZoomEvent != null)
 		{

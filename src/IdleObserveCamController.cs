@@ -233,8 +233,8 @@ public class IdleObserveCamController : CamControllerBase
             return;
         }
 
-        bool anyCloser = false;
-        bool anyFarther = false;
+        bool anyMovedAway = false;
+        bool anyMovedCloser = false;
         float cutOffValue = 0.001f;
 
         foreach (var curPos in observePoses)
@@ -248,18 +248,18 @@ public class IdleObserveCamController : CamControllerBase
             {
                 if (oldValue < newValue && (newValue - oldValue).Cutoff(3) > cutOffValue)
                 {
-                    anyCloser = true;
+                    anyMovedAway = true;
                 }
                 else if (oldValue > newValue)
                 {
-                    anyFarther = true;
+                    anyMovedCloser = true;
                 }
             }
         }
 
         // The mix is recomputed unless the target is moving away from at least one point and
         // toward none; in that case the camera holds its position and the timer restarts.
-        if (!anyCloser || anyFarther)
+        if (!anyMovedAway || anyMovedCloser)
         {
             if (Time.realtimeSinceStartup > ballOutStart + ballOutTimer)
             {

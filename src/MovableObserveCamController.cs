@@ -170,11 +170,11 @@ public class MovableObserveCamController : CamControllerBase
         // Casts from a point raised by offset above the ball rather than from its centre.
         ballPosition = new Vector3(ballPosition.x, ballPosition.y + DirCamController.Instance.offset, ballPosition.z);
 
-        Vector3 camToBall = cameraPosition - ballPosition;
+        Vector3 ballToCam = cameraPosition - ballPosition;
 
         RaycastHit hit;
 
-        if (Physics.Raycast(new Ray(ballPosition, camToBall), out hit, camToBall.magnitude, DirCamController.Instance.obstacleMask) == true)
+        if (Physics.Raycast(new Ray(ballPosition, ballToCam), out hit, ballToCam.magnitude, DirCamController.Instance.obstacleMask) == true)
         {
             Vector3 camToOutRay = ballPosition - cameraPosition;
 
@@ -205,12 +205,12 @@ public class MovableObserveCamController : CamControllerBase
             // Equals 180 degrees for any count, so it first tries the opposite side of the ball.
             float remoteAngle = 360f / pointsCount * (pointsCount / 2f);
 
-            var camToBall = currentCameraPosition - ballPosition;
+            var ballToCam = currentCameraPosition - ballPosition;
 
-            var localPoint = new Vector2(camToBall.x, camToBall.z);
+            var localPoint = new Vector2(ballToCam.x, ballToCam.z);
             var vectorRot = localPoint.Rotate(remoteAngle);
 
-            Vector3 newPos = new Vector3(vectorRot.x, camToBall.y, vectorRot.y) + ballPosition;
+            Vector3 newPos = new Vector3(vectorRot.x, ballToCam.y, vectorRot.y) + ballPosition;
 
             if (CheckObstacle(newPos, ballPosition) == false)
             {
