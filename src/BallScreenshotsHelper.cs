@@ -99,12 +99,12 @@ public class BallScreenshotsHelper : MonoBehaviour
         if (isFreezed)
         {
             // float.MaxValue trail time keeps the whole trail visible while frozen.
-            ballSkinTrail.trails.ForEach(trails => trails.trailRenderer.time = float.MaxValue);
+            ballSkinTrail.trails.ForEach(trail => trail.trailRenderer.time = float.MaxValue);
             ballSkinTrail.Animators.ForEach(animator => animator.enabled = false);
         }
         else
         {
-            ballSkinTrail.trails.ForEach(trails => trails.trailRenderer.time = trails.startTrailTime);
+            ballSkinTrail.trails.ForEach(trail => trail.trailRenderer.time = trail.startTrailTime);
             ballSkinTrail.Animators.ForEach(animator => animator.enabled = true);
         }
 

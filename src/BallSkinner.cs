@@ -46,8 +46,8 @@ public class BallSkinner : MonoBehaviour, IInitializable, IRestartable
 
     private void SpawnSkinParts()
 	{
-        var dronePrefab = WorkshopManager.Instance.isRandomDrone ? PhotonNetwork.Instantiate(WorkshopManager.Instance.RandomDronePrefab.name, transform.position, transform.rotation, 0) : PhotonNetwork.Instantiate(WorkshopManager.Instance.CurDronePrefab.name, transform.position, transform.rotation, 0);
-        BallSkinTransform skinTransform = dronePrefab.GetComponent<BallSkinTransform>();
+        var drone = WorkshopManager.Instance.isRandomDrone ? PhotonNetwork.Instantiate(WorkshopManager.Instance.RandomDronePrefab.name, transform.position, transform.rotation, 0) : PhotonNetwork.Instantiate(WorkshopManager.Instance.CurDronePrefab.name, transform.position, transform.rotation, 0);
+        BallSkinTransform skinTransform = drone.GetComponent<BallSkinTransform>();
         var trail = PhotonNetwork.Instantiate(skinTransform.TrailPrefab.name, transform.position, Quaternion.identity, 0);
 
         var effects = PhotonNetwork.Instantiate(ballEffectsPrefab.name, transform.position, Quaternion.identity, 0);
