@@ -45,9 +45,7 @@ public class MenuBallSkinner : MonoBehaviour
 
     private void Update()
     {
-        bool canChangeDrone = CanChangeDrone();
-        bool delayedChangeDrone = delayedNextDronePrefab != null;
-        if (canChangeDrone && delayedChangeDrone)
+        if (CanChangeDrone() && delayedNextDronePrefab != null)
         {
             ChangeDrone(delayedNextDronePrefab);
         }

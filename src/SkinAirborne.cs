@@ -105,8 +105,7 @@ public class SkinAirborne : MonoBehaviour, IFreezableSkinPart
         }
         // Starts from the current scale's point on the curve, so a reversed switch continues
         // smoothly instead of jumping.
-        float curTimeDis = Mathf.Lerp(0, finishTime, (thornsScaleGO.transform.localScale.x - startScale) / (finishScale - startScale));
-        curTime = curTimeDis;
+        curTime = Mathf.Lerp(0, finishTime, (thornsScaleGO.transform.localScale.x - startScale) / (finishScale - startScale));
         while (curTime < finishTime)
         {
             if(!isFreezed)
