@@ -17,7 +17,7 @@ public class LaserTrap : MonoBehaviour
     [SerializeField]
     private float length;
     private float castCooldown;
-    private LayerMask сolliderMaskWithBall;
+    private LayerMask colliderMaskWithBall;
     [SerializeField]
     private LayerMask colliderMask;
 
@@ -52,12 +52,12 @@ public class LaserTrap : MonoBehaviour
        
 
         int ballLayer = LayerMask.NameToLayer("Ball");
-        сolliderMaskWithBall = colliderMask;
+        colliderMaskWithBall = colliderMask;
         // Two masks: one with the Ball layer for normal casts, and colliderMask stripped of it for
         // casts while a laser blow is already running.
-        if ((сolliderMaskWithBall.value & (1 << ballLayer)) != (1 << ballLayer))
+        if ((colliderMaskWithBall.value & (1 << ballLayer)) != (1 << ballLayer))
         {
-            сolliderMaskWithBall.value |= 1 << ballLayer;
+            colliderMaskWithBall.value |= 1 << ballLayer;
         }
 
         if ((colliderMask.value & (1 << ballLayer)) == (1 << ballLayer))
@@ -133,7 +133,7 @@ public class LaserTrap : MonoBehaviour
     void CastLaser()
     {
         RaycastHit hit;
-        LayerMask curMask = сolliderMaskWithBall;
+        LayerMask curMask = colliderMaskWithBall;
         if (ballLaserBeh == null || ballLaserBeh.IsLaserBlowProcessing)
         {
             curMask = colliderMask;
