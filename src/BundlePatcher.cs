@@ -105,11 +105,11 @@ public class BundlePatcher : MonoBehaviour
     {
         IsPatchCompleted = false;
 
-        var array = manifest.GetAllAssetBundles();
+        var bundleNames = manifest.GetAllAssetBundles();
 
         string path = "ftp://" + bundleServerIP + "/Android/";
 
-        foreach (var bundleName in array)
+        foreach (var bundleName in bundleNames)
         {
             Hash128 serverBundleHash = manifest.GetAssetBundleHash(bundleName);
 

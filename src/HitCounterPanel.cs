@@ -48,7 +48,7 @@ public class HitCounterPanel : MonoBehaviour, IInitializableUI {
         LevelRestarter.restartLevelEvent -= OnRestartLevel;
     }
 
-    private void OnSceneLoaded( Scene arg0, LoadSceneMode arg1 ) {
+    private void OnSceneLoaded( Scene scene, LoadSceneMode mode ) {
         isAllLevelsPassed = GameProgressManager.Instance.IsAllLevelsPassed;
         if ( LevelRestarter.Instance != null ) {
             OnRestarterUpdate();
@@ -71,7 +71,7 @@ public class HitCounterPanel : MonoBehaviour, IInitializableUI {
         hitsMadeText.text = LevelRestarter.Instance.curHits.ToString();
     }
 
-    private void OnSetControlPoint( GolfHole obj ) {
+    private void OnSetControlPoint( GolfHole golfHole ) {
         OnRestarterUpdate();
     }
 }

@@ -39,10 +39,10 @@ public class LevelBackground : MonoBehaviour, IInitializableUI
         }
     }
 
-    private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        if (!arg0.name.ToLower().Contains("menu") && Database.GetLevelData(arg0.name) != null)
-            OnSelectLevel(arg0.name);
+        if (!scene.name.ToLower().Contains("menu") && Database.GetLevelData(scene.name) != null)
+            OnSelectLevel(scene.name);
     }
 
     private void OnChangeState(MatchManager.State prevState, MatchManager.State curState)

@@ -25,10 +25,10 @@ public class LevelRestarter : MonoBehaviour
             // twice.
             if (instance == null)
             {
-                LevelRestarter prefab = FindObjectOfType<LevelRestarter>();
-                if (prefab != null)
+                LevelRestarter restarter = FindObjectOfType<LevelRestarter>();
+                if (restarter != null)
                 {
-                    instance = prefab;
+                    instance = restarter;
                     instance.Init();
                 }
             }

@@ -79,8 +79,8 @@ public class SceneLoader : MonoBehaviour
 
         if(curSceneBundle != null && curSceneInfo.sceneBundleDependencies.Count+1 == loadedBundles.Count)
         {
-            var sceneFiles2 = new List<string>(curSceneBundle.GetAllScenePaths());
-            var scenePath = sceneFiles2.Find(x => x.Contains(curSceneInfo.sceneName));
+            var scenePaths = new List<string>(curSceneBundle.GetAllScenePaths());
+            var scenePath = scenePaths.Find(x => x.Contains(curSceneInfo.sceneName));
 
             if (scenePath != null)
             {

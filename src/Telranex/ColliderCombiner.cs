@@ -129,9 +129,9 @@ namespace Telranex
                 col.sharedMaterial = physicMaterial;
                 resultGO.layer = LayerMask.NameToLayer(newLayer);
                 resultGO.tag = newTag;
-                foreach (var col2 in sourceMeshCols)
+                foreach (var sourceCol in sourceMeshCols)
                 {
-                    Destroy(col2.gameObject);
+                    Destroy(sourceCol.gameObject);
                 }
                 
                 return resultGO;

@@ -210,9 +210,9 @@ namespace Telranex
                     break;
 
                 case RouteSolverPoint.RoutePointType.UniformMotion:
-                    double tempTime = (localTime - route[curpoint - 1].time) / (route[curpoint].time - route[curpoint - 1].time);
+                    double moveTimeParam = (localTime - route[curpoint - 1].time) / (route[curpoint].time - route[curpoint - 1].time);
 
-                    result = Vector3.Lerp(route[curpoint - 1].localPosition, route[curpoint].localPosition, (float)tempTime);
+                    result = Vector3.Lerp(route[curpoint - 1].localPosition, route[curpoint].localPosition, (float)moveTimeParam);
                     break;
 
                 case RouteSolverPoint.RoutePointType.Waiting:
