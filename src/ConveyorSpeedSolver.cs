@@ -141,7 +141,7 @@ public class ConveyorSpeedSolver
                 speed = 0;
                 break;
             case ConveyorSpeedPoint.ConveyorPointType.UniformMotion:
-                speed = (float)speedMap[index].conveyorSpeed.moveSpeed;
+                speed = speedMap[index].conveyorSpeed.moveSpeed;
                 break;
             case ConveyorSpeedPoint.ConveyorPointType.Acceleration:
                 double accelerTime = localTime - speedMap[index - 1].time;

@@ -98,7 +98,7 @@ public class LevelRestarter : MonoBehaviour
 
         // The ball may already exist or come later, so either bind now or wait for the spawn
         // event.
-        if (BallSpawner.Ball != (GameObject)null)
+        if (BallSpawner.Ball != null)
             OnSpawnBall(BallSpawner.Ball);
         else
             BallSpawner.SpawnBallEvent += OnSpawnBall;
